@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class NetworkedBullets : MonoBehaviour {
+
+	void Start () {
+		
+	}
+	
+	void Update () {
+		
+	}
+}
