@@ -1,0 +1,7 @@
+// Stand-in for UnityEngine.Light: keeps its state and lights nothing.
+namespace UnityEngine
+{
+    public class Light : Behaviour
+    {
+    }
+}

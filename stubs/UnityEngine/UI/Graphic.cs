@@ -1,0 +1,17 @@
+// Stand-in for UnityEngine.UI's Graphic, Text and Image: they keep what the game writes and draw nothing.
+namespace UnityEngine.UI
+{
+    public class Graphic : Behaviour
+    {
+        public Color color = Color.white;
+    }
+
+    public class Text : Graphic
+    {
+        public string text = "";
+    }
+
+    public class Image : Graphic
+    {
+    }
+}
