@@ -1,0 +1,102 @@
+// Stand-in for UnityEngine's Animator, AnimatorStateInfo, Animation, AnimationCurve and Keyframe.
+// No controller or clip is loaded, so nothing moves: an Animator keeps its parameters, and its
+// current state is the one Play or CrossFade named (a cross-fade lasts its duration in seconds).
+// AnimationCurve interpolates its keys for real.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Animator : Behaviour
+    {
+        Dictionary<string, object> parameters = new Dictionary<string, object>();
+        string state = "";
+        float transitionEnd;
+        public float speed = 1f;
+
+        public void SetBool(string name, bool value) { parameters[name] = value; }
+        public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
+        /// <summary>A trigger stays set: no transition consumes it.</summary>
+        public void SetTrigger(string name) { parameters[name] = true; }
+        public void SetInteger(string name, int value) { parameters[name] = value; }
+
+        public void Play(string stateName) { CrossFade(stateName, 0f); }
+
+        public void CrossFade(string stateName, float transitionDuration)
+        {
+            state = stateName;
+            transitionEnd = Time.time + transitionDuration;
+        }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { name = state }; }
+
+        public bool IsInTransition(int layerIndex) { return Time.time < transitionEnd; }
+
+        /// <summary>Back to the defaults: no parameter set, no state.</summary>
+        public void Rebind()
+        {
+            parameters.Clear();
+            state = "";
+            transitionEnd = 0f;
+        }
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal string name;
+
+        /// <summary>The state's name, alone or after its layer ("Base Layer.Idle").</summary>
+        public bool IsName(string name) { return this.name != "" && (name == this.name || name.EndsWith("." + this.name)); }
+    }
+
+    /// <summary>The legacy animation component: Play starts its default clip.</summary>
+    public class Animation : Behaviour
+    {
+        bool playing;
+
+        public bool isPlaying { get { return playing; } }
+
+        public bool Play() { return playing = true; }
+    }
+
+    [Serializable]
+    public struct Keyframe
+    {
+        public float time, value, inTangent, outTangent;
+
+        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
+
+        public Keyframe(float time, float value, float inTangent, float outTangent)
+        {
+            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
+        }
+    }
+
+    [Serializable]
+    public class AnimationCurve
+    {
+        public Keyframe[] keys = new Keyframe[0];
+
+        public AnimationCurve() { }
+
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+
+        /// <summary>Cubic Hermite between the keys around time, with their tangents; clamped outside them.</summary>
+        public float Evaluate(float time)
+        {
+            if (keys.Length == 0) return 0f;
+            if (time <= keys[0].time) return keys[0].value;
+            for (int i = 1; i < keys.Length; i++)
+            {
+                Keyframe a = keys[i - 1], b = keys[i];
+                if (time > b.time) continue;
+                float dt = b.time - a.time;
+                if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) return a.value;
+                float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
+                return (2f * t3 - 3f * t2 + 1f) * a.value + (t3 - 2f * t2 + t) * dt * a.outTangent
+                    + (-2f * t3 + 3f * t2) * b.value + (t3 - t2) * dt * b.inTangent;
+            }
+            return keys[keys.Length - 1].value;
+        }
+    }
+}

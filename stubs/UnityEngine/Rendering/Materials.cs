@@ -1,0 +1,102 @@
+// Stand-in for UnityEngine's Material, Shader, Texture, Texture2D, RenderTexture and Sprite: they keep
+// the values the game sets and shade nothing; textures hold no pixels.
+using System.Collections.Generic;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+    public class Material : Object
+    {
+        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
+        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+        readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
+        readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
+        public int renderQueue = 2000;
+
+        internal Material() { }
+
+        public Material(Material source)
+        {
+            name = source.name;
+            renderQueue = source.renderQueue;
+            colors = new Dictionary<string, Color>(source.colors);
+            floats = new Dictionary<string, float>(source.floats);
+            textures = new Dictionary<string, Texture>(source.textures);
+            offsets = new Dictionary<string, Vector2>(source.offsets);
+            scales = new Dictionary<string, Vector2>(source.scales);
+        }
+
+        internal override Object CloneAsset() { return new Material(this) { name = name + "(Clone)" }; }
+
+        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+
+        public Texture mainTexture
+        {
+            get { return textures.TryGetValue("_MainTex", out Texture t) ? t : null; }
+            set { textures["_MainTex"] = value; }
+        }
+
+        public void SetColor(string name, Color value) { colors[name] = value; }
+        public Color GetColor(string name) { return colors.TryGetValue(name, out Color c) ? c : Color.white; }
+        public void SetFloat(string name, float value) { floats[name] = value; }
+        public void SetTextureOffset(string name, Vector2 value) { offsets[name] = value; }
+        public Vector2 GetTextureOffset(string name) { return offsets.TryGetValue(name, out Vector2 v) ? v : Vector2.zero; }
+        public void SetTextureScale(string name, Vector2 value) { scales[name] = value; }
+        public Vector2 GetTextureScale(string name) { return scales.TryGetValue(name, out Vector2 v) ? v : Vector2.one; }
+    }
+
+    public sealed class Shader : Object
+    {
+        static readonly Dictionary<string, float> globals = new Dictionary<string, float>();
+
+        static Shader() { Engine.Hook(Engine.Phase.Reset, () => { globals.Clear(); globalMaximumLOD = int.MaxValue; }); }
+
+        public static int globalMaximumLOD { get; set; } = int.MaxValue;
+
+        public static Shader Find(string name) { return new Shader { name = name }; }
+
+        public static void SetGlobalFloat(string name, float value) { globals[name] = value; }
+        public static float GetGlobalFloat(string name) { return globals.TryGetValue(name, out float v) ? v : 0f; }
+    }
+
+    public class Texture : Object
+    {
+        public int width = 256, height = 256;
+        public float mipMapBias;
+    }
+
+    public enum TextureFormat { RGBA32 = 4, ARGB32 = 5 }
+
+    public class Texture2D : Texture
+    {
+        public TextureFormat format = TextureFormat.RGBA32;
+
+        internal Texture2D() { }
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+        {
+            this.width = width;
+            this.height = height;
+            format = textureFormat;
+        }
+
+        /// <summary>Copies from RenderTexture.active, which holds nothing drawn: the texture stays blank.</summary>
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
+
+        public void Apply() { }
+    }
+
+    public class RenderTexture : Texture
+    {
+        static RenderTexture current;
+
+        static RenderTexture() { Engine.Hook(Engine.Phase.Reset, () => current = null); }
+
+        public static RenderTexture active { get { return current; } set { current = value; } }
+    }
+
+    public class Sprite : Object { }
+}
