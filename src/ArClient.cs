@@ -1,4 +1,5 @@
 using UnityEngine;
+using Photon;
 
 /// <summary>
 /// Readiness state for one player in an AR match, synced through Photon from the owner.
