@@ -1,11 +1,8 @@
 using System.Collections.Generic;
 using System.Collections;
 using UnityEngine.SceneManagement;
-using MEC;
-using ARExtensions;
 using UnityEngine;
 using System;
-using Prime31;
 using Photon;
 using System.Linq;
 

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using PowerTools;
 
 public partial class NetworkedPlayer : Photon.PunBehaviour {
 	

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Photon;
 using ExitGames.Client.Photon;
-using InAppPurchasing;
 using UnityEngine.Networking;
 
 public partial class NetworkedPlayer : Photon.PunBehaviour {
