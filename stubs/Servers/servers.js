@@ -1,6 +1,7 @@
 // Stand-ins for the web hosts the game calls, bound to 127.0.0.1 (see README "Servers"):
 // - files: the events and cross-promo hosts, serving <folder>/<Host header>/<path> (serve-static);
-// - DynamoDB: handed on to dynalite, with the tables named by --table created at start;
+// - DynamoDB: handed on to dynalite, with the tables named by --table created at start, and with
+//   --table-key KEY any other table a request names created on first use, KEY its string hash key;
 // - the IAP flag server: IAPHelper's protocol, a DES/ECB/PKCS7 body with a "cmd" header.
 // Prints "NAME http://127.0.0.1:PORT" for each server (port 0 picks a free one), then "ready".
 'use strict'
@@ -13,6 +14,7 @@ const { values: opt } = parseArgs({ options: {
   'files-port': { type: 'string', default: '8001' },
   'ddb-port': { type: 'string', default: '8002' },
   table: { type: 'string', multiple: true, default: [] },
+  'table-key': { type: 'string' },
   'iap-port': { type: 'string', default: '8003' },
   'allow-iap': { type: 'string', default: process.env.ALLOW_IAP || '1' },
 } })
@@ -32,7 +34,7 @@ const files = http.createServer((req, res) => {
 })
 
 // Tables are made as an account would have them: --table NAME=KEY, KEY a string hash key.
-function createTable(port, spec, done) {
+function createTable(port, spec, done, existing) {
   const [TableName, key] = spec.split('=')
   const body = JSON.stringify({ TableName, KeySchema: [{ AttributeName: key, KeyType: 'HASH' }],
     AttributeDefinitions: [{ AttributeName: key, AttributeType: 'S' }],
@@ -42,7 +44,7 @@ function createTable(port, spec, done) {
     'X-Amz-Date': '20200101T000000Z',
     Authorization: 'AWS4-HMAC-SHA256 Credential=local/20200101/us-east-1/dynamodb/aws4_request, SignedHeaders=host, Signature=0',
   } }, res => {
-    res.resume().on('end', () => res.statusCode === 200 ? done() : fail('CreateTable ' + spec + ': ' + res.statusCode))
+    res.resume().on('end', () => res.statusCode === 200 || existing ? done() : fail('CreateTable ' + spec + ': ' + res.statusCode))
   }).on('error', fail).end(body)
 }
 
@@ -72,10 +74,32 @@ const iap = http.createServer((req, res) => {
 
 function fail(e) { console.error(String(e)); process.exit(1) }
 
+// DynamoDB requests pass through here to dynalite, so that a table can be made before its first use.
+const ddb = dynalite({ createTableMs: 0 }), made = new Set()
+let ddbPort
+const ddbFront = http.createServer((req, res) => {
+  const chunks = []
+  req.on('data', c => chunks.push(c)).on('end', () => {
+    const body = Buffer.concat(chunks)
+    const forward = () => http.request({ host: '127.0.0.1', port: ddbPort, method: req.method, path: req.url, headers: req.headers }, r => {
+      res.writeHead(r.statusCode, r.headers)
+      r.pipe(res)
+    }).on('error', e => { res.statusCode = 502; res.end(String(e)) }).end(body)
+    let table
+    try { table = JSON.parse(body).TableName } catch (e) {}
+    if (!opt['table-key'] || typeof table !== 'string' || made.has(table)) return forward()
+    made.add(table)
+    createTable(ddbPort, table + '=' + opt['table-key'], forward, true)
+  })
+})
+
 listen('files', files, opt['files-port'], () =>
-  listen('dynamodb', dynalite({ createTableMs: 0 }), opt['ddb-port'], port => {
-    let left = opt.table.length + 1
-    const next = () => { if (--left === 0) listen('iap', iap, opt['iap-port'], () => console.log('ready')) }
-    opt.table.forEach(t => createTable(port, t, next))
-    next()
+  ddb.listen(0, '127.0.0.1', () => {
+    ddbPort = ddb.address().port
+    listen('dynamodb', ddbFront, opt['ddb-port'], () => {
+      let left = opt.table.length + 1
+      const next = () => { if (--left === 0) listen('iap', iap, opt['iap-port'], () => console.log('ready')) }
+      opt.table.forEach(t => { made.add(t.split('=')[0]); createTable(ddbPort, t, next) })
+      next()
+    })
   }))

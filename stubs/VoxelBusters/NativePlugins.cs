@@ -12,6 +12,7 @@ public static class NPBinding
 {
     public static NativeUI UI { get; } = new NativeUI();
     public static Sharing Sharing { get; } = new Sharing();
+    public static NotificationService NotificationService { get; } = new NotificationService();
 }
 
 namespace VoxelBusters.NativePlugins

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Social, the sign-in service (Google Play Games on the phone): Authenticate
-// signs in the local user of this machine, its user name as id and name, and answers on a later frame.
+// signs in the local user of this machine, its user name as id and name, and answers on a later frame;
+// while a test sets SignIn.declines, the user declines and stays signed out.
 using System;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.StandIn;
@@ -32,10 +33,21 @@ namespace UnityEngine.SocialPlatforms
         {
             Later.Do(() =>
             {
-                authenticated = true;
-                Debug.Log("Social: signed in as " + userName);
-                callback(true);
+                authenticated = !SignIn.declines;
+                Debug.Log(authenticated ? "Social: signed in as " + userName : "Social: sign-in declined");
+                callback(authenticated);
             });
         }
+    }
+}
+
+namespace UnityEngine.StandIn
+{
+    /// <summary>Only a test sets this: the user declines every sign-in until Reset.</summary>
+    public static class SignIn
+    {
+        static SignIn() { Engine.Hook(Engine.Phase.Reset, () => declines = false); }
+
+        public static bool declines;
     }
 }
