@@ -224,22 +224,22 @@ public class GameController : MonoBehaviour {
         os = "AND";
 
         // The DynamoDB PutItem body is built by hand. Doubled braces are string.Format escapes for
-        // literal { and }. Index {1} is never used, so the arguments after {0} start at {2}.
+        // literal { and }.
         string requestString = string.Format("{{"
             + "\"Item\": {{"
                 + "\"userId\" : {{ \"S\": \"{0}\" }},"
-                + (!string.Equals(friendsListString, "[]") ? "\"friendsList\" : {{ \"SS\": {13} }}," : string.Empty)
-                + "\"ammoLevel\" : {{ \"N\": \"{2}\" }},"
-                + "\"armorLevel\" : {{ \"N\": \"{3}\" }},"
-                + "\"coinMultLevel\" : {{ \"N\": \"{4}\" }},"
-                + "\"speedLevel\" : {{ \"N\": \"{5}\" }},"
-                + "\"userName\" : {{ \"S\": \"{6}\" }},"
-                + "\"displayName\" : {{ \"S\": \"{12}\" }},"
-                + "\"coins\" : {{ \"N\": \"{7}\" }},"
-                + "\"gems\" : {{ \"N\": \"{8}\" }},"
-                + "\"xp\" : {{ \"N\": \"{9}\" }},"
-                + "\"trophyUnlocked\" : {{ \"N\": \"{10}\" }},"
-                + "\"friendId\" : {{ \"S\": \"{11}\" }}"
+                + (!string.Equals(friendsListString, "[]") ? "\"friendsList\" : {{ \"SS\": {12} }}," : string.Empty)
+                + "\"ammoLevel\" : {{ \"N\": \"{1}\" }},"
+                + "\"armorLevel\" : {{ \"N\": \"{2}\" }},"
+                + "\"coinMultLevel\" : {{ \"N\": \"{3}\" }},"
+                + "\"speedLevel\" : {{ \"N\": \"{4}\" }},"
+                + "\"userName\" : {{ \"S\": \"{5}\" }},"
+                + "\"displayName\" : {{ \"S\": \"{11}\" }},"
+                + "\"coins\" : {{ \"N\": \"{6}\" }},"
+                + "\"gems\" : {{ \"N\": \"{7}\" }},"
+                + "\"xp\" : {{ \"N\": \"{8}\" }},"
+                + "\"trophyUnlocked\" : {{ \"N\": \"{9}\" }},"
+                + "\"friendId\" : {{ \"S\": \"{10}\" }}"
             + "}},"
             + "\"TableName\": \"GunsRoyale\""
         + "}}",
@@ -313,10 +313,9 @@ public class GameController : MonoBehaviour {
         if (response != null && Util.GetResponseCode(response) == 200 && !string.IsNullOrEmpty(response.text)) {
             DBRestoreResponse dbResponse = JsonUtility.FromJson<DBRestoreResponse>(response.text);
             if (dbResponse != null) {
-                // Restore only proceeds when the stored item has a non-empty clothingList.
-                // StoreSaveState never writes that attribute, so items it creates take the error
-                // branch below.
-                if (dbResponse.Item != null && dbResponse.Item.clothingList != null && dbResponse.Item.clothingList.SS != null && dbResponse.Item.clothingList.SS.Length > 0) {
+                // Restore only proceeds when an item was found: every item StoreSaveState writes
+                // has a friendId.
+                if (dbResponse.Item != null && dbResponse.Item.friendId != null && !string.IsNullOrEmpty(dbResponse.Item.friendId.S)) {
                     if (dbResponse.Item.ammoLevel != null && !string.IsNullOrEmpty(dbResponse.Item.ammoLevel.N)) {
                         // int.Parse throws on non-numeric text. A malformed stored number aborts
                         // the rest of the restore, leaving earlier fields applied and later ones

@@ -1054,6 +1054,7 @@ public class NetworkManagerWiz : PunBehaviour, IChatClientListener
 
     public void ExitOfflineMode()
     {
+        StartCoroutine(_exitOfflineMode());
     }
 
     private IEnumerator _exitOfflineMode()

@@ -22,6 +22,7 @@ public class RateUsPrompt : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
+        link = Application.platform == RuntimePlatform.IPhonePlayer ? appStoreLinkIos : appStoreLinkAnd;
     }
 
     public void PressedYes()

@@ -135,7 +135,9 @@ public class SoundManager : MonoBehaviour
 			if(entry.gameSound == sound)
 			{
 				soundManager.audioSource2D.loop = true;
-				soundManager.audioSource2D.PlayOneShot(entry.soundClip, vol);
+				soundManager.audioSource2D.clip = entry.soundClip;
+				soundManager.audioSource2D.volume = vol;
+				soundManager.audioSource2D.Play();
 				
 				return;
 			}
