@@ -1,0 +1,5 @@
+public enum E_ATTACK_ANIMATION_TYPE
+{
+	MELEE,
+	SHOOT
+}
