@@ -250,4 +250,33 @@ public class ItemsTests
             worn[1].GetComponentInChildren<SkinPart>().GetComponentInChildren<MeshRenderer>().sharedMaterial);
         Assert.Same(body.headPivot, worn[0].transform.parent);
     }
+
+    static AudioSource OneShot() { return GameObject.Find("One shot audio").GetComponent<AudioSource>(); }
+
+    [Fact]
+    public void AnEmoteEffectPlaysItsParticlesAndItsSound()
+    {
+        MenuWorld.StartReturning();
+        EmoteEffect emote = World.Add<EmoteEffect>("emote");
+        ParticleSystem particles = emote.gameObject.AddComponent<ParticleSystem>();
+        emote.sound = GameSound.Menu_Coin_ChaChing;
+        emote.Play();
+        Assert.True(particles.isPlaying);
+        Assert.Equal("Menu_Coin_ChaChing", OneShot().clip.name);
+    }
+
+    [Fact]
+    public void DinoSoundsPlayEachActionsSoundWhereTheDinoIs()
+    {
+        MenuWorld.StartReturning();
+        DinoSounds sounds = World.Add<DinoSounds>("dino");
+        sounds.transform.position = new Vector3(4f, 0f, 2f);
+        sounds.deathSound = GameSound.Gameplay_Bite;
+        sounds.deathVolume = 0.5f;
+        sounds.PlayDeathSound();
+        AudioSource played = OneShot();
+        Assert.Equal("Gameplay_Bite", played.clip.name);
+        Assert.Equal(0.5f, played.volume);
+        Assert.True(played.transform.position == sounds.transform.position);
+    }
 }
