@@ -42,7 +42,7 @@ public class ConnectionOverlay : MonoBehaviour
     /// <summary>
     /// The code is Photon's error code, -1 when unknown.
     /// </summary>
-    public void ShowJoinFailPrompt(short code)
+    public void ShowJoinFailPrompt(int code)
     {
         joinFailCodeText.text = code.ToString();
         Show(joinFailPrompt);

@@ -57,4 +57,9 @@ public class MenuStart : Menu
         levelText.text = GameController.XpToLevel(PlayerPrefs.GetInt("highScore", 0)).ToString();
         CurrencyUI.Instance().UpdateUI();
     }
+
+    public void UpdateEarnableCoinsUI()
+    {
+        // TODO [17] show the coins still to earn this battle
+    }
 }

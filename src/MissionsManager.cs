@@ -22,4 +22,9 @@ public class MissionsManager : MonoBehaviour
         string key = "mission_" + goal;
         PlayerPrefs.SetInt(key, PlayerPrefs.GetInt(key, 0) + amount);
     }
+
+    public void EquippedItem(MissionGoal goal, Rarity rarity, int id)
+    {
+        // TODO [15] progress the goal for an item equipped
+    }
 }

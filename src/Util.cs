@@ -13,9 +13,33 @@ public static class Util
     private const string shortIdChars = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
     private static readonly Dictionary<float, WaitForSeconds> waits = new Dictionary<float, WaitForSeconds>();
 
+    public static void Log(string message)
+    {
+        Debug.Log(message);
+    }
+
     public static void LogFormat(string format, params object[] args)
     {
         Debug.LogFormat(format, args);
+    }
+
+    public static void LogErrorFormat(string format, params object[] args)
+    {
+        Debug.LogErrorFormat(format, args);
+    }
+
+    /// <summary>How far a value easing toward a target (velocity v) has still to go.</summary>
+    public static float Travel(float now, float target, ref float v, float tau, float tauCutoff)
+    {
+        // TODO [11] the easing's remaining travel
+        return Mathf.Abs(target - now);
+    }
+
+    /// <summary>The next value of one easing toward a target (velocity v), at most maxSpeed a second.</summary>
+    public static float SimpleediTargeting(float now, float target, ref float v, float sharpness, float maxSpeed)
+    {
+        // TODO [11] the easing
+        return Mathf.MoveTowards(now, target, maxSpeed * Time.deltaTime);
     }
 
     /// <summary>

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// The settings window.
+/// </summary>
+public class SettingsMenu : MonoBehaviour
+{
+}
