@@ -566,7 +566,7 @@ public class FireEffect : MonoBehaviour
 				}
 			}
 			
-			Singleton<EffectsManager>.Instance.CreateEffect (dino!=null?dino.attackImpactEffect:gunDescriptor.meleeImpactEffect, effectWorldPt);
+			Singleton<EffectsManager>.Instance.CreateEffect (dino!=null?dino.attackImpactEffect:gunDescriptor.meleeImpactEffect, effectWorldPt, Quaternion.identity);
 		}
 
 		if (isAuthority && meleeHits.Count > 0) {

@@ -16,4 +16,9 @@ public class FollowPlayer : MonoBehaviour
     {
         followPlayer = this;
     }
+
+    public void SetPlayer(NetworkedPlayer player)
+    {
+        // TODO [11] follow the player
+    }
 }

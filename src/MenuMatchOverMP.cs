@@ -223,7 +223,7 @@ public class MenuMatchOverMP : Menu
 				}
 				// Ranged weapons lose 10, so a rare ranged gun scores 20 of 30 and a common one
 				// scores 0.
-				if (gunDescriptor.type == Weapon.WeaponType.RANGED) {
+				if (gunDescriptor.type != Weapon.Type.MELEE) {
 					pointsGotten -= 10;
 				}
 			}
@@ -621,7 +621,7 @@ public class MenuMatchOverMP : Menu
 		// A non-empty name joins that room. Otherwise it joins a random room that fills to
 		// capacity.
 		if (!string.IsNullOrEmpty (name)) {
-			NetworkManagerWiz.Instance ().JoinGame (name, false, friendGame);
+			NetworkManagerWiz.Instance ().JoinGame (name, false, friendGame, null);
 		} else {
 			Dictionary<string, object> attributes = new Dictionary<string, object> { { "matchNum", GameController.matchesRun } };
 			AnalyticsManager.CustomEvent ("InitiatedJoinMatch", attributes);

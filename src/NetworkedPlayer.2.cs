@@ -383,17 +383,6 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             SpectateRandomPlayer();
     }
 
-    IEnumerator WaitThenEndGame(float waitTime, int withError = -1) {
-        yield return new WaitForSeconds(waitTime);
-
-        if (withError != -1) {
-            MatchManager.Instance().EndMatch(withError);
-        } else {
-            MatchManager.Instance().ForceMatchEnded();
-        }
-
-    }
-
     IEnumerator SlowTimeScaleThenEnd() {
         while(Time.timeScale > 0f) {
             Time.timeScale -= 23f * Time.unscaledDeltaTime;
@@ -482,7 +471,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         ApplyWeaponEffect(weaponEffect, shooterId, shooterAiPhotonViewId);
         
 
-        if (this is AIPlayer && shooterAiPhotonViewId < 0 && GameController.difficulty < GameController.GameDifficulty.MEDIUM) {
+        if (this is AIPlayer && shooterAiPhotonViewId < 0 && GameController.difficulty < Difficulty.MEDIUM) {
             damage = damage * 1.5f;
         }
 
@@ -555,7 +544,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         ApplyWeaponEffect(weaponEffect, shooterId, shooterAiPhotonViewId);
         
 
-        if (this is AIPlayer && shooterAiPhotonViewId < 0 && GameController.difficulty < GameController.GameDifficulty.MEDIUM) {
+        if (this is AIPlayer && shooterAiPhotonViewId < 0 && GameController.difficulty < Difficulty.MEDIUM) {
             damage = damage * 1.5f;
         }
 
@@ -669,7 +658,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                 }
                 numFailedOneOffAttacks++;
                 if (numFailedOneOffAttacks >= 3) {
-                    if (currentWeaponDescriptor == null || (currentWeaponDescriptor.type != Weapon.WeaponType.MEELE && !CheckAmmo(currentWeaponDescriptor.type))) {
+                    if (currentWeaponDescriptor == null || (currentWeaponDescriptor.type != Weapon.Type.MELEE && !CheckAmmo(currentWeaponDescriptor.type))) {
                         TrySwitchGun();
                     }
                     

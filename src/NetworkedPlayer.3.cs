@@ -850,7 +850,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 			case NetworkedPlayer.AnimationState.WALK_BACKWARD:
 				// Shooting walks are used only for trigger-type attacks; otherwise IDLE_SHOOT
 				// falls back to IDLE.
-				if (fireEffect.AttackAnimationType() == FireEffectAnimationType.TRIGGER) {
+				if (fireEffect.AttackAnimationType() == E_ATTACK_ANIMATION_TYPE.SHOOT) {
 					animator.SetBool("Shooting", true);
 				} else {
 					animator.SetBool("Shooting", false);

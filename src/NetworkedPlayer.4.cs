@@ -4,7 +4,6 @@ using UnityEngine.Rendering;
 using UnityEngine.Profiling;
 using System.Collections;
 using System.Collections.Generic;
-using Vectrosity;
 
 public partial class NetworkedPlayer : Photon.PunBehaviour {
 
@@ -450,7 +449,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         if(emoteType >= 0) {
             // make sure we're not dead
             if(IsAlive() && !MovementLocked()) {
-                StartCoroutine(_doEmote(emoteType));
+                StartCoroutine(DoEmoteRoutine(emoteType));
             }
             else {
                 Util.LogErrorFormat("ABORTING emote because player is dead or movement is locked");
@@ -462,52 +461,6 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         }
     }
 
-
-    IEnumerator _doEmote(int emoteType) {
-        // now trigger the respective animation
-        switch(emoteType) {
-            case 0:
-                // play emote for a little bit
-                TryEmoteAnimation(ref victoryPunchAnimation);
-
-                yield return Util.GetWaitForSeconds(1f);
-                break;
-            
-            case 1:
-                foreach(GameObject s in sneakDisappearEffects) {
-                    s.SetActive(true);
-                }
-
-                yield return Util.GetWaitForSeconds(0.2f);
-
-                foreach(GameObject r in renderersToEnableOnDino) {
-                    EnableRenderer(r);
-                }
-
-                yield return Util.GetWaitForSeconds(1f);
-                break;
-
-            case 2:
-            case 3:
-                if(TryTrigger("DinoEmote2")) {
-                    yield return Util.GetWaitForSeconds(1f);
-                }
-
-                break;
-
-            default:
-                break;
-        }
-
-        // clear emote animation
-        victoryPunchAnimation = false;
-        animator.SetBool("DinoEmote1", false);
-        animator.SetBool("DinoEmote2", false);
-
-        foreach(GameObject g in sneakDisappearEffects) {
-            g.SetActive(false);
-        }
-    }
 
     public bool DoDinoDismount() {
         if(photonView == null || !photonView.isMine || !IsOnDino()) {
@@ -600,133 +553,14 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                             Vector3 dismountPosition, Quaternion dismountRotation,
                             float dinoHealth) {
         if(IsOnDino() && !_mounting && IsAlive() && !isDead && photonView != null) {
-            StartCoroutine(_dismountOverTime(playerPosition, playerRotation, dismountPosition, dismountRotation, dinoHealth));
+            StartCoroutine(MountingRoutine(playerPosition, playerRotation, dismountPosition, dismountRotation, dinoHealth));
         }
-    }
-
-    IEnumerator _dismountOverTime(Vector3 playerPosition, Quaternion playerRotation,
-                                    Vector3 dismountPosition, Quaternion dismountRotation,
-                                    float dinoHealth) {
-        Profiler.BeginSample("DISMOUTING");
-        _mounting = true;
-
-        currentWeaponDescriptor = null;        
-        base.transform.position = playerPosition;
-
-        animator.SetTrigger("DinoDismount");            
-
-        if(baseDinoObj != null) {
-            baseDinoObj.RestoreAfterMount();
-        }
-
-        yield return null;
-        
-        if(!IsOnDino()) {
-            base.transform.position = playerPosition;
-            base.transform.rotation = playerRotation;
-
-            if(body != null && body.bodyPivot != null) {
-                body.bodyPivot.rotation = playerRotation;
-            }
-
-            // put on the ground
-            DismountDinoCommon(dismountPosition, dismountRotation);
-        }
-
-        SetDino(null);
-
-        yield return null;
-        _mounting = false;
-
-        Profiler.EndSample();
     }
 
     void MountOverTime(WorldDinosaur dino) {
         if(!IsOnDino() && !_mounting && IsAlive() && !isDead && photonView != null) {
-            StartCoroutine(_mountOverTime(dino));
+            StartCoroutine(RidingRoutine(dino, transform.position, transform.rotation, dino.transform.position, dino.transform.rotation));
         }
-    }
-
-    IEnumerator _mountOverTime(WorldDinosaur dino) {
-        Profiler.BeginSample("MOUNTING");
-
-        _mounting = true;
-
-        currentWeaponDescriptor = null;
-        animator.CrossFade("Unarmed Idle", 0f);
-
-        // hide current weapon
-        if(currentWeapon != null) {
-            currentWeapon.SetActive(false);                
-        }
-        
-        yield return null;
-
-        dino.OnMounted(this);
-        photonView.RPC("MountDino", PhotonTargets.All, dino.photonView.viewID);
-        currentDino = dino;
-
-        // wait till animation for picking up item is done
-        while(animator.GetBool("PickingUp")) {
-            yield return null;
-        }
-
-        // nothing should have affected our status
-        if(!isDead && !MovementLocked() && IsActivated()) {
-            yield return null;
-
-            if(!isDead && !MovementLocked() && IsActivated()) {
-                // enable, hide, and activate the dino-specific arms
-                if(armsDino != null) {
-                    armsDino.SetActive(true);
-                }
-
-                if(arms != null) {
-                    arms.SetActive(false);
-                }
-
-                // then close hatch so we don't see dino body morph into avatar's
-                dino.State_ClosingHatch();                
-
-                yield return null;
-                dino.State_Idle();
-
-                // make base dino do the particle effect of appearing and stop emitting
-                baseDinoObj.OnFinishTransitionEffect();
-                baseDinoObj.isBeingMounted = false;
-
-                if(nightVision != null) {
-                    nightVision.SetActive(true);
-                }
-                
-                if(currentDino != null && currentDino.networkedController != null) {
-                    currentDino.networkedController.Controlled(false);
-                }
-#if ARKIT
-                if(nightVision != null) {
-                    nightVision.SetActive(true);
-                }
-#endif
-                fireEffect.SetDino(currentDino);
-                SetDino(dino);
-                if(aiManager && currentDino && aiManager.targetDino != currentDino) aiManager.targetDino = currentDino;
-                EnableDinoRenderers();
-
-                if(photonView != null && photonView.isMine) {
-                    Arena.Current().photonView.RPC("MountDino", PhotonTargets.MasterClient,
-                        photonView.viewID, dino.photonView.viewID);
-                }
-
-                Profiler.EndSample();
-
-                animator.SetTrigger(wolfHash);
-
-                yield return null;
-            }
-        }
-
-        yield return null;
-        _mounting = false;
     }
 
 
@@ -739,192 +573,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
     }
 
     private void equipClothingWithDescriptor(Clothing.ClothingComboDescriptor descriptor) {
-        StartCoroutine(waitThenEquipClothingWithDescriptor(descriptor));
-    }
-
-    IEnumerator waitThenEquipClothingWithDescriptor(Clothing.ClothingComboDescriptor descriptor) {
-        bool nightVisionWasActive = nightVision != null && nightVision.activeSelf;
-
-        // skins
-        if(headSkin != null) {
-            headSkin.ReadMesh(descriptor.headSkinMesh);
-            headSkin.ReadTextures(descriptor.headSkinTex,  descriptor.headSkinTex2);
-        }
-
-        // hair
-        if(hairSkin != null) {
-            HairDictionaries.SetHair(myPlayer == this, hairSkin,
-                                    ref hairSkin.hair, descriptor.hair, ref descriptor.hairMat1,
-                                    ref hairSkin.hairColor1, ref descriptor.hairMat2, ref hairSkin.hairColor2,
-                                    ref hairSkin.hairColor3, ref hairSkin.hairColor4);
-        }
-
-        // facial hair
-        switch(descriptor.facialHairId) {
-            case 0:
-                if(facialHair != null) {
-                    Destroy(facialHair);
-                }
-
-                facialHair = CharacterCustomizationManager.GetStubble(CharacterCustomizationManager.CreatureType.MALE_HUMAN);
-                facialHair.transform.SetParent(headSkin.transform);
-                facialHair.transform.localPosition = Vector3.zero;
-                facialHair.transform.localEulerAngles = new Vector3(0, 270f, 270f);
-
-                facialHair.GetComponent<SkinnedMeshRenderer>().material = new Material(headSkin.GetMaterial(0));
-                facialHair.GetComponent<SkinnedMeshRenderer>().material.SetColor("_MaskColor", Color.white);
-                facialHair.GetComponent<SkinnedMeshRenderer>().material.SetColor("_Skin1Color", CharacterCustomizationManager.ColorFromHex(descriptor.colorSkin1));
-                facialHair.GetComponent<SkinnedMeshRenderer>().material.SetColor("_Skin2Color", CharacterCustomizationManager.ColorFromHex(descriptor.colorSkin2));
-
-                break;
-
-            case 1:
-                if(facialHair != null) {
-                    Destroy(facialHair);
-                }
-
-                facialHair = CharacterCustomizationManager.GetBeard(CharacterCustomizationManager.CreatureType.MALE_HUMAN);
-                facialHair.transform.SetParent(headSkin.transform);
-                facialHair.transform.localPosition = Vector3.zero;
-                facialHair.transform.localEulerAngles = new Vector3(0, 270f, 270f);
-
-                facialHair.GetComponent<SkinnedMeshRenderer>().material = new Material(headSkin.GetMaterial(0));
-                facialHair.GetComponent<SkinnedMeshRenderer>().material.SetColor("_MaskColor", Color.white);
-                facialHair.GetComponent<SkinnedMeshRenderer>().material.SetColor("_Skin1Color", CharacterCustomizationManager.ColorFromHex(descriptor.colorSkin1));
-                facialHair.GetComponent<SkinnedMeshRenderer>().material.SetColor("_Skin2Color", CharacterCustomizationManager.ColorFromHex(descriptor.colorSkin2));
-
-                break;
-
-            case 2:
-                if(facialHair != null) {
-                    Destroy(facialHair);
-                }
-
-                facialHair = CharacterCustomizationManager.GetMustache(CharacterCustomizationManager.CreatureType.MALE_HUMAN);
-                facialHair.transform.SetParent(headSkin.transform);
-                facialHair.transform.localPosition = Vector3.zero;
-                facialHair.transform.localEulerAngles = new Vector3(0, 270f, 270f);
-
-                facialHair.GetComponent<SkinnedMeshRenderer>().material = new Material(headSkin.GetMaterial(0));
-                facialHair.GetComponent<SkinnedMeshRenderer>().material.SetColor("_MaskColor", Color.white);
-                facialHair.GetComponent<SkinnedMeshRenderer>().material.SetColor("_Skin1Color", CharacterCustomizationManager.ColorFromHex(descriptor.colorSkin1));
-                facialHair.GetComponent<SkinnedMeshRenderer>().material.SetColor("_Skin2Color", CharacterCustomizationManager.ColorFromHex(descriptor.colorSkin2));
-
-                break;
-
-            default:
-                if(facialHair != null) {
-                    Destroy(facialHair);
-                }
-                break;
-        }
-
-        // set children parents to bodypivot and group them under an object instead of bodypivot
-        // then find clothing with their ID and do the same thing but with the mesh renderers under
-        // the object
-        Transform[] savedTransforms = new Transform[transform.childCount];
-        for(int i = 0; i < savedTransforms.Length; i++) {
-            savedTransforms[i] = transform.GetChild(i);
-            savedTransforms[i].SetParent(body.bodyPivot);
-        }
-
-        foreach(Transform t in savedTransforms) {
-            foreach(Clothing c in CharacterCustomizationManager.clothingPrefabs) {
-                // if there is already a clothing item like this being worn, remove it and 
-                // start wearing the one requested. forget removing the item at the attachment spot.
-                if(c.name != "Hair" && c.name != "Facial Hair" && t.name.Contains(c.type.ToString())) {
-
-                    GameObject existing = null;
-
-                    Transform[] children = this.body.bodyPivot.GetComponentsInChildren<Transform>(true);
-                    for(int i = 0 ; i < children.Length; i++) {
-                        if(children[i].name == (c.type.ToString() + " Clothing")) {
-                            existing = children[i].gameObject;
-                            break;
-                        }
-                    }
-
-                    if(existing != null) {
-
-                        GameObject clothingObject = GameObject.Instantiate(c.gameObject);
-                        clothingObject.name = c.type.ToString() + " Clothing";
-                        clothingObject.transform.SetParent(this.body.bodyPivot);
-                        clothingObject.transform.localPosition = Vector3.zero;
-                        clothingObject.transform.localRotation = existing.transform.localRotation;
-                        clothingObject.transform.localScale = Vector3.one;
-                        existing.gameObject.SetActive(false);
-
-                        if(c.id > 0) {
-                            foreach(Renderer r in clothingObject.GetComponentsInChildren<Renderer>(true)) {
-                                r.shadowCastingMode = 
-                                    renderersToDisableShadows.Contains(r) ? ShadowCastingMode.Off : ShadowCastingMode.On;
-                            }
-
-                            foreach(SkinnedMeshRenderer r in clothingObject.GetComponentsInChildren<SkinnedMeshRenderer>(true)) {
-                                ApplyIllumLighting(myPlayer == this, r, true);
-                            }
-                        }
-                        else {
-                            foreach(Renderer r in clothingObject.GetComponentsInChildren<Renderer>(true)) {
-                                r.shadowCastingMode = ShadowCastingMode.On;
-                            }
-
-                            SkinnedMeshRenderer skinnedRenderer = clothingObject.GetComponent<SkinnedMeshRenderer>();
-                            if(skinnedRenderer != null) {
-                                ApplyIllumLighting(myPlayer == this, skinnedRenderer, false);
-                            }
-                        }
-                    }
-                    else {
-                        GameObject clothingObject = Instantiate(c.gameObject);
-                        clothingObject.name = c.type.ToString() + " Clothing";
-                        clothingObject.transform.SetParent(this.body.bodyPivot);
-                        clothingObject.transform.localPosition = Vector3.zero;
-                        clothingObject.transform.localScale = Vector3.one;
-
-                        if(c.id > 0) {
-                            foreach(Renderer r in clothingObject.GetComponentsInChildren<Renderer>(true)) {
-                                r.shadowCastingMode = 
-                                    renderersToDisableShadows.Contains(r) ? ShadowCastingMode.Off : ShadowCastingMode.On;
-                            }
-
-                            foreach(SkinnedMeshRenderer r in clothingObject.GetComponentsInChildren<SkinnedMeshRenderer>(true)) {
-                                ApplyIllumLighting(myPlayer == this, r, true);
-                            }
-                        }
-                        else {
-                            foreach(Renderer r in clothingObject.GetComponentsInChildren<Renderer>(true)) {
-                                r.shadowCastingMode = ShadowCastingMode.On;
-                            }
-
-                            SkinnedMeshRenderer skinnedRenderer = clothingObject.GetComponent<SkinnedMeshRenderer>();
-                            if(skinnedRenderer != null) {
-                                ApplyIllumLighting(myPlayer == this, skinnedRenderer, false);
-                            }
-                        }
-                    }
-
-                    break; // to get out of CharacterCustomizationManager.clothingPrefabs foreach loop and not get
-                        // more clothing items
-                }
-            }
-        }
-
-        yield return null;
-
-        // register weapons so we can equip with buttons
-        updateWeaponButtons(heavyDescriptor != null, mediumDescriptor != null, lightDescriptor != null);
-
-        if(myPlayer == this && nightVisionWasActive) {
-            NightVisionPickup.OnEnableNightVision();
-        }
-
-        EquipNametag();
-        photonView.RPC("SetWeaponCounts", PhotonTargets.All, 
-            PlayerPrefs.GetInt("inf", -1) > 0 ? Weapon.INF_AMMO_COUNT : hitsRemaining,
-            PlayerPrefs.GetInt("inf", -1) > 0 ? Weapon.INF_AMMO_COUNT : lightAmmo,
-            PlayerPrefs.GetInt("inf", -1) > 0 ? Weapon.INF_AMMO_COUNT : mediumAmmo,
-            PlayerPrefs.GetInt("inf", -1) > 0 ? Weapon.INF_AMMO_COUNT : heavyAmmo);
+        StartCoroutine(WearClothingRoutine(descriptor));
     }
 
     [PunRPC]
@@ -936,7 +585,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
     }
 
     private void equipGunWithDescriptor(Weapon.WeaponDescriptor descriptor, bool alreadyCarrying) {
-        StartCoroutine(waitThenEquipGunWithDescriptor(descriptor, alreadyCarrying));
+        StartCoroutine(EquipWeaponRoutine(descriptor, alreadyCarrying));
     }
 
     public void TrySwitchGun() {
@@ -960,91 +609,6 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         }
 
         UIManager.Instance().GunButtonPressed(0);
-    }
-
-    IEnumerator waitThenEquipGunWithDescriptor(Weapon.WeaponDescriptor descriptor, bool alreadyCarrying) {
-        if(this == null || transform == null) {
-            Destroy(gameObject);
-            Destroy(this);
-            yield break;
-        }
-
-        // if they're not already carrying this gun...
-        if(!alreadyCarrying) {
-            // destroy the current one and set up the new weapon. you're justly entitled to the ammo counter from the pickup.
-            if(currentWeapon != null) {
-                Destroy(currentWeapon);
-            }
-            amAlreadyEquippingWeapon = true;
-            equippingWeaponTime = Time.time;
-
-            yield return null;
-            
-            currentWeapon = WeaponPickup.InflateWeaponGameObject(descriptor.GetWeapon().gameObject);
-            currentWeaponDescriptor = descriptor;
-            currentWeaponScript = currentWeapon.AddComponent<WeaponBackend>();
-
-            // so we can know if copies of weapons we already have are in this gun box
-            currentWeapon.name = descriptor.weaponName;
-
-            Transform fireSource = body.bodyPivot.FindDeepChild("FireOrigin");
-
-            Arena arena = Arena.Current();
-            if(arena != null) {
-                if(fireEffect.line == null) {
-                    fireEffect.line = arena.InstantiateLineObject(fireSource,
-                                Vector3.zero, Vector3.zero).GetComponent<VectorLine>();
-                }
-
-                fireEffect.SetWeaponScript(currentWeaponScript, fireEffect.IsPlaying());
-            }
-
-            // set weapon render queue
-            foreach(Renderer r in currentWeapon.GetComponentsInChildren<Renderer>(true)) {
-                r.material.renderQueue = Weapon.defaultGunRenderQueue;
-            }
-
-            currentWeapon.transform.SetParent(fireSource);
-            fireEffect.weaponScript.Recoil(0f);
-
-            currentWeapon.transform.localScale = new Vector3(currentWeapon.transform.localScale.x * descriptor.scale,
-                currentWeapon.transform.localScale.y * descriptor.scale,
-                currentWeapon.transform.localScale.z * descriptor.scale);
-
-            currentWeapon.transform.localPosition = Vector3.zero + descriptor.position;
-            currentWeapon.transform.localEulerAngles = descriptor.rotation;
-            
-            currentWeapon.SetActive(true);
-            fireEffect.weaponScript.CreateMuzzleFlashEffect();
-            fireEffect.weaponScript.HideMuzzleFlash();
-
-            // equip it
-            animator.SetBool("Armed", true);
-            animator.SetTrigger(weaponDrawHash);
-
-            // then wait till they've got the gun out
-            while(animator.GetBool("Armed") == false || animator.IsInTransition(0)) yield return null;
-
-            amAlreadyEquippingWeapon = false;
-
-            if(myPlayer == this) {
-                photonView.RPC("EquipGunWithDescriptor", PhotonTargets.Others, JsonUtility.ToJson(descriptor), alreadyCarrying);
-            }
-        }
-        else {
-            // already equipped and fired just now
-            if(Time.time - fireEffect.lastAttackTime <= 0.1f) {
-                currentWeaponScript.TriggerSound(true); // let WeaponScript handle muzzleflash creation/hiding
-            }
-                
-            // we were already carrying it
-            animator.SetBool("Armed", true);
-
-            // make sure we play the draw animation.
-            if(!animator.IsInTransition(0)) {
-                animator.SetTrigger(weaponDrawHash);
-            }
-        }
     }
 
     protected void TryGrabAmmo() {

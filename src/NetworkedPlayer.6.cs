@@ -84,7 +84,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour  {
 			UIManager.Instance().CoverScreen();
 
 
-			if(MatchManager.Instance().gameType == MatchManager.GameType.FREE_FOR_ALL)
+			if(MatchManager.Instance().gameType == GameType.FREE_FOR_ALL)
             {
 				MenuMatchOverMP.Instance().Populate(MatchManager.Instance().RemainingPlayers(), MatchManager.Instance().TotalPlayers());
             }
@@ -171,7 +171,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour  {
 		}
 	}
 
-	IEnumerator WaitThenEndGame(float waitTime, int withError)
+	IEnumerator WaitThenEndGame(float waitTime, int withError = -1)
 	{
 		if(!MatchManager.isInTutorial)
         {
@@ -376,7 +376,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour  {
 		}
 	}
 
-	 IEnumerator DoEmote(int emoteType = 7)
+	 IEnumerator DoEmoteRoutine(int emoteType = 7)
     {
 		// _emoting blocks overlapping emotes, so the saved rotations are never overwritten by a
 		// second call.

@@ -13,7 +13,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
     public int teamId = -1;
     protected PhotonPlayer leaderPhotonPlayer_last;
     protected int leaderAiPhotonViewId_last = -2;
-    public WeaponType weaponType;
+    public Weapon.WeaponType weaponType;
     public float health = 1.0f;
     public float healthTarget = 1.0f;
     public float maxHealth = 1.0f;
@@ -724,7 +724,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
         } else {
             nextSpawnPosition = Arena.Current().GetNextSpawnPoint().position;
             PlayerIndicators.SetDefaultIndicatorsPosition(nextSpawnPosition);
-            if(GameController.gameType == GameType.TUTORIAL || IsAlive()) {
+            if(GameController.SelectedGameType == GameType.TUTORIAL || IsAlive()) {
                 yield break;
             } else {
                 Vector3 targetPos = nextSpawnPosition;
@@ -930,4 +930,25 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
     private Dictionary<Clothing.Type, List<ClothingPickup>> proximalClothingPickups = new Dictionary<Clothing.Type, List<ClothingPickup>>();
     private Dictionary<Weapon.Type, List<WeaponPickup>> proximalWeaponPickups = new Dictionary<Weapon.Type, List<WeaponPickup>>();
     private List<HealthPickup> proximalHealthPickups = new List<HealthPickup>();
+
+    // TODO [11] meleeRange and shootAim are set for the lunge (NetworkedPlayer.3 _doLunge)
+    private float meleeRange;
+    private Vector3 shootAim;
+
+    /// <summary>The rotation toward a target, and the flat direction to it.</summary>
+    Quaternion AutoAimRotation(NetworkedPlayer target, out Vector2 direction) {
+        Vector3 d = target.transform.position - transform.position;
+        d.y = 0f;
+        direction = new Vector2(d.x, d.z).normalized;
+        return d == Vector3.zero ? transform.rotation : Quaternion.LookRotation(d);
+    }
+
+    IEnumerator WaitThenGiveName(CratePickup crate) {
+        // TODO [11] name the crate after this player
+        yield break;
+    }
+
+    void SpectateRandomPlayer() {
+        // TODO [11]
+    }
 }

@@ -183,6 +183,12 @@ public class PrefabFactory : Singleton<PrefabFactory>
 		indicator.GetComponent<AmmoPickupUI>().Indicate(type, amount);
 	}
 
+	public CratePickup CreateCrate(Vector3 position, Quaternion rotation)
+	{
+		// TODO [11] a networked crate
+		return null;
+	}
+
 	/// <summary>An empty ragdoll that the body's model is handed to (Body.Ragdollify).</summary>
 	public GameObject CreateRagdoll()
 	{

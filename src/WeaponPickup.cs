@@ -189,7 +189,7 @@ public class WeaponPickup : WorldPickup
                         for (int i = 0; i < extraAmmoPickups; i++)
                         {
                             Vector3 position = transform.position + Quaternion.Euler(0, Random.Range(0.0f, 360.0f), 0) * Vector3.forward * (Random.Range(0.7f, 1.5f));
-                            AmmoPickup pickup = AmmoPickup.Create(weaponType, isCrateSpawning: false);
+                            AmmoPickup pickup = AmmoPickup.Create(weaponType, less: false);
 
                             NavMeshHit navHit;
                             if (NavMesh.Raycast(transform.position, position, out navHit, NavMesh.AllAreas))
@@ -446,7 +446,7 @@ public class WeaponPickup : WorldPickup
                     for (int i = 0; i < extraAmmoPickups; i++)
                     {
                         Vector3 position = transform.position + Quaternion.Euler(0, Random.Range(0.0f, 360.0f), 0) * Vector3.forward * (Random.Range(0.7f, 1.5f));
-                        AmmoPickup pickup = AmmoPickup.Create(weapon.type, isCrateSpawning: false);
+                        AmmoPickup pickup = AmmoPickup.Create(weapon.type, less: false);
 
                         NavMeshHit navHit;
                         if (NavMesh.Raycast(transform.position, position, out navHit, NavMesh.AllAreas))

@@ -1,0 +1,6 @@
+/// <summary>
+/// A grenade lying in the world.
+/// </summary>
+public class GrenadePickup : WorldPickup
+{
+}
