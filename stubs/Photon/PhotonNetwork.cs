@@ -1,8 +1,9 @@
 // Stand-in for PUN classic's PhotonNetwork: a plain in-process game server with one client, this
-// one. Connecting succeeds after a frame; the server keeps the rooms this client made (until
-// Engine.Reset, as with a long empty-room time to live) and matches them by their lobby properties;
-// in a room this client is the master. Answers arrive on the frame after a call (at once in
-// offline mode, as in PUN) and go by name to every MonoBehaviour, as the callbacks of PUN do.
+// one, and the other clients a test plays (OtherClient.cs). Connecting succeeds after a frame; the
+// server keeps the rooms (until Engine.Reset, as with a long empty-room time to live) and matches
+// them by their lobby properties; a room's master is its first player, this client in a room it
+// made. Answers arrive on the frame after a call (at once in offline mode, as in PUN) and go by name
+// to every MonoBehaviour, as the callbacks of PUN do.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,7 +15,7 @@ public static class PhotonNetwork
 {
     const float serializeInterval = 0.1f;
     static readonly List<Action> replies = new List<Action>();
-    static readonly List<Room> rooms = new List<Room>();
+    internal static readonly List<Room> rooms = new List<Room>();
     static readonly List<GameObject> instantiated = new List<GameObject>();
     static ConnectionState state;
     static bool offline;
@@ -52,7 +53,7 @@ public static class PhotonNetwork
     public static bool connected { get { return connectionState == ConnectionState.Connected; } }
     public static bool connectedAndReady { get { return connected; } }
     public static bool inRoom { get { return room != null; } }
-    public static PhotonPlayer masterClient { get { return offline || inRoom ? player : null; } }
+    public static PhotonPlayer masterClient { get { return offline ? player : inRoom ? room.players[0] : null; } }
     public static bool isMasterClient { get { return masterClient == player; } }
     public static PhotonPlayer[] playerList { get { return room != null ? room.players.ToArray() : new PhotonPlayer[0]; } }
     public static string playerName { get { return player.NickName; } set { player.NickName = value; } }
@@ -192,6 +193,11 @@ public static class PhotonNetwork
     /// <summary>Instantiates a prefab the host registered, its PhotonViews owned by this client before anything wakes.</summary>
     public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group)
     {
+        return Instantiate(prefabName, position, rotation, player);
+    }
+
+    internal static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, PhotonPlayer owner)
+    {
         GameObject prefab = Engine.Prefab(prefabName);
         if (room == null || prefab == null)
         {
@@ -204,7 +210,7 @@ public static class PhotonNetwork
             foreach (PhotonView view in root.GetComponentsInChildren<PhotonView>(true))
             {
                 view.viewID = NextViewId();
-                view.ownerId = player.ID;
+                view.ownerId = owner.ID;
             }
         });
         instantiated.Add(go);
@@ -227,13 +233,13 @@ public static class PhotonNetwork
         return false;
     }
 
-    static void Later(Action reply)
+    internal static void Later(Action reply)
     {
         if (offline) reply();
         else replies.Add(reply);
     }
 
-    static void Callback(string name, object arg = null) { Engine.SendToAll(name, arg); }
+    internal static void Callback(string name, object arg = null) { Engine.SendToAll(name, arg); }
 
     static object[] Fail(int code, string message) { return new object[] { (short)code, message }; }
 
@@ -286,6 +292,6 @@ public static class PhotonNetwork
         if (room == null || Time.realtimeSinceStartup < nextSerialize) return;
         nextSerialize = Time.realtimeSinceStartup + serializeInterval;
         foreach (PhotonView view in UnityEngine.Object.FindObjectsOfType<PhotonView>())
-            if (view.isMine) view.Serialize();
+            if (view.isMine) view.Serialize(new PhotonStream(true));
     }
 }

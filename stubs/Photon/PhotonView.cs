@@ -1,9 +1,9 @@
 // Stand-in for PUN classic's PhotonView, its base classes (Photon.MonoBehaviour, Photon.PunBehaviour
-// with the callbacks the game overrides), RPCs and the serialize stream. There are no other clients:
-// an RPC to everyone, to the master (this client, in a room) or to this client's player runs here at
-// once, by reflection on the [PunRPC] methods of the view's object, of any access; one to the others
-// reaches nobody. Each send tick the components of this client's views get OnPhotonSerializeView
-// with a writing stream.
+// with the callbacks the game overrides), RPCs and the serialize stream. An RPC to everyone, to the
+// master or to this client's player runs here at once, by reflection on the [PunRPC] methods of the
+// view's object, of any access; one to another client a test plays (OtherClient) is kept in its list,
+// and without such clients the others are nobody. Each send tick the components of this client's
+// views get OnPhotonSerializeView with a writing stream, whose data the other clients keep.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,10 +40,10 @@ public class PhotonView : Photon.MonoBehaviour
         if (viewID == 0) viewID = PhotonNetwork.NextViewId();
     }
 
-    public PhotonPlayer owner { get { return ownerId > 0 && ownerId == PhotonNetwork.player.ID ? PhotonNetwork.player : null; } }
+    public PhotonPlayer owner { get { return ownerId > 0 ? PhotonNetwork.playerList.FirstOrDefault(p => p.ID == ownerId) : null; } }
 
     /// <summary>This client's own view, or one whose owner is not in the room (a scene's) while this client is the master.</summary>
-    public bool isMine { get { return owner != null || PhotonNetwork.isMasterClient; } }
+    public bool isMine { get { return owner == PhotonNetwork.player || (owner == null && PhotonNetwork.isMasterClient); } }
 
     public void TransferOwnership(int newOwnerId) { ownerId = newOwnerId; }
 
@@ -56,16 +56,19 @@ public class PhotonView : Photon.MonoBehaviour
 
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
-        if (target == PhotonTargets.All || target == PhotonTargets.AllBuffered || (target == PhotonTargets.MasterClient && PhotonNetwork.isMasterClient))
+        if (target == PhotonTargets.MasterClient ? PhotonNetwork.isMasterClient : target != PhotonTargets.Others)
             Execute(methodName, parameters ?? new object[0]);
+        foreach (PhotonPlayer p in PhotonNetwork.playerList)
+            if (p != PhotonNetwork.player && (target != PhotonTargets.MasterClient || p.isMasterClient)) RPC(methodName, p, parameters);
     }
 
     public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
     {
         if (targetPlayer != null && targetPlayer == PhotonNetwork.player) Execute(methodName, parameters ?? new object[0]);
+        else targetPlayer?.client?.rpcs.Add((methodName, parameters ?? new object[0]));
     }
 
-    void Execute(string methodName, object[] parameters)
+    internal void Execute(string methodName, object[] parameters)
     {
         bool found = false;
         foreach (UnityEngine.MonoBehaviour mb in GetComponents<UnityEngine.MonoBehaviour>())
@@ -101,12 +104,14 @@ public class PhotonView : Photon.MonoBehaviour
         return args;
     }
 
-    internal void Serialize()
+    internal void Serialize(PhotonStream stream)
     {
-        var stream = new PhotonStream(true);
         foreach (UnityEngine.MonoBehaviour mb in GetComponents<UnityEngine.MonoBehaviour>())
             foreach (MethodInfo m in Methods(mb.GetType(), "OnPhotonSerializeView").Where(m => m.GetParameters().Length == 2).Take(1))
                 m.Invoke(mb, new object[] { stream, new PhotonMessageInfo() });
+        if (stream.isWriting)
+            foreach (PhotonPlayer p in PhotonNetwork.playerList)
+                if (p.client != null) p.client.views[viewID] = stream.data.ToArray();
     }
 
     static IEnumerable<MethodInfo> Methods(Type type, string name)
@@ -126,10 +131,10 @@ public struct PhotonMessageInfo { }
 
 public class PhotonStream
 {
-    readonly List<object> data = new List<object>();
+    internal readonly List<object> data = new List<object>();
     int read;
 
-    internal PhotonStream(bool write) { isWriting = write; }
+    internal PhotonStream(bool write, params object[] data) { isWriting = write; this.data.AddRange(data); }
 
     public bool isWriting { get; private set; }
 

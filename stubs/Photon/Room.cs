@@ -77,6 +77,7 @@ public class PhotonPlayer
     public string NickName { get; set; } = "";
     public int ID { get; internal set; } = -1;
     public string UserId { get; internal set; }
+    internal OtherClient client;
     public Hashtable customProperties { get; } = new Hashtable();
     public bool isMasterClient { get { return PhotonNetwork.masterClient == this; } }
     // The one client runs in this process: it is never inactive and its round trip takes no time.
