@@ -3,6 +3,7 @@
 // fill; what is not built here is filled by the engine as a blank placeholder.
 using System;
 using System.Linq;
+using GoogleARCore.Examples.Common;
 using UnityEngine;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -16,6 +17,33 @@ public static class Scenes
         Engine.RegisterScene(Menu, BuildMenu);
         foreach (Level level in new[] { Level.BLITZ, Level.INTRO, Level.MAP1 })
             Engine.RegisterScene(level.ToString(), BuildLevel);
+        RegisterAr();
+    }
+
+    // AR mode: its scene (the device's camera, the gaze calibration, the world map shared over Photon,
+    // the ARCore watchdog and its planes, the AR screen) and each player's ArClient.
+    static void RegisterAr()
+    {
+        Engine.RegisterPrefab("ArClient", go => go.AddComponent<ArClient>());
+        Engine.RegisterPrefab("TrackedPlane", go => go.AddComponent<DetectedPlaneVisualizer>());
+        Engine.RegisterScene(Level.AR.ToString(), BuildAr);
+    }
+
+    static void BuildAr()
+    {
+        Camera arCamera = Add<Camera>("AR Camera");
+        Engine.Set(Add<Camera>("CullingCamera").gameObject.AddComponent<ArCullingSetup>(), "arCamera", arCamera);
+        ARCalibrationGuide guide = Engine.Set(Engine.Set(Add<ARCalibrationGuide>("ARCalibrationGuide"), "radius", 1f), "minSpacing", 1.5f);
+        GameObject node = Child("nodeProto", guide.transform, false);
+        Engine.Set(node.AddComponent<ARCalibrationNode>(), "maxAngle", 15f);
+        node.AddComponent<Image>().fillAmount = 0f;
+        NetworkedARManager map = Add<PhotonView>("NetworkedARManager").gameObject.AddComponent<NetworkedARManager>();
+        Button transmit = Add<Button>("transmitButton", map.transform);
+        transmit.onClick.AddListener(map.TransmitSerializedARWorldMap);
+        transmit.gameObject.SetActive(false);
+        Add<ArMatchManager>("ArMatchManager");
+        Add<ArUIController>("ArUI");
+        Engine.Set(Add<ARCoreController>("ARCoreController"), "TrackedPlanePrefab", Resources.Load<GameObject>("TrackedPlane"));
     }
 
     static void BuildMenu()

@@ -1,8 +1,9 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The AR match: whether the game is in AR mode, and whether play is frozen while players line up
-/// their devices.
+/// The AR match: the game is in AR mode while its scene is up. On joining the room it puts the local
+/// player's ArClient there; it keeps every player's, and play is frozen until each of them is ready.
 /// </summary>
 public class ArMatchManager : MonoBehaviour
 {
@@ -11,8 +12,37 @@ public class ArMatchManager : MonoBehaviour
 
     public static ArMatchManager Instance { get; private set; }
 
+    private readonly List<ArClient> clients = new List<ArClient>();
+
     void Awake()
     {
         Instance = this;
+        inArMode = true;
+    }
+
+    void OnDestroy()
+    {
+        Instance = null;
+        inArMode = freeze = false;
+    }
+
+    void OnJoinedRoom()
+    {
+        PhotonNetwork.Instantiate("ArClient", Vector3.zero, Quaternion.identity, 0);
+    }
+
+    void Update()
+    {
+        freeze = clients.Count == 0 || clients.Exists(c => !c.ready);
+    }
+
+    public void RegisterClient(ArClient client)
+    {
+        if (!clients.Contains(client)) clients.Add(client);
+    }
+
+    public void UnregisterClient(ArClient client)
+    {
+        clients.Remove(client);
     }
 }

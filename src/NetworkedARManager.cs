@@ -216,6 +216,9 @@ public class NetworkedARManager : Photon.PunBehaviour
 
     void Start()
     {
+        UnityARSessionNativeInterface.ARFrameUpdatedEvent += CheckWorldMapStatus;
+        UnityARSessionNativeInterface.ARFrameUpdatedEvent += OnFrameUpdate;
+        UnityARSessionNativeInterface.ARSessionTrackingChangedEvent += OnTrackingChanged;
     }
 
     void Update()
@@ -529,6 +532,12 @@ public class NetworkedARManager : Photon.PunBehaviour
     }
 
     [PunRPC]
+    void ReceiveSerializedARWorldMap(byte[] bytes)
+    {
+        HandleSerializedWorldMapping(bytes);
+    }
+
+    [PunRPC]
     void StartBytesTransmission(int transmissionId, int numBytes, int chunkSize)
     {
         BytesWrapper wrapper = new BytesWrapper(transmissionId, numBytes, chunkSize);
@@ -549,6 +558,8 @@ public class NetworkedARManager : Photon.PunBehaviour
         if (wrapper.Progress() != 1f && wrapper.TimedOut())
         {
             Util.LogErrorFormat("Bytes receive '{0}' timed out", wrapper.id);
+            receivingBytesWrappers.Remove(wrapper.id);
+            yield break;
         }
         receivedBytes_debug = wrapper.GetBytes();
 

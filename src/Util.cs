@@ -13,9 +13,19 @@ public static class Util
     private const string shortIdChars = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
     private static readonly Dictionary<float, WaitForSeconds> waits = new Dictionary<float, WaitForSeconds>();
 
+    public static void Log(string message)
+    {
+        Debug.Log(message);
+    }
+
     public static void LogFormat(string format, params object[] args)
     {
         Debug.LogFormat(format, args);
+    }
+
+    public static void LogErrorFormat(string format, params object[] args)
+    {
+        Debug.LogErrorFormat(format, args);
     }
 
     /// <summary>

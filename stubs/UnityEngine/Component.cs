@@ -69,6 +69,12 @@ namespace UnityEngine
     public sealed class HideInInspector : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field)]
+    public sealed class HeaderAttribute : Attribute
+    {
+        public HeaderAttribute(string header) { }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
     public sealed class MultilineAttribute : Attribute
     {
         public MultilineAttribute(int lines) { }
