@@ -119,8 +119,8 @@ public class CharacterPanel : MonoBehaviour
 
 	public void Depopulate()
 	{
-		// A half-built list leaves populated false, so this method skips it entirely.
-		if (this.populated)
+		// A build started since the last clear, finished or not, is stopped and its entries removed.
+		if (this.populateJob != null)
 		{
 			if (this.populateJob != null)
 			{

@@ -200,9 +200,9 @@ public class CharacterSelectButtons : MonoBehaviour
 		// One counter is shared by all characters, so videos watched for one character count
 		// toward all of them.
 		PlayerPrefs.SetInt("vidUnlock", PlayerPrefs.GetInt("vidUnlock", 0) + 1);
-		// def must be the definition from the last ButtonPressed call, or its count is not the
-		// right one.
-		if (PlayerPrefs.GetInt("vidUnlock", 0) >= this.def.count)
+		// def is the definition from the last ButtonPressed call; with none pressed yet,
+		// UpdateButtonUI below unlocks by the count.
+		if (this.def != null && PlayerPrefs.GetInt("vidUnlock", 0) >= this.def.count)
 		{
 			this.curCharacterEntry.TryUnlockByCount(Head.UnlockType.VIDEOS_WATCHED, this.def.count);
 			this.curCharacterEntry.Focus(false);

@@ -144,6 +144,12 @@ public class ClothingPanelEntry : MonoBehaviour
             return;
         }
 
+        // A repopulated entry (Unlock) drops the model it showed before.
+        foreach (Transform old in clothingParentTransform)
+        {
+            Destroy(old.gameObject);
+        }
+
         GameObject clothingPart = (GameObject)GameObject.Instantiate(clothing.worldModel);
         scalerTransform.SetParent(centerTransform);
         scalerTransform.localScale = Vector3.one;
