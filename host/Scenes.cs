@@ -66,13 +66,66 @@ public static class Scenes
         PromoButton promo = Add<Animation>("PromoButton", start.transform).gameObject.AddComponent<PromoButton>();
         Add<MeshRenderer>("objectToTexture", promo.transform);
         Child("widget", promo.transform, false);
-        menus.menus = new Menu[] { start, SubMenu(ui, "CharacterMenu", MenuType.CHARACTER), SubMenu(ui, "FriendsMenu", MenuType.FRIENDS), SubMenu(ui, "MatchOverMenu", MenuType.MP_MATCH_OVER) };
+        menus.menus = new Menu[] { start, CharacterMenu(ui), SubMenu<Menu>(ui, "FriendsMenu", MenuType.FRIENDS), SubMenu<Menu>(ui, "MatchOverMenu", MenuType.MP_MATCH_OVER) };
+    }
+
+    /// <summary>
+    /// The character menu: the wheel of characters (kept with the menus, as purchases reach it) and its
+    /// unlock buttons, the character list, the clothing collection and the social prize; the menu soldier
+    /// and the catalogue's factory stand beside the menus.
+    /// </summary>
+    static Menu CharacterMenu(Transform ui)
+    {
+        Engine.Set(Add<PrefabFactory>("PrefabFactory"), "dontDestroyOnLoad", true);
+        Add<SoldierStand>("SoldierStand");
+        Child("canvas", Add<Purchaser>("Purchaser").transform, false);
+        Add<CharacterWheel>("CharacterWheel", ui);
+        MenuCharacter menu = SubMenu<MenuCharacter>(ui, "CharacterMenu", MenuType.CHARACTER);
+        Transform m = menu.transform;
+        CharacterSelectButtons select = Add<CharacterSelectButtons>("CharacterSelectButtons", m);
+        Add<Text>("nameText", select.transform);
+        Button[] buttons = { Add<Image>("button0", select.transform).gameObject.AddComponent<Button>(), Add<Image>("button1", select.transform).gameObject.AddComponent<Button>() };
+        for (int i = 0; i < 2; i++) { int d = i; buttons[i].onClick.AddListener(() => select.ButtonPressed(d)); }
+        Engine.Set(Engine.Set(select, "buttons", buttons.Select(b => b.gameObject).ToArray()), "buttonImages", buttons.Select(b => b.GetComponent<Image>()).ToArray());
+        Engine.Set(select, "buttonTexts", buttons.Select(b => Add<Text>("text", b.transform)).ToArray());
+        Engine.Set(Engine.Set(select, "gemImages", buttons.Select(b => Child("gem", b.transform)).ToArray()), "vidImages", buttons.Select(b => Child("vid", b.transform)).ToArray());
+        GameObject insta = Child("instaSubWindow", select.transform, false);
+        Child("sharesWindow", select.transform, false);
+        Child("diamondMemWindow", select.transform, false);
+        Add<Button>("Previous", m).onClick.AddListener(() => CharacterWheel.Instance.Turn(-1));
+        Add<Button>("Next", m).onClick.AddListener(() => CharacterWheel.Instance.Turn(1));
+        SocialPrize social = Engine.Set(Add<SocialPrize>("SocialPrize", m), "instaWindow", insta);
+        Add<Button>("Follow", insta.transform).onClick.AddListener(social.OpenInstagramForPrize);
+
+        CharacterPanel characters = Add<CharacterPanel>("CharacterPanel", m);
+        Add<RectTransform>("scrollRect", characters.transform).gameObject.AddComponent<ScrollRect>();
+        Add<Image>("loadingBar", characters.transform);
+        Add<Button>("dismissButton", characters.transform).onClick.AddListener(() => characters.gameObject.SetActive(false));
+        Add<Image>("mainImage", Add<CharacterPanelEntry>("entryProto", Child("entryParent", characters.transform).transform).transform);
+        characters.gameObject.SetActive(false);
+        Add<Button>("CharactersButton", m).onClick.AddListener(() => characters.gameObject.SetActive(true));
+
+        ClothingPanel clothing = Add<ClothingPanel>("ClothingPanel", m);
+        RectTransform view = Add<RectTransform>("scrollRect", clothing.transform);
+        view.gameObject.AddComponent<ScrollRect>();
+        ClothingPanelEntry entry = Add<ClothingPanelEntry>("entryProto", Child("entryParent", clothing.transform).transform);
+        Add<Image>("mainImage", entry.transform);
+        Add<Image>("LockIcon", Child("lockObject", entry.transform).transform);
+        Transform center = Add<RectTransform>("centerTransform", entry.transform);
+        Add<RectTransform>("clothingParentTransform", center);
+        Add<RectTransform>("scalerTransform", center);
+        foreach (string locked in new[] { "locked_facebook", "locked_twitter", "locked_rate", "locked_youtube", "locked_share" })
+            Child(locked, entry.transform, false);
+        Engine.Set(Engine.Set(entry, "scrollRect", view), "rarityColors", new Color[] { Color.white, new Color(0.3f, 0.8f, 0.3f), new Color(0.3f, 0.5f, 1f) });
+        clothing.gameObject.SetActive(false);
+        Add<Button>("ClothingButton", m).onClick.AddListener(() => clothing.gameObject.SetActive(true));
+        return menu;
     }
 
     /// <summary>A closed menu whose back button returns to the main menu.</summary>
-    static Menu SubMenu(Transform ui, string name, MenuType type)
+    static T SubMenu<T>(Transform ui, string name, MenuType type) where T : Menu
     {
-        Menu menu = Add<Menu>(name, ui);
+        T menu = Add<T>(name, ui);
         menu.menuType = type;
         Button back = Add<Button>("Back", menu.transform);
         back.onClick.AddListener(() => MenusManager.Instance().OpenMenu(MenuType.START));

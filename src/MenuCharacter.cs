@@ -15,13 +15,22 @@ public class MenuCharacter : Menu
         menuCharacter = this;
     }
 
+    /// <summary>A player who never played the tutorial match is taken there, once, when a character is chosen.</summary>
     public void CheckDoTutorial()
     {
-        // TODO [16]
+        if (!GameController.HasDoneTutorial())
+        {
+            GameController.SetDoneTutorial();
+            NetworkManagerWiz.Instance().DoTutorial();
+        }
     }
 
+    /// <summary>The reward of a COINS_20 video watched in this menu.</summary>
     public void FinishedRewardedVideo()
     {
-        // TODO [16] the reward of a COINS_20 video watched in this menu
+        GameController.GetCoins(20);
+        CurrencyUI.Instance().UpdateUI();
+        GameController.Save();
+        SoundManager.PlaySound2D(GameSound.Menu_Coin_ChaChing, 1f);
     }
 }

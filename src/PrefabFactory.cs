@@ -72,6 +72,11 @@ public class PrefabFactory : Singleton<PrefabFactory>
 		return Data.heads;
 	}
 
+	internal static string[] ClothingIds()
+	{
+		return Array.ConvertAll(Data.clothing, c => c.id);
+	}
+
 	internal static PrefabEntry HeadEntry(string id)
 	{
 		return Array.Find(Data.heads, e => e.id == id);

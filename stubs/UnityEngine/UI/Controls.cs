@@ -36,6 +36,7 @@ namespace UnityEngine.UI
     public class ScrollRect : Behaviour
     {
         public float horizontalNormalizedPosition;
+        public float verticalNormalizedPosition;
         public Vector2 velocity;
     }
 
