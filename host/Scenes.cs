@@ -4,6 +4,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 
@@ -66,7 +67,37 @@ public static class Scenes
         PromoButton promo = Add<Animation>("PromoButton", start.transform).gameObject.AddComponent<PromoButton>();
         Add<MeshRenderer>("objectToTexture", promo.transform);
         Child("widget", promo.transform, false);
+        BuildStore(ui);
         menus.menus = new Menu[] { start, SubMenu(ui, "CharacterMenu", MenuType.CHARACTER), SubMenu(ui, "FriendsMenu", MenuType.FRIENDS), SubMenu(ui, "MatchOverMenu", MenuType.MP_MATCH_OVER) };
+    }
+
+    /// <summary>The store (Purchaser, kept, its window closed) and the ads (AdController, kept) with the
+    /// windows their purchases and rewards reach; the item factory (kept) makes the bonus gun.</summary>
+    static void BuildStore(Transform ui)
+    {
+        Engine.Set(Add<PrefabFactory>("PrefabFactory"), "dontDestroyOnLoad", true);
+        Purchaser store = Add<Purchaser>("Purchaser");
+        Transform coins = Child("coinGroup", Child("canvas", store.transform, false).transform).transform;
+        foreach (string price in new[] { "coins1Text", "beastPackPrice", "heroPackPrice", "noAdsPrice" })
+            Add<Text>(price, coins);
+        Transform offer = Child("noAdsHeroOfferWindow", store.transform, false).transform;
+        store.noAdsHeroPrice = new[] { Add<Text>("noAdsHeroPrice", coins), Add<Text>("noAdsHeroPrice", offer) };
+        foreach (var (name, press) in new (string, UnityAction)[] { ("BuyGems", store.BuyGemsPack), ("BuyBeastPack", store.BuyBeastPack),
+            ("BuySurvivorPack", store.BuySurvivorPack), ("noAdsHeroStoreButton", store.BuyNoAdsAndHeroPack), ("noAdsStoreButton", store.BuyNoAds), ("Close", store.Dismiss) })
+            Add<Button>(name, coins).onClick.AddListener(press);
+        coins.Find("noAdsStoreButton").gameObject.AddComponent<HideAdUI>();
+        Add<SettingsMenu>("SettingsMenu", ui).gameObject.SetActive(false);
+        GameObject confirmation = GameObject.Find("ConfirmationWindow").transform.Find("window").gameObject;
+        Add<Button>("OK", confirmation.transform).onClick.AddListener(() => confirmation.SetActive(false));
+
+        Child("specialOfferWindow", Add<AdController>("AdController").transform, false);
+        Add<WatchAgainMenu>("WatchAgainMenu", ui);
+        Transform lootBox = Add<LootBox>("LootBox", ui).transform;
+        Child("spinButton", lootBox, false);
+        Child("reSpinButton", lootBox);
+        Add<RewardBox>("RewardBox", ui);
+        Child("videoButton", Add<DailyPrize>("DailyPrize", ui).transform);
+        Child("window", Add<PerkPrompt>("PerkPrompt", ui).transform);
     }
 
     /// <summary>A closed menu whose back button returns to the main menu.</summary>

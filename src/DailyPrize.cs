@@ -1,12 +1,14 @@
 using UnityEngine;
 
 /// <summary>
-/// Receives a reward from AdController.
+/// The daily prize box; its offer of a video for more goes once ads are removed.
 /// </summary>
 public class DailyPrize : MonoBehaviour
 {
+    [SerializeField] private GameObject videoButton;
+
     public void CheckNoAds()
     {
-        // TODO [17] hide what no-ads removes
+        videoButton.SetActive(AdController.noAds == 0);
     }
 }

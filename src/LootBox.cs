@@ -1,12 +1,16 @@
 using UnityEngine;
 
 /// <summary>
-/// Receives a reward from AdController.
+/// The loot box's spin: a rewarded video (AdController's RE_SPIN) gives the spin back.
 /// </summary>
 public class LootBox : MonoBehaviour
 {
+    [SerializeField] private GameObject spinButton;
+    [SerializeField] private GameObject reSpinButton;
+
     public void RestartLootbox()
     {
-        // TODO [17] the RE_SPIN reward
+        reSpinButton.SetActive(false);
+        spinButton.SetActive(true);
     }
 }

@@ -10,6 +10,7 @@ public class MenuStart : Menu
     [SerializeField] private Text playerNameText;
     [SerializeField] private Text levelText;
     [SerializeField] private PromoButton promoButton;
+    [SerializeField] private Text earnableCoinsText;
 
     // Set once the main menu has been shown in this session.
     public static bool hasOpened;
@@ -56,10 +57,11 @@ public class MenuStart : Menu
         playerNameText.text = PlayerPrefs.GetString("playerName");
         levelText.text = GameController.XpToLevel(PlayerPrefs.GetInt("highScore", 0)).ToString();
         CurrencyUI.Instance().UpdateUI();
+        UpdateEarnableCoinsUI();
     }
 
     public void UpdateEarnableCoinsUI()
     {
-        // TODO [17] show the coins still to earn this battle
+        earnableCoinsText.text = GameController.earnableCoins.ToString();
     }
 }
