@@ -83,18 +83,23 @@ class Friend : IChatClientListener
 }
 
 /// <summary>The stand-in servers (stubs/Servers/run) on free ports, with the game's hosts pointed at them.</summary>
-public sealed class StandInServers : IDisposable
+public class StandInServers : IDisposable
 {
     readonly Process process;
     public readonly string files = Path.Combine(Path.GetTempPath(), "game-tests", "files-" + Guid.NewGuid().ToString("N"));
+    /// <summary>The IAP flag server's address; GET /commits lists the commits it received.</summary>
+    public readonly string iap;
 
-    public StandInServers()
+    public StandInServers() : this("1") { }
+
+    /// <summary>allowIap: the allowIAP the IAP flag server answers.</summary>
+    protected StandInServers(string allowIap)
     {
         string root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Game.slnx"))) root = Path.GetDirectoryName(root);
         Directory.CreateDirectory(files);
         var start = new ProcessStartInfo("sh") { RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
-        foreach (string a in new[] { Path.Combine(root, "stubs/Servers/run"), "--files", files, "--files-port", "0", "--ddb-port", "0", "--iap-port", "0", "--table-key", "userId" })
+        foreach (string a in new[] { Path.Combine(root, "stubs/Servers/run"), "--files", files, "--files-port", "0", "--ddb-port", "0", "--iap-port", "0", "--allow-iap", allowIap, "--table-key", "userId" })
             start.ArgumentList.Add(a);
         process = Process.Start(start);
         process.ErrorDataReceived += (s, e) => { };
@@ -104,7 +109,8 @@ public sealed class StandInServers : IDisposable
             ports[line.Split(' ')[0]] = line.Split(' ')[1].Replace("http://", "");
         if (ports.Count < 3) throw new InvalidOperationException("the stand-in servers did not start");
         Environment.SetEnvironmentVariable("UNITY_WWW_HOSTS", "events.example=" + ports["files"] + ",www.promo-host.example=" + ports["files"]
-            + ",dynamodb.us-east-1.amazonaws.com=" + ports["dynamodb"]);
+            + ",dynamodb.us-east-1.amazonaws.com=" + ports["dynamodb"] + ",game.example:8081=" + ports["iap"]);
+        iap = ports["iap"];
     }
 
     public void Clear()
