@@ -4,6 +4,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.AI;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 
@@ -15,7 +16,8 @@ public static class Scenes
     {
         Engine.RegisterScene(Menu, BuildMenu);
         foreach (Level level in new[] { Level.BLITZ, Level.INTRO, Level.MAP1 })
-            Engine.RegisterScene(level.ToString(), BuildLevel);
+            Engine.RegisterScene(level.ToString(), () => { BuildLevel(); BuildArena(level); });
+        RegisterMatchPrefabs();
     }
 
     static void BuildMenu()
@@ -84,7 +86,58 @@ public static class Scenes
     static void BuildLevel()
     {
         MatchManager match = Add<MatchManager>("MatchManager");
+        match.gameObject.AddComponent<PhotonView>();
         Add<Text>("QuitGamePrompt", match.transform).gameObject.AddComponent<QuitGamePrompt>().gameObject.SetActive(false);
+    }
+
+    /// <summary>What a map holds for a match: the arena and its spawn points, the match's services, the camera and the HUD.</summary>
+    static void BuildArena(Level level)
+    {
+        Arena arena = Add<Arena>("Arena");
+        arena.gameObject.AddComponent<PhotonView>();
+        Engine.Set(arena, "spawnPoints", Enumerable.Range(0, 8).Select(i => Child("SpawnPoint", arena.transform).transform).ToArray());
+        for (int i = 0; i < 8; i++)
+            arena.transform.GetChild(i).localPosition = Quaternion.Euler(0f, i * 45f, 0f) * Vector3.forward * 40f;
+        Add<NetworkController>("NetworkController").gameObject.AddComponent<PhotonView>();
+        Add<PrefabFactory>("PrefabFactory");
+        Add<EffectsManager>("EffectsManager");
+        Add<ZoneController>("Zone");
+        Add<PlayAreaWall>("PlayAreaWall");
+        Add<FootstepController>("FootstepController");
+        Add<VisibilityController>("VisibilityController");
+        Add<InputManager>("InputManager");
+        Add<PlayerIndicators>("PlayerIndicators");
+        Add<ArenaUIController>("ArenaUIController");
+        Camera camera = Add<Camera>("MainCamera", Add<FollowPlayer>("MainCameraTarget").transform);
+        camera.transform.localPosition = new Vector3(0f, 15f, -9f);
+        camera.transform.localRotation = Quaternion.Euler(60f, 0f, 0f);
+        Child("cameraChild", camera.transform);
+        Transform ui = Add<UIManager>("UIManager").transform;
+        Child("miniMap", ui, false);
+        Child("coverScreen", ui, false);
+        Add<NetworkGUIManager>("NetworkGUIManager", ui);
+        Add<Arrow>("Arrow", ui);
+        if (level == Level.INTRO)
+            Add<TutorialManager>("TutorialManager");
+    }
+
+    /// <summary>What PhotonNetwork.Instantiate makes in a match.</summary>
+    static void RegisterMatchPrefabs()
+    {
+        Engine.RegisterPrefab("NetworkedPlayer", go =>
+        {
+            go.layer = LayerMask.NameToLayer("Players");
+            go.AddComponent<PhotonView>();
+            NetworkedPlayer player = go.AddComponent<NetworkedPlayer>();
+            Engine.Set(Engine.Set(player, "grenadeTargetMask", (LayerMask)(1 << go.layer)), "aimAssistBlockMask", (LayerMask)(1 << LayerMask.NameToLayer("Obstacles")));
+            go.AddComponent<CapsuleCollider>().center = Vector3.up;
+            go.AddComponent<SphereCollider>().isTrigger = true;
+            go.AddComponent<NavMeshObstacle>();
+            FireEffect fire = Engine.Set(Add<FireEffect>("fireEffect", go.transform), "shooter", player);
+            foreach (string tracer in new[] { "tracer_standard", "tracer_short", "tracer_long" })
+                Engine.Set(fire, tracer, Engine.Set(Add<BulletTracer>(tracer, fire.transform), "shooter", player));
+        });
+        Engine.RegisterPrefab("CratePickup", go => go.AddComponent<CratePickup>());
     }
 
     static T Add<T>(string name, Transform parent = null) where T : Component

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -11,6 +12,11 @@ public class Arena : Photon.PunBehaviour
     public int[] roundTwoAIShootesrIds = new int[0];
 
     [SerializeField] private AIWanderLoop wanderLoop;
+    [SerializeField] private Transform[] spawnPoints = new Transform[0];
+
+    private int nextSpawnPoint;
+    // The bonus guns players brought, by their view id.
+    private readonly Dictionary<int, string> bonusGuns = new Dictionary<int, string>();
 
     private readonly List<AmmoPickup> ammoPickups = new List<AmmoPickup>();
     private readonly List<WeaponPickup> gunPickups = new List<WeaponPickup>();
@@ -44,10 +50,12 @@ public class Arena : Photon.PunBehaviour
         return wanderLoop;
     }
 
+    /// <summary>The spawn points in turn (the arena itself without any).</summary>
     public Transform GetNextSpawnPoint()
     {
-        // TODO [11] the spawn points in turn
-        return transform;
+        if (spawnPoints.Length == 0)
+            return transform;
+        return spawnPoints[nextSpawnPoint++ % spawnPoints.Length];
     }
 
     public void RegisterAmmoPickup(AmmoPickup pickup)
@@ -73,13 +81,37 @@ public class Arena : Photon.PunBehaviour
     [PunRPC]
     protected void GiveBonusGun(string descriptorJson, int playerViewId)
     {
-        // TODO [11] master: the player's bonus gun
+        bonusGuns[playerViewId] = descriptorJson;
+        GrantBonusGun(playerViewId, false);
     }
 
+    /// <summary>
+    /// Master: the player equips the bonus gun it brought, as a reward; once (its view id is then in
+    /// roundTwoProcessIds), unless resend.
+    /// </summary>
+    public void GrantBonusGun(int playerViewId, bool resend)
+    {
+        string json;
+        PhotonView view = PhotonView.Find(playerViewId);
+        if (view == null || !bonusGuns.TryGetValue(playerViewId, out json) || (!resend && roundTwoProcessIds.Contains(playerViewId)))
+            return;
+        if (!roundTwoProcessIds.Contains(playerViewId))
+            roundTwoProcessIds = roundTwoProcessIds.Concat(new[] { playerViewId }).ToArray();
+        Weapon.WeaponDescriptor descriptor = JsonUtility.FromJson<Weapon.WeaponDescriptor>(json);
+        descriptor.isReward = true;
+        view.RPC("EquipGunWithDescriptor", PhotonTargets.All, JsonUtility.ToJson(descriptor), false);
+    }
+
+    /// <summary>Master: the crate the player's things go into when it dies, out of sight until then.</summary>
     [PunRPC]
     protected void MakeCrate(int playerViewId)
     {
-        // TODO [11] master: a crate for the player, RegisterCrate on it
+        PhotonView view = PhotonView.Find(playerViewId);
+        CratePickup crate = view != null ? PrefabFactory.Instance.CreateCrate(Vector3.down * 1000f, Quaternion.identity) : null;
+        if (crate == null)
+            return;
+        crate.SetMasterOwnerInfo(view.owner);
+        view.RPC("RegisterCrate", PhotonTargets.AllBuffered, crate.photonView.viewID);
     }
 
     [PunRPC]

@@ -1,37 +1,57 @@
 using UnityEngine;
 
 /// <summary>
-/// The match's touch controls: the move stick and the attack stick.
+/// The match's touch controls: the move stick ("Horizontal", "Vertical") and the attack stick
+/// ("AimHorizontal", "AimVertical"), which is held ("Fire1") to attack where the player aims and
+/// dragged to aim by hand.
 /// </summary>
 public class InputManager : MonoBehaviour
 {
+    // A drag shorter than this is a touch of the stick, not an aim.
+    private const float dragDeadZone = 0.2f;
+    // A hold shorter than this is a tap, which attacks once.
+    private const float tapTime = 0.2f;
+
+    private static float holdStart = -1f;
+
+    void Update()
+    {
+        if (!HoldingAttack())
+            holdStart = -1f;
+        else if (holdStart < 0f)
+            holdStart = Time.time;
+    }
+
     public static Vector2 MoveInput()
     {
-        // TODO [11] read the move stick
-        return Vector2.zero;
+        return Stick("Horizontal", "Vertical");
     }
 
     public static Vector2 AttackInput()
     {
-        // TODO [11] read the attack stick
-        return Vector2.zero;
+        Vector2 aim = Stick("AimHorizontal", "AimVertical");
+        return aim.magnitude > dragDeadZone ? aim : Vector2.zero;
     }
 
     public static bool HoldingAttack()
     {
-        // TODO [11]
-        return false;
+        return Input.GetButton("Fire1") || AttackDragging();
     }
 
+    /// <summary>Held past a tap, or dragged.</summary>
     public static bool HoldingAttackStrict()
     {
-        // TODO [11]
-        return false;
+        return AttackDragging() || (HoldingAttack() && holdStart >= 0f && Time.time - holdStart >= tapTime);
     }
 
     public static bool AttackDragging()
     {
-        // TODO [11]
-        return false;
+        return AttackInput() != Vector2.zero;
+    }
+
+    private static Vector2 Stick(string x, string y)
+    {
+        Vector2 v = new Vector2(Input.GetAxis(x), Input.GetAxis(y));
+        return v.magnitude > 1f ? v.normalized : v;
     }
 }

@@ -11,9 +11,12 @@ public static class NavMeshHandler
         return NavMesh.SamplePosition(position, out hit, maxDistance, AreaMask(group));
     }
 
+    // The NavMesh area only a human fits through (narrow gaps, doorways).
+    private const int humanOnlyArea = 3;
+
+    /// <summary>A human walks every area; a dinosaur every one but the human-only one.</summary>
     public static int AreaMask(E_NAV_GROUP group)
     {
-        // TODO [11] the areas of each group
-        return NavMesh.AllAreas;
+        return group == E_NAV_GROUP.HUMAN ? NavMesh.AllAreas : NavMesh.AllAreas & ~(1 << humanOnlyArea);
     }
 }

@@ -1,5 +1,6 @@
 /// <summary>
-/// The match's network object: the master grants the bonus gun a player brought.
+/// The match's network object: the master grants the bonus gun a player brought (Arena.GiveBonusGun),
+/// once, and again if the player says it never came.
 /// </summary>
 public class NetworkController : Photon.PunBehaviour
 {
@@ -13,12 +14,12 @@ public class NetworkController : Photon.PunBehaviour
     [PunRPC]
     protected void GrantBonusGun(int playerViewId)
     {
-        // TODO [11]
+        Arena.Current().GrantBonusGun(playerViewId, false);
     }
 
     [PunRPC]
     protected void CheckForBonusGunError(int playerViewId)
     {
-        // TODO [11]
+        Arena.Current().GrantBonusGun(playerViewId, true);
     }
 }

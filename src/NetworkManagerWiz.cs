@@ -188,6 +188,7 @@ public class NetworkManagerWiz : PunBehaviour, IChatClientListener
 
         PhotonNetwork.AuthValues = new AuthenticationValues();
         PhotonNetwork.AuthValues.UserId = PlayerPrefs.GetString("friendId");
+        PhotonNetwork.playerName = PlayerPrefs.GetString("playerName");
 
         PlayerPrefs.DeleteKey("PUNCloudBestRegion");
 

@@ -753,6 +753,10 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 			return;
 		}
 
+		meleeRange = IsOnDino() ? baseDinoObj.attackReach : (currentWeaponDescriptor != null ? currentWeaponDescriptor._actualMeleeReach : distance);
+		shootAim = (body != null && body.bodyPivot != null) ? body.bodyPivot.forward : transform.forward;
+		shootAim.y = 0f;
+		shootAim.Normalize();
 		StartCoroutine(_doLunge(distance, speed));
 	}
 

@@ -931,7 +931,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
     private Dictionary<Weapon.Type, List<WeaponPickup>> proximalWeaponPickups = new Dictionary<Weapon.Type, List<WeaponPickup>>();
     private List<HealthPickup> proximalHealthPickups = new List<HealthPickup>();
 
-    // TODO [11] meleeRange and shootAim are set for the lunge (NetworkedPlayer.3 _doLunge)
+    // The lunge's reach and flat direction, set as it starts (DoLunge).
     private float meleeRange;
     private Vector3 shootAim;
 
@@ -943,12 +943,44 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
         return d == Vector3.zero ? transform.rotation : Quaternion.LookRotation(d);
     }
 
+    /// <summary>The crate made for this player is named after it once it is set up.</summary>
     IEnumerator WaitThenGiveName(CratePickup crate) {
-        // TODO [11] name the crate after this player
-        yield break;
+        yield return null;
+        if(crate != null) {
+            crate.name = name + " (crate)";
+        }
     }
 
+    /// <summary>The camera follows a random player still alive.</summary>
     void SpectateRandomPlayer() {
-        // TODO [11]
+        List<NetworkedPlayer> alive = MatchManager.Instance().NetworkedPlayers().Where(p => p != null && p != this && p.IsAlive()).ToList();
+        if(alive.Count == 0) {
+            return;
+        }
+        NetworkedPlayer spectated = alive[UnityEngine.Random.Range(0, alive.Count)];
+        SetObserver(spectated);
+        if(FollowPlayer.Instance() != null) {
+            FollowPlayer.Instance().SetPlayer(spectated);
+        }
+    }
+
+    /// <summary>A player that was already dead leaves the match for everyone.</summary>
+    [PunRPC]
+    protected void Despawn() {
+        Hide();
+        DeregisterColliders();
+        if(MatchManager.Instance() != null) {
+            MatchManager.Instance().RemoveNetworkedPlayer(this);
+        }
+    }
+
+    /// <summary>Where this player will spawn; the local human spawns there (DoSpawn).</summary>
+    [PunRPC]
+    protected void PrepareToSpawn(float x, float y, float z) {
+        if(this == myPlayer) {
+            SetMySpawnPosition(new Vector3(x, y, z));
+        } else {
+            SetSpawnPosition(new Vector3(x, y, z));
+        }
     }
 }

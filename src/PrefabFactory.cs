@@ -183,10 +183,11 @@ public class PrefabFactory : Singleton<PrefabFactory>
 		indicator.GetComponent<AmmoPickupUI>().Indicate(type, amount);
 	}
 
+	/// <summary>A networked crate (the registered "CratePickup" prefab); null outside a room.</summary>
 	public CratePickup CreateCrate(Vector3 position, Quaternion rotation)
 	{
-		// TODO [11] a networked crate
-		return null;
+		GameObject crate = PhotonNetwork.Instantiate("CratePickup", position, rotation, 0);
+		return crate == null ? null : crate.GetComponent<CratePickup>();
 	}
 
 	/// <summary>An empty ragdoll that the body's model is handed to (Body.Ragdollify).</summary>

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// The in-match HUD: the weapon, clothing and health slots with their comparisons, ammo, prompts,
@@ -23,54 +25,76 @@ public class UIManager : MonoBehaviour
 
     // The match HUD.
 
+    [SerializeField] private GameObject startPanel;
+    [SerializeField] private GameObject miniMap;
+    [SerializeField] private GameObject gameplayUI;
+    [SerializeField] private GameObject coverScreen;
+    [SerializeField] private Text playerList;
+    [SerializeField] private Text teammateList;
+    [SerializeField] private Transform teamSpawnMarkers;
+
     public void HideStartPanel()
     {
-        // TODO [11]
+        startPanel.SetActive(false);
     }
 
     public void ShowMiniMap()
     {
-        // TODO [11]
+        miniMap.SetActive(true);
     }
 
     public void HideGameplayUI()
     {
-        // TODO [11]
+        gameplayUI.SetActive(false);
     }
 
     public void CoverScreen()
     {
-        // TODO [11]
+        coverScreen.SetActive(true);
     }
 
     public void ShakeCamera(float amount, float duration)
     {
-        // TODO [11]
+        if (FollowPlayer.Instance() != null)
+            FollowPlayer.Instance().Shake(amount, duration);
     }
 
+    /// <summary>A line a player: its name and kills, struck out (in brackets) when it is out.</summary>
     public void RefreshPlayerList(List<ScoreboardEntry> scores)
     {
-        // TODO [11]
+        playerList.text = string.Join("\n", scores.Select(s => string.Format(s.dead ? "({0} {1})" : "{0} {1}", s.name, s.kills)));
     }
 
     public void PopulateTeammateUI(List<NetworkedPlayer> teammates)
     {
-        // TODO [11]
+        teammateList.text = string.Join("\n", teammates.Where(t => t != null).Select(t => t.name));
     }
 
+    /// <summary>The marker of the teammate in that slot, where it will spawn.</summary>
     public void ShowTeamSpawn(int index, Vector3 position, string playerName)
     {
-        // TODO [11]
+        while (teamSpawnMarkers.childCount <= index)
+            new GameObject("marker", typeof(Text)).transform.SetParent(teamSpawnMarkers, false);
+        Transform marker = teamSpawnMarkers.GetChild(index);
+        marker.position = position;
+        marker.GetComponent<Text>().text = playerName;
+        marker.gameObject.SetActive(true);
     }
 
     public void HideTeamSpawn(int index)
     {
-        // TODO [11]
+        if (index < teamSpawnMarkers.childCount)
+            teamSpawnMarkers.GetChild(index).gameObject.SetActive(false);
     }
 
+    /// <summary>The camera follows the first of them still alive.</summary>
     public void Spectate(List<NetworkedPlayer> players)
     {
-        // TODO [11]
+        NetworkedPlayer alive = players.FirstOrDefault(p => p != null && p.IsAlive());
+        if (alive == null)
+            return;
+        NetworkedPlayer.SetObserver(alive);
+        FollowPlayer.Instance().SetPlayer(alive);
     }
 
     // The slots.

@@ -28,18 +28,24 @@ public static class Util
         Debug.LogErrorFormat(format, args);
     }
 
-    /// <summary>How far a value easing toward a target (velocity v) has still to go.</summary>
+    /// <summary>
+    /// How far a value easing toward a target still has to go: the gap, and what its velocity v (which
+    /// dies away at the rate tau a second) would still carry it in tauCutoff seconds.
+    /// </summary>
     public static float Travel(float now, float target, ref float v, float tau, float tauCutoff)
     {
-        // TODO [11] the easing's remaining travel
-        return Mathf.Abs(target - now);
+        v *= Mathf.Clamp01(1f - tau * Time.deltaTime);
+        return Mathf.Abs(target - now) + Mathf.Abs(v) * tauCutoff;
     }
 
-    /// <summary>The next value of one easing toward a target (velocity v), at most maxSpeed a second.</summary>
+    /// <summary>
+    /// The next value of one easing toward a target: its velocity v closes the gap in sharpness
+    /// seconds, at most maxSpeed a second, and never overshoots.
+    /// </summary>
     public static float SimpleediTargeting(float now, float target, ref float v, float sharpness, float maxSpeed)
     {
-        // TODO [11] the easing
-        return Mathf.MoveTowards(now, target, maxSpeed * Time.deltaTime);
+        v = Mathf.Clamp((target - now) / Mathf.Max(sharpness, 0.0001f), -maxSpeed, maxSpeed);
+        return Mathf.MoveTowards(now, target, Mathf.Abs(v) * Time.deltaTime);
     }
 
     /// <summary>

@@ -138,7 +138,8 @@ namespace UnityEngine.StandIn
         /// Sets each serialized reference of the game's components under the given roots that nothing
         /// set, as the scene or prefab would have: a child named after the field, a matching component
         /// on the object or its children, one in the loaded scenes (game types, scenes only), else a
-        /// blank placeholder child named after the field. Arrays stay empty.
+        /// blank placeholder child named after the field. Arrays stay empty, and so do the fields
+        /// hidden from the inspector ([HideInInspector]), which no scene sets.
         /// </summary>
         internal static void FillReferences(IEnumerable<GameObject> roots, bool inScene)
         {
@@ -150,7 +151,7 @@ namespace UnityEngine.StandIn
                 {
                     if (c == null || !IsGameType(c.GetType())) continue;
                     var used = new HashSet<Object>();
-                    FieldInfo[] fields = SerializedFields(c.GetType()).Where(f => typeof(Object).IsAssignableFrom(f.FieldType)).ToArray();
+                    FieldInfo[] fields = SerializedFields(c.GetType()).Where(f => typeof(Object).IsAssignableFrom(f.FieldType) && !f.IsDefined(typeof(HideInInspector), false)).ToArray();
                     foreach (FieldInfo f in fields)
                         if (f.GetValue(c) is Object o && o) used.Add(o);
                     foreach (FieldInfo f in fields)
