@@ -157,7 +157,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         }
 
         if (photonView != null) {
-            photonView.RPC("SpawnRPC", PhotonTargets.Others, nextSpawnPosition, Quaternion.identity);
+            photonView.RPC("SpawnRPC", PhotonTargets.Others, nextSpawnPosition, spawnRotation);
             PhotonNetwork.SendOutgoingCommands();
         }
 
@@ -379,7 +379,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 
     IEnumerator WaitThenSpectate(float waitTime) {
         yield return new WaitForSeconds(waitTime);
-        if(MatchManager.Instance().gameType == GameType.DEATHMATCH)
+        if(MatchManager.Instance().gameType != GameType.DEATHMATCH)
             SpectateRandomPlayer();
     }
 
@@ -412,7 +412,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
     [PunRPC]
     protected void GiveCoins(int numCoins) {
         if(photonView.isMine && AiPhotonViewId() < 0)
-            MenuMatchOverMP.coinsCollected++;
+            MenuMatchOverMP.coinsCollected += numCoins;
     }
 
     public void AddHealth(float amount) {
@@ -420,6 +420,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             return;
         }
         health = Mathf.Clamp(health + amount, health, maxHealth);
+        healthTarget = Mathf.Clamp(healthTarget + amount, healthTarget, maxHealth);
     }
 
     protected float DoDinoDamage(float baseDamage) {

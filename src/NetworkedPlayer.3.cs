@@ -296,7 +296,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 	
 	protected void UpdateFootstepSurface(bool isAi = false) {
 		if (isAi || !isVisible) { //throttle change detection for AI and hidden SyncedPlayers for performance
-			if (Time.time < NextFootstepTime) {
+			if (Time.time < nextFootstepTime) {
 				return;
 			}
 		}
@@ -319,7 +319,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 			oldZ = newZ;
 		}
 		
-		nextFootstepTime = Time.time + footstepPeriod;
+		nextFootstepTime = Time.time + NextFootstepTime;
 	}
 
 	protected void LateUpdate() {
@@ -781,8 +781,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 			towards.y = 0f;
 			transform.position += towards;
 
-			//if we land on a wall, stop lunging
-			if (Mathf.Abs(towards.magnitude) <= 0.01f) {
+			//if we land on a wall, stop lunging (the first pass, at the start, has not moved yet)
+			if (prog > 0f && Mathf.Abs(towards.magnitude) <= 0.01f) {
 				break;
 			}
 			

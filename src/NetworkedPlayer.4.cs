@@ -282,7 +282,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                                     dist = Vector3.Distance(transform.position, enemy.transform.position);
 
                                     // if it's the closest enemy we've seen and nothing blocks the aim
-                                    if(dist < closestEnemyDistance && !Physics.Raycast(transform.position + Vector3.up * 2f, new Vector3(attackVector.x, 0, attackVector.y), dist, aimAssistBlockMask)) {    
+                                    if(dist < closestEnemyDistance && !Physics.Raycast(transform.position + Vector3.up * 2f, enemy.transform.position - transform.position, dist, aimAssistBlockMask)) {    
                                         aimAssistTarget = enemy;
                                         closestEnemyDistance = dist;
                                     }

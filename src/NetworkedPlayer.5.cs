@@ -407,7 +407,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 				return false;
 			}
 			if (photonView.isMine) {
-				lightAmmo -= 0;
+				lightAmmo -= 1;
 				if (lightAmmo <= 0) {
 					HideConsumableWeapon ();
 				}
@@ -422,7 +422,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 				return false;
 			}
 			if (photonView.isMine) {
-				mediumAmmo -= 0;
+				mediumAmmo -= 1;
 				if (mediumAmmo <= 0) {
 					HideConsumableWeapon ();
 				}
@@ -437,7 +437,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 				return false;
 			}
 			if (photonView.isMine) {
-				heavyAmmo -= 0;
+				heavyAmmo -= 1;
 				if (heavyAmmo <= 0) {
 					HideConsumableWeapon ();
 				}

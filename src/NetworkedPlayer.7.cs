@@ -26,7 +26,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 
         yield return Util.WaitForSeconds(0.1f);
 
-        this.AnimTransition(AnimationState.DISMOUNT_DINO);
+        this.AnimTransition(AnimationState.DISMOUNT_DINO, true);
 
         yield return Util.WaitForSeconds(0.1f);
 

@@ -603,9 +603,9 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
         }
     }
 
-    int healthDropId;
-    int lightAmmoDropId;
-    int mediumAmmoDropId;
+    int healthDropId = -1;
+    int lightAmmoDropId = -1;
+    int mediumAmmoDropId = -1;
 
     public void MakeDrops() {
         // MakeCrate is sent before MakeDrops; the master replies through RegisterCrate and
@@ -772,6 +772,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
                 PhotonPlayer leader_last = leaderPhotonPlayer_last;
                 int leaderAiPhotonViewId_last = this.leaderAiPhotonViewId_last;
                 yield return new WaitForSeconds(ArenaUIController.Instance().respawnTime + 3 + ArenaUIController.Instance().timeBeforeRespawn);
+                leaderPhotonPlayer_last = leaderPhotonPlayer;
+                this.leaderAiPhotonViewId_last = leaderAiPhotonViewId;
                 if(leader_last != leaderPhotonPlayer_last) {
                     continue;
                 }
@@ -841,6 +843,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
             float tweenMult = 10f;
             c.transform.GetChild(0).localPosition = Vector3.Lerp(a, b, tweenMult * Time.deltaTime);
             yield return null;
+            travel = Util.Travel(now: c.fieldOfView, target: targetFov, ref orthoTransaction, tau: 20f, tauCutoff: 0.2f);
         }
     }
 

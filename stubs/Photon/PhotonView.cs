@@ -3,7 +3,7 @@
 // an RPC to everyone, to the master (this client, in a room) or to this client's player runs here at
 // once, by reflection on the [PunRPC] methods of the view's object, of any access; one to the others
 // reaches nobody. Each send tick the components of this client's views get OnPhotonSerializeView
-// with a writing stream.
+// with a writing stream; a reading stream (new PhotonStream(false, data)) gives a copy what was written.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -103,7 +103,7 @@ public class PhotonView : Photon.MonoBehaviour
 
     internal void Serialize()
     {
-        var stream = new PhotonStream(true);
+        var stream = new PhotonStream(true, null);
         foreach (UnityEngine.MonoBehaviour mb in GetComponents<UnityEngine.MonoBehaviour>())
             foreach (MethodInfo m in Methods(mb.GetType(), "OnPhotonSerializeView").Where(m => m.GetParameters().Length == 2).Take(1))
                 m.Invoke(mb, new object[] { stream, new PhotonMessageInfo() });
@@ -129,11 +129,18 @@ public class PhotonStream
     readonly List<object> data = new List<object>();
     int read;
 
-    internal PhotonStream(bool write) { isWriting = write; }
+    /// <summary>A stream to write, or one that reads what another client wrote (incomingData).</summary>
+    public PhotonStream(bool write, object[] incomingData)
+    {
+        isWriting = write;
+        if (incomingData != null) data.AddRange(incomingData);
+    }
 
     public bool isWriting { get; private set; }
 
     public void SendNext(object obj) { data.Add(obj); }
 
     public object ReceiveNext() { return data[read++]; }
+
+    public object[] ToArray() { return data.ToArray(); }
 }

@@ -39,6 +39,38 @@ static class MatchWorld
         Engine.Axis("Vertical", z);
     }
 
+    /// <summary>
+    /// Another player's object as the master holds it (owned by another actor, so scored apart from the
+    /// local player), set up and spawned there. Being this client's view, it reads the same sticks.
+    /// </summary>
+    public static NetworkedPlayer AddPlayer(Vector3 at, string name = "Other")
+    {
+        NetworkedPlayer other = PhotonNetwork.Instantiate("NetworkedPlayer", at, Quaternion.identity, 0).GetComponent<NetworkedPlayer>();
+        FollowPlayer.Instance().SetPlayer(Me);
+        var setup = new NetworkedPlayer.PlayerSetupInfo { headId = Head.SelectedHeadId(), name = name };
+        other.photonView.RPC("SetUpPlayer", PhotonTargets.AllBuffered, JsonUtility.ToJson(setup), false);
+        other.name = name;
+        other.photonView.TransferOwnership(PhotonNetwork.player.ID + 1);
+        other.photonView.RPC("DoSpawnWithPosition", PhotonTargets.All, at);
+        other.transform.position = at;
+        Engine.Frame();
+        return other;
+    }
+
+    /// <summary>A shot for that damage hits the player, from the shooter (null: from nowhere).</summary>
+    public static void Hit(NetworkedPlayer victim, float damage, NetworkedPlayer shooter = null)
+    {
+        victim.photonView.RPC("HitCheck", PhotonTargets.All, damage, victim.transform.position, Vector3.forward, shooter != null ? shooter.photonView.viewID : -1, -1, Weapon.Effect.NONE);
+    }
+
+    /// <summary>The attack stick held (dragged that way, or only pressed when zero; null lets it go).</summary>
+    public static void Attack(Vector2? aim)
+    {
+        Engine.Axis("Fire1", aim != null ? 1f : 0f);
+        Engine.Axis("AimHorizontal", aim != null ? aim.Value.x : 0f);
+        Engine.Axis("AimVertical", aim != null ? aim.Value.y : 0f);
+    }
+
     /// <summary>A field of the local player, any access.</summary>
     public static T Get<T>(string field) { return MenuWorld.Get<T>(Me, field); }
 }
