@@ -603,9 +603,9 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
         }
     }
 
-    int healthDropId;
-    int lightAmmoDropId;
-    int mediumAmmoDropId;
+    int healthDropId = -1;
+    int lightAmmoDropId = -1;
+    int mediumAmmoDropId = -1;
 
     public void MakeDrops() {
         // MakeCrate is sent before MakeDrops; the master replies through RegisterCrate and
@@ -772,6 +772,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
                 PhotonPlayer leader_last = leaderPhotonPlayer_last;
                 int leaderAiPhotonViewId_last = this.leaderAiPhotonViewId_last;
                 yield return new WaitForSeconds(ArenaUIController.Instance().respawnTime + 3 + ArenaUIController.Instance().timeBeforeRespawn);
+                leaderPhotonPlayer_last = leaderPhotonPlayer;
+                this.leaderAiPhotonViewId_last = leaderAiPhotonViewId;
                 if(leader_last != leaderPhotonPlayer_last) {
                     continue;
                 }
@@ -841,6 +843,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
             float tweenMult = 10f;
             c.transform.GetChild(0).localPosition = Vector3.Lerp(a, b, tweenMult * Time.deltaTime);
             yield return null;
+            travel = Util.Travel(now: c.fieldOfView, target: targetFov, ref orthoTransaction, tau: 20f, tauCutoff: 0.2f);
         }
     }
 
@@ -931,7 +934,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
     private Dictionary<Weapon.Type, List<WeaponPickup>> proximalWeaponPickups = new Dictionary<Weapon.Type, List<WeaponPickup>>();
     private List<HealthPickup> proximalHealthPickups = new List<HealthPickup>();
 
-    // TODO [11] meleeRange and shootAim are set for the lunge (NetworkedPlayer.3 _doLunge)
+    // The lunge's reach and flat direction, set as it starts (DoLunge).
     private float meleeRange;
     private Vector3 shootAim;
 
@@ -943,12 +946,44 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
         return d == Vector3.zero ? transform.rotation : Quaternion.LookRotation(d);
     }
 
+    /// <summary>The crate made for this player is named after it once it is set up.</summary>
     IEnumerator WaitThenGiveName(CratePickup crate) {
-        // TODO [11] name the crate after this player
-        yield break;
+        yield return null;
+        if(crate != null) {
+            crate.name = name + " (crate)";
+        }
     }
 
+    /// <summary>The camera follows a random player still alive.</summary>
     void SpectateRandomPlayer() {
-        // TODO [11]
+        List<NetworkedPlayer> alive = MatchManager.Instance().NetworkedPlayers().Where(p => p != null && p != this && p.IsAlive()).ToList();
+        if(alive.Count == 0) {
+            return;
+        }
+        NetworkedPlayer spectated = alive[UnityEngine.Random.Range(0, alive.Count)];
+        SetObserver(spectated);
+        if(FollowPlayer.Instance() != null) {
+            FollowPlayer.Instance().SetPlayer(spectated);
+        }
+    }
+
+    /// <summary>A player that was already dead leaves the match for everyone.</summary>
+    [PunRPC]
+    protected void Despawn() {
+        Hide();
+        DeregisterColliders();
+        if(MatchManager.Instance() != null) {
+            MatchManager.Instance().RemoveNetworkedPlayer(this);
+        }
+    }
+
+    /// <summary>Where this player will spawn; the local human spawns there (DoSpawn).</summary>
+    [PunRPC]
+    protected void PrepareToSpawn(float x, float y, float z) {
+        if(this == myPlayer) {
+            SetMySpawnPosition(new Vector3(x, y, z));
+        } else {
+            SetSpawnPosition(new Vector3(x, y, z));
+        }
     }
 }

@@ -3,7 +3,8 @@
 // master or to this client's player runs here at once, by reflection on the [PunRPC] methods of the
 // view's object, of any access; one to another client a test plays (OtherClient) is kept in its list,
 // and without such clients the others are nobody. Each send tick the components of this client's
-// views get OnPhotonSerializeView with a writing stream, whose data the other clients keep.
+// views get OnPhotonSerializeView with a writing stream, whose data the other clients keep; a reading stream
+// (new PhotonStream(false, data)) gives a copy what was written.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -134,11 +135,18 @@ public class PhotonStream
     internal readonly List<object> data = new List<object>();
     int read;
 
-    internal PhotonStream(bool write, params object[] data) { isWriting = write; this.data.AddRange(data); }
+    /// <summary>A stream to write, or one that reads what another client wrote.</summary>
+    public PhotonStream(bool write, params object[] data)
+    {
+        isWriting = write;
+        if (data != null) this.data.AddRange(data);
+    }
 
     public bool isWriting { get; private set; }
 
     public void SendNext(object obj) { data.Add(obj); }
 
     public object ReceiveNext() { return data[read++]; }
+
+    public object[] ToArray() { return data.ToArray(); }
 }
