@@ -199,12 +199,17 @@ namespace UnityEngine
                 }
             var now = new Dictionary<(int, int), (Collider, Collider)>();
             var entered = new List<(Collider, Collider, Vector3)>();
+            // Each collider's body and bounding sphere, once a step.
+            Rigidbody[] bodies = all.Select(Body).ToArray();
+            var spheres = new (Vector3 c, float r)[all.Count];
+            for (int i = 0; i < all.Count; i++) all[i].Bounding(out spheres[i].c, out spheres[i].r);
             for (int i = 0; i < all.Count; i++)
                 for (int j = i + 1; j < all.Count; j++)
                 {
                     Collider a = all[i], b = all[j];
                     // Unity null: skips two static colliders as well as two parts of one body.
-                    if (Body(a) == Body(b) || ignored.Contains(Key(a, b)) || !Touch(a, b, out Vector3 point)) continue;
+                    if (bodies[i] == bodies[j] || (spheres[i].c - spheres[j].c).magnitude > spheres[i].r + spheres[j].r
+                        || ignored.Contains(Key(a, b)) || !Touch(a, b, out Vector3 point)) continue;
                     now[Key(a, b)] = (a, b);
                     if (!touching.ContainsKey(Key(a, b))) entered.Add((a, b, point));
                 }
