@@ -20,6 +20,7 @@ public static class Scenes
         foreach (Level level in new[] { Level.BLITZ, Level.INTRO, Level.MAP1 })
             Engine.RegisterScene(level.ToString(), () => { BuildLevel(); BuildArena(level); });
         RegisterMatchPrefabs();
+        RegisterPickupPrefabs();
         RegisterAr();
     }
 
@@ -156,7 +157,7 @@ public static class Scenes
     /// windows their purchases and rewards reach; the item factory (kept) makes the bonus gun.</summary>
     static void BuildStore(Transform ui)
     {
-        Engine.Set(Add<PrefabFactory>("PrefabFactory"), "dontDestroyOnLoad", true);
+        Engine.Set(Engine.Set(Add<PrefabFactory>("PrefabFactory"), "dontDestroyOnLoad", true), "pickupUIPrefab", Resources.Load<AmmoPickupUI>("AmmoPickupUI"));
         Purchaser store = Add<Purchaser>("Purchaser");
         Transform coins = Child("coinGroup", Child("canvas", store.transform, false).transform).transform;
         foreach (string price in new[] { "coins1Text", "beastPackPrice", "heroPackPrice", "noAdsPrice" })
@@ -209,7 +210,7 @@ public static class Scenes
         for (int i = 0; i < 8; i++)
             arena.transform.GetChild(i).localPosition = Quaternion.Euler(0f, i * 45f, 0f) * Vector3.forward * 40f;
         Add<NetworkController>("NetworkController").gameObject.AddComponent<PhotonView>();
-        Add<PrefabFactory>("PrefabFactory");
+        Engine.Set(Add<PrefabFactory>("PrefabFactory"), "pickupUIPrefab", Resources.Load<AmmoPickupUI>("AmmoPickupUI"));
         Add<EffectsManager>("EffectsManager");
         Add<ZoneController>("Zone");
         Add<PlayAreaWall>("PlayAreaWall");
@@ -227,6 +228,7 @@ public static class Scenes
         Child("coverScreen", ui, false);
         Add<NetworkGUIManager>("NetworkGUIManager", ui);
         Add<Arrow>("Arrow", ui);
+        BuildPickupsAndHud(arena.transform, ui.GetComponent<UIManager>());
         if (level == Level.INTRO)
             Add<TutorialManager>("TutorialManager");
     }
@@ -247,7 +249,90 @@ public static class Scenes
             foreach (string tracer in new[] { "tracer_standard", "tracer_short", "tracer_long" })
                 Engine.Set(fire, tracer, Engine.Set(Add<BulletTracer>(tracer, fire.transform), "shooter", player));
         });
-        Engine.RegisterPrefab("CratePickup", go => go.AddComponent<CratePickup>());
+    }
+
+    /// <summary>
+    /// The pickups (PickupPool's, the crates, the drops a player leaves): a blank model, and a trigger on
+    /// the Pickups layer that players walk into (the ammo's also solid, which the player's overlap
+    /// query finds); and the "+N" indicator shown where something is picked up.
+    /// </summary>
+    static void RegisterPickupPrefabs()
+    {
+        Engine.RegisterPrefab("AmmoPickup", go =>
+        {
+            AmmoPickup ammo = Pickup<AmmoPickup, AmmoPickupTrigger>(go, "smgAmmo", "shotgunAmmo", "rifleAmmo");
+            Engine.Set(go.GetComponentInChildren<AmmoPickupTrigger>(), "ammoPickup", ammo).gameObject.AddComponent<BoxCollider>();
+        });
+        Engine.RegisterPrefab("WeaponPickup", go => Child("gunParent", Pickup<WeaponPickup, WorldPickupTrigger>(go).transform));
+        Engine.RegisterPrefab("ClothingPickup", go => Child("clothingParent", Pickup<ClothingPickup, WorldPickupTrigger>(go).transform));
+        Engine.RegisterPrefab("HealthPickup", go => Add<MeshRenderer>("model", Pickup<HealthPickup, WorldPickupTrigger>(go).transform));
+        Engine.RegisterPrefab("CratePickup", go => Add<MeshRenderer>("model", Pickup<CratePickup, WorldPickupTrigger>(go).transform));
+        Engine.RegisterPrefab("AmmoPickupUI", go =>
+        {
+            go.AddComponent<Animator>();
+            foreach (string icon in new[] { "health", "grenade", "smg", "shotgun", "rifle" })
+                Add<Text>("amount", Child(icon, go.transform).transform);
+            go.AddComponent<AmmoPickupUI>();
+        });
+    }
+
+    static T Pickup<T, TTrigger>(GameObject go, params string[] children) where T : WorldPickup where TTrigger : WorldPickupTrigger
+    {
+        go.AddComponent<PhotonView>();
+        foreach (string child in children)
+            Add<MeshRenderer>(child, go.transform);
+        TTrigger trigger = Add<TTrigger>("pickupTrigger", go.transform);
+        trigger.gameObject.layer = LayerMask.NameToLayer("Pickups");
+        trigger.gameObject.AddComponent<SphereCollider>().isTrigger = true;
+        trigger.gameObject.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeAll;
+        return go.AddComponent<T>();
+    }
+
+    /// <summary>
+    /// The match's pickups and HUD: the pool the master makes pickups from; the map's loot (a weapon and
+    /// a piece of armour beside every other spawn point, filled by the master as the match opens); the weapon
+    /// slots (their buttons, in the HUD's order, take the gun in hand), the armour and health slots,
+    /// each taking the pickup it compares; the prompt to mount a dino; the teammates' edge markers.
+    /// </summary>
+    static void BuildPickupsAndHud(Transform arena, UIManager ui)
+    {
+        Add<PickupPool>("PickupPool");
+        for (int i = 0; i < 8; i += 2)
+            foreach (var (loot, angle) in new[] { ("WeaponPickup", 8f), ("ClothingPickup", -8f) })
+                UnityEngine.Object.Instantiate(Resources.Load<GameObject>(loot), Quaternion.Euler(0f, i * 45f + angle, 0f) * Vector3.forward * 34f, Quaternion.identity, arena);
+        Transform hud = Child("slots", ui.transform).transform;
+        Weapon.Type[] hudOrder = { Weapon.Type.MELEE, Weapon.Type.LIGHT, Weapon.Type.HEAVY, Weapon.Type.MEDIUM };
+        var weaponSlots = new WeaponSlot[hudOrder.Length];
+        for (int i = 0; i < hudOrder.Length; i++)
+        {
+            int button = i;
+            WeaponSlot slot = weaponSlots[(int)hudOrder[i]] = Add<WeaponSlot>(hudOrder[i] + "Slot", hud);
+            slot.gameObject.AddComponent<Button>().onClick.AddListener(() => ui.GunButtonPressed(button));
+            Add<Button>("compare", slot.transform).onClick.AddListener(() => slot.SelectComparedWeapon(slot.currentComparisonPickup));
+        }
+        var clothingSlots = new ClothingSlot[(int)Clothing.Type.SHIRT];
+        for (int i = 0; i < clothingSlots.Length; i++)
+        {
+            ClothingSlot slot = clothingSlots[i] = Add<ClothingSlot>((Clothing.Type)i + "Slot", hud);
+            Add<Button>("compare", slot.transform).onClick.AddListener(() => slot.SelectComparedClothing(slot.currentComparisonPickup));
+        }
+        HealthSlot health = Add<HealthSlot>("healthSlot", hud);
+        health.gameObject.AddComponent<Button>().onClick.AddListener(health.UseHealth);
+        Add<Button>("compare", health.transform).onClick.AddListener(() => health.SelectComparedHealthPickup(health.currentComparisonPickup));
+        Add<Text>("healthPacksText", health.transform);
+        Child("weaponHighlight", hud);
+        Button dino = Add<Button>("dinoPrompt", hud);
+        dino.onClick.AddListener(ui.DinoPromptPressed);
+        dino.gameObject.SetActive(false);
+        Engine.Set(Engine.Set(Engine.Set(ui, "weaponSlots", weaponSlots), "clothingSlots", clothingSlots), "teammateColors", new[] { Color.green, Color.cyan, Color.yellow, Color.magenta });
+        RectTransform canvas = Add<RectTransform>("EdgeMarkers", ui.transform);
+        canvas.gameObject.AddComponent<Canvas>();
+        Engine.Set(canvas.gameObject.AddComponent<EdgeMarkerController>(), "markers", Enumerable.Range(0, 4).Select(i =>
+        {
+            Image marker = Add<Image>("marker", canvas);
+            marker.gameObject.SetActive(false);
+            return marker.gameObject.AddComponent<EdgeMarker>();
+        }).ToArray());
     }
 
     static T Add<T>(string name, Transform parent = null) where T : Component

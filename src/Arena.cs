@@ -114,40 +114,63 @@ public class Arena : Photon.PunBehaviour
         view.RPC("RegisterCrate", PhotonTargets.AllBuffered, crate.photonView.viewID);
     }
 
+    /// <summary>
+    /// Master: what the player leaves whatever it holds when it dies (a health pack, some ammo of each
+    /// type), out of sight until then.
+    /// </summary>
     [PunRPC]
     protected void MakeDrops(int playerViewId)
     {
-        // TODO [13] master: the player's drop pickups, RegisterDrops on it
+        PhotonView view = PhotonView.Find(playerViewId);
+        if (view == null)
+            return;
+        GameObject health = PhotonNetwork.Instantiate("HealthPickup", Vector3.down * 1000f, Quaternion.identity, 0);
+        view.RPC("RegisterDrops", PhotonTargets.AllBuffered, ViewId(health != null ? health.transform : null), ViewId(AmmoPickup.Create(Weapon.Type.LIGHT, true)),
+            ViewId(AmmoPickup.Create(Weapon.Type.MEDIUM, true)), ViewId(AmmoPickup.Create(Weapon.Type.HEAVY, true)));
+    }
+
+    private static int ViewId(Component pickup)
+    {
+        return pickup != null ? pickup.GetComponent<PhotonView>().viewID : -1;
     }
 
     [PunRPC]
     protected void DropCratePickup(Vector3 position, Quaternion rotation, int crateViewId)
     {
-        // TODO [13]
+        DropPickup(crateViewId, position, rotation);
     }
 
     [PunRPC]
     protected void DropHealthPickup(Vector3 position, Quaternion rotation, int pickupViewId)
     {
-        // TODO [13]
+        DropPickup(pickupViewId, position, rotation);
     }
 
     [PunRPC]
     protected void DropAmmoPickup(Vector3 position, Quaternion rotation, int pickupViewId)
     {
-        // TODO [13]
+        DropPickup(pickupViewId, position, rotation);
     }
 
     [PunRPC]
     protected void DropClothingPickup(Vector3 position, Quaternion rotation, int pickupViewId)
     {
-        // TODO [13]
+        DropPickup(pickupViewId, position, rotation);
     }
 
     [PunRPC]
     protected void DropGunPickup(Vector3 position, Quaternion rotation, int pickupViewId)
     {
-        // TODO [13]
+        DropPickup(pickupViewId, position, rotation);
+    }
+
+    /// <summary>The pickup of that view is shown where a player left it (a crate with what it holds).</summary>
+    private static void DropPickup(int viewId, Vector3 position, Quaternion rotation)
+    {
+        PhotonView view = PhotonView.Find(viewId);
+        WorldPickup pickup = view != null ? view.GetComponent<WorldPickup>() : null;
+        if (pickup != null)
+            pickup.Drop(position, rotation, false);
     }
 
     [PunRPC]

@@ -67,7 +67,7 @@ public class ClothingPickup : WorldPickup
 
     protected override void SetUpVisual()
     {
-        if (descriptor != null)
+        if (!hasVisual && descriptor != null)
         {
             Quaternion storedRotation = transform.rotation;
             transform.rotation = Quaternion.identity;

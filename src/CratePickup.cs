@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
 /// The crate a dead player leaves: holds that player's pickups and which ammo types it gives.
@@ -12,15 +13,43 @@ public class CratePickup : WorldPickup
 
     private PhotonPlayer masterOwner;
 
+    /// <summary>Out of sight until its player dies and it is dropped.</summary>
+    protected override void Awake()
+    {
+        base.Awake();
+        isHidden = true;
+    }
+
     public void SetMasterOwnerInfo(PhotonPlayer owner)
     {
         masterOwner = owner;
     }
 
+    /// <summary>What it holds lies with it.</summary>
+    public override void Drop(Vector3 position, Quaternion rotation, bool fromCrate)
+    {
+        base.Drop(position, rotation, fromCrate);
+        foreach (WorldPickup pickup in contents.ToArray())
+            Hold(pickup);
+    }
+
     [PunRPC]
     protected void AddPickup(int pickupViewId)
     {
-        // TODO [13] crate the pickup of that view into this crate and add it to contents
+        PhotonView view = PhotonView.Find(pickupViewId);
+        WorldPickup pickup = view != null ? view.GetComponent<WorldPickup>() : null;
+        if (pickup == null || contents.Contains(pickup))
+            return;
+        contents.Add(pickup);
+        Hold(pickup);
+    }
+
+    private void Hold(WorldPickup pickup)
+    {
+        if (pickup is AmmoPickup)
+            ((AmmoPickup)pickup).Crate(photonView.viewID, transform.position);
+        else
+            pickup.PutInCrate(photonView.viewID, transform.position);
     }
 
     [PunRPC]
@@ -31,15 +60,24 @@ public class CratePickup : WorldPickup
         heavyAmmo = heavy;
     }
 
+    /// <summary>Master: the player gets a pickup's worth of the ammo of that type the crate holds, once.</summary>
     [PunRPC]
     protected void RequestAmmo(int playerViewId, int type)
     {
-        // TODO [13] master: give that player the ammo of this type
+        PhotonView view = PhotonView.Find(playerViewId);
+        NetworkedPlayer player;
+        bool[] ammo = { false, lightAmmo, mediumAmmo, heavyAmmo };
+        if (!PhotonNetwork.isMasterClient || view == null || !NetworkedPlayer.TryGetFromPhotonView(view, out player) || !ammo[type])
+            return;
+        ammo[type] = false;
+        player.photonView.RPC("GiveAmmo", PhotonTargets.All, type, AmmoPickup.AmmoAmount((Weapon.Type)type), transform.position, -1);
+        photonView.RPC("SetAmmo", PhotonTargets.All, ammo[1], ammo[2], ammo[3]);
     }
 
-    [PunRPC]
-    protected void PickUp(int playerViewId)
+    /// <summary>The local player who reaches it asks for the ammo it holds.</summary>
+    public override void RegisterWithPlayer(NetworkedPlayer player)
     {
-        // TODO [13] master: hand the contents to the player
+        if (player == NetworkedPlayer.myPlayer)
+            player.TryGetAmmo(this);
     }
 }

@@ -3,10 +3,17 @@
 /// </summary>
 public class HealthPickup : WorldPickup
 {
+    /// <summary>Master: as the weapon's, a hidden pack is taken only from a crate.</summary>
     [PunRPC]
     protected void PickUp(int playerViewId)
     {
-        // TODO [13] master: RPC GiveHealthPickup(id) on that player, then hide
+        PhotonView view = PhotonView.Find(playerViewId);
+        NetworkedPlayer player;
+        if (!PhotonNetwork.isMasterClient || (isHidden && crateId == -1) || view == null || !NetworkedPlayer.TryGetFromPhotonView(view, out player))
+            return;
+        player.photonView.RPC("GiveHealthPickup", PhotonTargets.All, photonView.viewID);
+        isHidden = true;
+        Uncrate();
     }
 
     public override void RegisterWithPlayer(NetworkedPlayer player)

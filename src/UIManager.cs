@@ -68,6 +68,7 @@ public class UIManager : MonoBehaviour
     public void PopulateTeammateUI(List<NetworkedPlayer> teammates)
     {
         teammateList.text = string.Join("\n", teammates.Where(t => t != null).Select(t => t.name));
+        ShowTeammateMarkers(teammates);
     }
 
     /// <summary>The marker of the teammate in that slot, where it will spawn.</summary>
@@ -99,83 +100,124 @@ public class UIManager : MonoBehaviour
 
     // The slots.
 
+    // By Weapon.Type, and by Clothing.Type for the armour.
+    [SerializeField] private WeaponSlot[] weaponSlots = new WeaponSlot[0];
+    [SerializeField] private ClothingSlot[] clothingSlots = new ClothingSlot[0];
+    [SerializeField] private HealthSlot healthSlot;
+    [SerializeField] private Text healthPacksText;
+    [SerializeField] private Transform weaponHighlight;
+    [SerializeField] private GameObject dinoPrompt;
+    // The edge markers' colours, by place in the team.
+    [SerializeField] private Color[] teammateColors = new Color[0];
+
+    // The weapon type of each gun button, in the HUD's order.
+    private static readonly Weapon.Type[] gunButtons = { Weapon.Type.MELEE, Weapon.Type.LIGHT, Weapon.Type.HEAVY, Weapon.Type.MEDIUM };
+    private WorldDinosaur promptedDino;
+
+    /// <summary>Each teammate but the local player gets the edge marker of its place in the team.</summary>
+    private void ShowTeammateMarkers(List<NetworkedPlayer> teammates)
+    {
+        for (int i = 0; i < teammates.Count; i++)
+            if (teammates[i] != NetworkedPlayer.myPlayer)
+                EdgeMarkerController.Instance.SetUp(teammates[i], i, teammateColors[i % teammateColors.Length]);
+    }
+
     public void ClearAllComparisons()
     {
-        // TODO [13]
+        foreach (WeaponSlot slot in weaponSlots)
+            slot.SetComparison(null);
+        foreach (ClothingSlot slot in clothingSlots)
+            slot.SetComparison(null);
+        healthSlot.SetComparison(null);
     }
 
     public void SetWeaponComparison(Weapon.Type type, WeaponPickup pickup)
     {
-        // TODO [13] the slot of that type's SetComparison
+        weaponSlots[(int)type].SetComparison(pickup);
     }
 
     public void SetClothingComparison(Clothing.Type type, ClothingPickup pickup)
     {
-        // TODO [13] the slot of that type's SetComparison
+        clothingSlots[(int)type].SetComparison(pickup);
     }
 
     public void SetHealthPickupComparison(HealthPickup pickup)
     {
-        // TODO [13]
+        healthSlot.SetComparison(pickup);
     }
 
+    /// <summary>The prompt to mount the nearest dino (none: hidden).</summary>
     public void SetDinoPrompt(WorldDinosaur dino)
     {
-        // TODO [13]
+        promptedDino = dino;
+        dinoPrompt.SetActive(dino != null);
+    }
+
+    /// <summary>The prompt's button: the master is asked to let the local player mount that dino.</summary>
+    public void DinoPromptPressed()
+    {
+        if (promptedDino != null && NetworkedPlayer.myPlayer != null)
+            promptedDino.photonView.RPC("Mount", PhotonTargets.MasterClient, NetworkedPlayer.myPlayer.photonView.viewID);
     }
 
     public void UpdateAmmo(Weapon.Type type, int ammo, int capacity, int bonusCapacity)
     {
-        // TODO [13]
+        weaponSlots[(int)type].UpdateAmmo(ammo, capacity, bonusCapacity);
     }
 
     public void UpdateHealthPacks(int count, int capacity)
     {
-        // TODO [13]
+        healthPacksText.text = string.Format("{0}/{1}", count, capacity);
     }
 
     public void DidChangeHealthPickups(int count)
     {
-        // TODO [13]
+        healthSlot.Populate(count);
     }
 
     public void DidGetAmmo(Weapon.Type type)
     {
-        // TODO [13]
+        weaponSlots[(int)type].GotAmmo();
     }
 
     public void DidDenyAmmo(Weapon.Type type)
     {
-        // TODO [13]
+        weaponSlots[(int)type].DeniedAmmo();
     }
 
     public void DidDenyAmmoNoWeapon(Weapon.Type type)
     {
-        // TODO [13]
+        weaponSlots[(int)type].DeniedAmmoNoWeapon();
     }
 
     public void DidDryFire(Weapon.Type type)
     {
-        // TODO [13]
+        weaponSlots[(int)type].DryFired();
     }
 
+    /// <summary>The weapon fills its slot; the first gun a player finds is taken in hand.</summary>
     public void DidGetWeapon(Weapon.WeaponDescriptor descriptor, bool alreadyCarrying, bool firstWeapon)
     {
-        // TODO [13]
+        weaponSlots[(int)descriptor.type].Populate(descriptor, alreadyCarrying);
+        if (firstWeapon)
+            NetworkedPlayer.myPlayer.SwitchToGun(descriptor.type);
     }
 
     public void DidGetClothing(Clothing.ClothingComboDescriptor descriptor)
     {
-        // TODO [13]
+        clothingSlots[(int)descriptor.type].Populate(descriptor);
     }
 
+    /// <summary>The weapon in hand: its slot is marked.</summary>
     public void HighlightWeapon(Weapon.Type type)
     {
-        // TODO [13]
+        weaponHighlight.SetParent(weaponSlots[(int)type].transform, false);
     }
 
+    /// <summary>A gun button: the local player takes that slot's weapon in hand.</summary>
     public void GunButtonPressed(int slot)
     {
-        // TODO [13] switch to the gun of that slot
+        if (NetworkedPlayer.myPlayer != null)
+            NetworkedPlayer.myPlayer.SwitchToGun(gunButtons[slot]);
     }
 }

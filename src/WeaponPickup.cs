@@ -189,15 +189,15 @@ public class WeaponPickup : WorldPickup
                         for (int i = 0; i < extraAmmoPickups; i++)
                         {
                             Vector3 position = transform.position + Quaternion.Euler(0, Random.Range(0.0f, 360.0f), 0) * Vector3.forward * (Random.Range(0.7f, 1.5f));
-                            AmmoPickup pickup = AmmoPickup.Create(weaponType, less: false);
-
                             NavMeshHit navHit;
                             if (NavMesh.Raycast(transform.position, position, out navHit, NavMesh.AllAreas))
                             {
                                 continue;
                             }
 
-                            pickup.Drop(position + (Vector3.up * 0.25f), Quaternion.Euler(Vector3.up * Random.Range(0.0f, 360.0f)), false);
+                            AmmoPickup pickup = AmmoPickup.Create(weaponType, less: false);
+                            if (pickup != null)
+                                pickup.Drop(position + (Vector3.up * 0.25f), Quaternion.Euler(Vector3.up * Random.Range(0.0f, 360.0f)), false);
                         }
                     }
                 }
@@ -446,15 +446,15 @@ public class WeaponPickup : WorldPickup
                     for (int i = 0; i < extraAmmoPickups; i++)
                     {
                         Vector3 position = transform.position + Quaternion.Euler(0, Random.Range(0.0f, 360.0f), 0) * Vector3.forward * (Random.Range(0.7f, 1.5f));
-                        AmmoPickup pickup = AmmoPickup.Create(weapon.type, less: false);
-
                         NavMeshHit navHit;
                         if (NavMesh.Raycast(transform.position, position, out navHit, NavMesh.AllAreas))
                         {
                             continue;
                         }
 
-                        pickup.Drop(position + (Vector3.up * 0.25f), Quaternion.Euler(Vector3.up * Random.Range(0.0f, 360.0f)), false);
+                        AmmoPickup pickup = AmmoPickup.Create(weapon.type, less: false);
+                        if (pickup != null)
+                            pickup.Drop(position + (Vector3.up * 0.25f), Quaternion.Euler(Vector3.up * Random.Range(0.0f, 360.0f)), false);
                     }
                 }
             }

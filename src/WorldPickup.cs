@@ -19,14 +19,64 @@ public class WorldPickup : Photon.PunBehaviour, IWorldPickup
     [SerializeField]
     protected WorldPickupTrigger pickupTrigger;
 
+    private bool wasCrated;
+
+    /// <summary>Where the map placed it, which is also where it is until it moves.</summary>
     protected virtual void Awake()
     {
-        // TODO [13] scene pose, trigger lookup
+        scenePosition = syncedPosition = transform.position;
+        sceneOrientation = syncedRotation = transform.rotation;
     }
 
+    /// <summary>On the master, a pickup that nothing set up (the map's own) gets its loot where the map put it.</summary>
+    protected void Start()
+    {
+        if (PhotonNetwork.isMasterClient)
+            RecoverSetup();
+    }
+
+    /// <summary>
+    /// As AmmoPickup's: the visibility is applied when the hidden or crated state changes, a crated
+    /// pickup hidden but still to be taken; the master hides what falls below y = -100. A pickup set
+    /// up gets its model first (in AR mode SetUp builds it).
+    /// </summary>
     protected virtual void Update()
     {
-        // TODO [13] show/hide on change; SetUpVisual when set up without a visual (non-AR)
+        if (isSetUp && !hasVisual && !ArMatchManager.inArMode)
+            SetUpVisual();
+        bool isCrated = crateId != -1;
+        if (isHidden != wasHidden || isCrated != wasCrated)
+        {
+            if (isHidden || isCrated) Hide(); else Show();
+            if (!isHidden)
+            {
+                if (isCrated) pickupTrigger.Enable();
+                transform.position = syncedPosition;
+                transform.rotation = syncedRotation;
+            }
+            wasHidden = isHidden;
+            wasCrated = isCrated;
+        }
+        if (PhotonNetwork.isMasterClient && transform.position.y < -100f)
+            isHidden = true;
+    }
+
+    protected void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
+    {
+        if (stream.isWriting)
+        {
+            stream.SendNext(isHidden);
+            stream.SendNext(crateId);
+            stream.SendNext(syncedPosition);
+            stream.SendNext(syncedRotation);
+        }
+        else
+        {
+            isHidden = (bool)stream.ReceiveNext();
+            crateId = (int)stream.ReceiveNext();
+            syncedPosition = (Vector3)stream.ReceiveNext();
+            syncedRotation = (Quaternion)stream.ReceiveNext();
+        }
     }
 
     protected virtual void SetUpVisual()
@@ -47,23 +97,42 @@ public class WorldPickup : Photon.PunBehaviour, IWorldPickup
 
     protected void Hide()
     {
-        // TODO [13] renderers off, trigger disabled
+        foreach (Renderer r in GetComponentsInChildren<Renderer>(true))
+            r.enabled = false;
+        pickupTrigger.Disable();
     }
 
     protected void Show()
     {
-        // TODO [13] renderers on, trigger enabled
+        foreach (Renderer r in GetComponentsInChildren<Renderer>(true))
+            r.enabled = true;
+        pickupTrigger.Enable();
     }
 
+    /// <summary>Out of its crate (taken from it).</summary>
     protected void Uncrate()
     {
-        // TODO [13] leave the crate
+        PhotonView crateView = crateId != -1 ? PhotonView.Find(crateId) : null;
+        if (crateView != null && crateView.GetComponent<CratePickup>() != null)
+            crateView.GetComponent<CratePickup>().contents.Remove(this);
         crateId = -1;
     }
 
-    public void Drop(Vector3 position, Quaternion rotation, bool fromCrate)
+    /// <summary>Master: into the crate of that view, at its place, where it is hidden but can still be taken.</summary>
+    public void PutInCrate(int crateViewId, Vector3 position)
     {
-        // TODO [13] place at the pose and show
+        if (!PhotonNetwork.isMasterClient) return;
+        crateId = crateViewId;
+        Drop(position, Quaternion.identity, true);
+    }
+
+    /// <summary>Shown where it is left; out of its crate unless it lies there with the crate (fromCrate).</summary>
+    public virtual void Drop(Vector3 position, Quaternion rotation, bool fromCrate)
+    {
+        if (!fromCrate) Uncrate();
+        syncedPosition = transform.position = position;
+        syncedRotation = transform.rotation = rotation;
+        isHidden = false;
     }
 
     protected void DisableShadows()

@@ -6,14 +6,39 @@ using UnityEngine;
 /// </summary>
 public class WorldPickupTrigger : MonoBehaviour
 {
+    private WorldPickup pickup;
+
+    /// <summary>Its colliders lead to its pickup (Arena.TryGet...FromCollider).</summary>
+    void Awake()
+    {
+        pickup = GetComponentInParent<WorldPickup>();
+        foreach (Collider c in GetComponentsInChildren<Collider>(true))
+        {
+            ColliderDictionaryManager.Instance.Register<IWorldPickup>(c, pickup);
+            if (pickup is AmmoPickup)
+                ColliderDictionaryManager.Instance.Register(c, (AmmoPickup)pickup);
+        }
+    }
+
     protected virtual void OnTriggerEnter(Collider other)
     {
-        // TODO [13] RegisterWithPlayer for the local player
+        NetworkedPlayer player = LocalPlayer(other);
+        if (player != null)
+            pickup.RegisterWithPlayer(player);
     }
 
     protected virtual void OnTriggerExit(Collider other)
     {
-        // TODO [13] DeregisterWithPlayer for the local player
+        NetworkedPlayer player = LocalPlayer(other);
+        if (player != null)
+            pickup.DeregisterWithPlayer(player);
+    }
+
+    private static NetworkedPlayer LocalPlayer(Collider other)
+    {
+        NetworkedPlayer player;
+        ColliderDictionaryManager.Instance.TryGet(other, out player);
+        return player != null && player.photonView.isMine ? player : null;
     }
 
     public void Enable()
