@@ -187,7 +187,9 @@ public class PickupsTests
         EdgeMarker marker = EdgeMarkerController.Instance.GetComponentsInChildren<EdgeMarker>().Single();
         Assert.Equal(Color.cyan, marker.GetComponent<Image>().color);
         Assert.Equal(((RectTransform)EdgeMarkerController.Instance.transform).rect.xMax, marker.transform.localPosition.x, 3);
+        // Its client moves it next to the local player.
         mate.transform.position = Me.transform.position + Vector3.right;
+        mate.photonView.RPC("SpawnRPC", PhotonTargets.All, mate.transform.position, Quaternion.identity);
         Engine.Frames(3);
         Assert.Equal(Vector3.zero, marker.transform.localPosition);
     }
