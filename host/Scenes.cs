@@ -252,16 +252,16 @@ public static class Scenes
     }
 
     /// <summary>
-    /// The pickups (PickupPool's, the crates, the drops a player leaves): a blank model, and a trigger on
-    /// the Pickups layer that players walk into (the ammo's also solid, which the player's overlap
-    /// query finds); and the "+N" indicator shown where something is picked up.
+    /// The pickups (PickupPool's, the crates, the drops a player leaves): a blank model, and on the
+    /// Pickups layer a trigger that players walk into and a solid part that the overlap queries of
+    /// players and bots find; and the "+N" indicator shown where something is picked up.
     /// </summary>
     static void RegisterPickupPrefabs()
     {
         Engine.RegisterPrefab("AmmoPickup", go =>
         {
             AmmoPickup ammo = Pickup<AmmoPickup, AmmoPickupTrigger>(go, "smgAmmo", "shotgunAmmo", "rifleAmmo");
-            Engine.Set(go.GetComponentInChildren<AmmoPickupTrigger>(), "ammoPickup", ammo).gameObject.AddComponent<BoxCollider>();
+            Engine.Set(go.GetComponentInChildren<AmmoPickupTrigger>(), "ammoPickup", ammo);
         });
         Engine.RegisterPrefab("WeaponPickup", go => Child("gunParent", Pickup<WeaponPickup, WorldPickupTrigger>(go).transform));
         Engine.RegisterPrefab("ClothingPickup", go => Child("clothingParent", Pickup<ClothingPickup, WorldPickupTrigger>(go).transform));
@@ -284,22 +284,23 @@ public static class Scenes
         TTrigger trigger = Add<TTrigger>("pickupTrigger", go.transform);
         trigger.gameObject.layer = LayerMask.NameToLayer("Pickups");
         trigger.gameObject.AddComponent<SphereCollider>().isTrigger = true;
+        trigger.gameObject.AddComponent<BoxCollider>();
         trigger.gameObject.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeAll;
         return go.AddComponent<T>();
     }
 
     /// <summary>
     /// The match's pickups and HUD: the pool the master makes pickups from; the map's loot (a weapon and
-    /// a piece of armour beside every other spawn point, filled by the master as the match opens); the weapon
+    /// a piece of armour at four places near its edge, filled by the master as the match opens); the weapon
     /// slots (their buttons, in the HUD's order, take the gun in hand), the armour and health slots,
     /// each taking the pickup it compares; the prompt to mount a dino; the teammates' edge markers.
     /// </summary>
     static void BuildPickupsAndHud(Transform arena, UIManager ui)
     {
         Add<PickupPool>("PickupPool");
-        for (int i = 0; i < 8; i += 2)
+        for (int i = 0; i < 4; i++)
             foreach (var (loot, angle) in new[] { ("WeaponPickup", 8f), ("ClothingPickup", -8f) })
-                UnityEngine.Object.Instantiate(Resources.Load<GameObject>(loot), Quaternion.Euler(0f, i * 45f + angle, 0f) * Vector3.forward * 34f, Quaternion.identity, arena);
+                UnityEngine.Object.Instantiate(Resources.Load<GameObject>(loot), Quaternion.Euler(0f, i * 90f + angle, 0f) * Vector3.forward * 34f, Quaternion.identity, arena);
         Transform hud = Child("slots", ui.transform).transform;
         Weapon.Type[] hudOrder = { Weapon.Type.MELEE, Weapon.Type.LIGHT, Weapon.Type.HEAVY, Weapon.Type.MEDIUM };
         var weaponSlots = new WeaponSlot[hudOrder.Length];

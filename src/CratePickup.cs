@@ -13,13 +13,6 @@ public class CratePickup : WorldPickup
 
     private PhotonPlayer masterOwner;
 
-    /// <summary>Out of sight until its player dies and it is dropped.</summary>
-    protected override void Awake()
-    {
-        base.Awake();
-        isHidden = true;
-    }
-
     public void SetMasterOwnerInfo(PhotonPlayer owner)
     {
         masterOwner = owner;
