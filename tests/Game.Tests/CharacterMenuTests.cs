@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Advertisements;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
@@ -111,6 +112,13 @@ public class CharacterMenuTests
         Assert.False(Active(select, "buttons", 0));
     }
 
+    static void WatchVideo(AdController.RewardID reward)
+    {
+        Assert.True(Engine.RunUntil(() => Advertisement.IsReady("rewardedVideo"), 10));
+        AdController.Instance().ShowRewardedVideoAd(reward);
+        Engine.Frames(2);
+    }
+
     [Fact]
     public void WatchedVideosUnlockAtTheirCountAndAVideoOfCoinsPays()
     {
@@ -121,15 +129,15 @@ public class CharacterMenuTests
         Assert.Equal("100", Shown(select, "buttonTexts", 1));
 
         // A reward that comes before any button was pressed counts too.
-        select.WatchedRewardedAd();
-        select.WatchedRewardedAd();
+        WatchVideo(AdController.RewardID.CHAR_UNLOCK);
+        WatchVideo(AdController.RewardID.CHAR_UNLOCK);
         Assert.False(Head.Create("male_head_02").IsUnlocked());
-        select.WatchedRewardedAd();
+        WatchVideo(AdController.RewardID.CHAR_UNLOCK);
         Assert.True(Head.Create("male_head_02").IsUnlocked());
         Assert.True(Active(select, "battleButton"));
 
         int coins = GameController.numCoins;
-        MenuCharacter.Instance().FinishedRewardedVideo();
+        WatchVideo(AdController.RewardID.COINS_20);
         Assert.Equal(coins + 20, PlayerPrefs.GetInt("numCoins"));
         Assert.Equal((coins + 20).ToString(), MenuWorld.Get<Text>(CurrencyUI.Instance(), "coinsText").text);
         Assert.Empty(Engine.exceptions);
