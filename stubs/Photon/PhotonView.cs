@@ -1,5 +1,6 @@
 // Stand-in for PUN classic's PhotonView, its base classes (Photon.MonoBehaviour, Photon.PunBehaviour
-// with the callbacks the game overrides), RPCs and the serialize stream. There are no other clients:
+// with the callbacks the game overrides), RPCs and the serialize stream. Other clients run nowhere (a
+// view a test gives to another player of the room, Room.AddRemotePlayer, is not this client's):
 // an RPC to everyone, to the master (this client, in a room) or to this client's player runs here at
 // once, by reflection on the [PunRPC] methods of the view's object, of any access; one to the others
 // reaches nobody. Each send tick the components of this client's views get OnPhotonSerializeView
@@ -40,10 +41,13 @@ public class PhotonView : Photon.MonoBehaviour
         if (viewID == 0) viewID = PhotonNetwork.NextViewId();
     }
 
-    public PhotonPlayer owner { get { return ownerId > 0 && ownerId == PhotonNetwork.player.ID ? PhotonNetwork.player : null; } }
+    public PhotonPlayer owner
+    {
+        get { return ownerId > 0 && ownerId == PhotonNetwork.player.ID ? PhotonNetwork.player : PhotonNetwork.playerList.FirstOrDefault(p => ownerId > 0 && p.ID == ownerId); }
+    }
 
     /// <summary>This client's own view, or one whose owner is not in the room (a scene's) while this client is the master.</summary>
-    public bool isMine { get { return owner != null || PhotonNetwork.isMasterClient; } }
+    public bool isMine { get { return owner == PhotonNetwork.player || (owner == null && PhotonNetwork.isMasterClient); } }
 
     public void TransferOwnership(int newOwnerId) { ownerId = newOwnerId; }
 

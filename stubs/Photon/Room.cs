@@ -1,9 +1,11 @@
 // Stand-in for PUN classic's rooms, players and matchmaking types: a Room here is the in-process
 // server's own room (see PhotonNetwork.cs), so what the game sets on it (IsOpen, IsVisible) is
-// what later matchmaking sees.
+// what later matchmaking sees; a test may add another client's player to it (AddRemotePlayer).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
+using UnityEngine.StandIn;
 
 public class Room
 {
@@ -29,6 +31,18 @@ public class Room
     public int MaxPlayers { get; private set; }
     public int PlayerCount { get { return players.Count; } }
     public Hashtable customProperties { get; private set; }
+
+    /// <summary>
+    /// Stand-in: another client joins this room, as PUN tells the others (OnPhotonPlayerConnected). It
+    /// runs nowhere; the views a test gives it (TransferOwnership) are its, so not this client's.
+    /// </summary>
+    public PhotonPlayer AddRemotePlayer(string nickName)
+    {
+        var other = new PhotonPlayer { NickName = nickName, ID = ++lastActor, UserId = Guid.NewGuid().ToString() };
+        players.Add(other);
+        Engine.SendToAll("OnPhotonPlayerConnected", other);
+        return other;
+    }
 
     /// <summary>Room for the joining player and the other users of its party.</summary>
     internal bool HasSlots(string[] expectedUsers)

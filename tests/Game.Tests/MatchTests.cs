@@ -179,15 +179,42 @@ public class MatchTests
     }
 
     [Fact]
+    public void ADeadPlayersMatchGoesOnWhileATeammateLives()
+    {
+        MatchWorld.StartDuo();
+        NetworkedPlayer mate = MatchWorld.AddPlayer(Me.transform.position + Vector3.right * 5f);
+        MatchWorld.AddPlayer(Me.transform.position + Vector3.left * 5f);
+        MatchWorld.AddPlayer(Me.transform.position + Vector3.forward * 5f);
+        Engine.Frame();
+        MatchWorld.Hit(Me, 2f);
+        Engine.RunFor(4f);
+        Assert.False(Active(UIManager.Instance(), "coverScreen"));
+        MatchWorld.Dies(mate, null);
+        Engine.Frames(2);
+        Assert.True(Active(UIManager.Instance(), "coverScreen"));
+    }
+
+    [Fact]
+    public void ABonusGunBroughtToTheMatchIsEquippedOnceAsAReward()
+    {
+        MatchWorld.StartSolo(() => PlayerPrefs.SetString("StartBonusDescriptor", "{\"baseId\": \"uzi\", \"type\": 1, \"rarity\": 1, \"capacity\": 90}"));
+        Weapon.WeaponDescriptor gun = Get<Weapon.WeaponDescriptor>(Me, "lightDescriptor");
+        Assert.True(gun.baseId == "uzi" && gun.isReward);
+        Assert.Equal(new[] { Me.photonView.viewID }, Arena.Current().roundTwoProcessIds);
+        Assert.False(PlayerPrefs.HasKey("StartBonusDescriptor"));
+        Arena.Current().photonView.RPC("GiveBonusGun", PhotonTargets.MasterClient, "{\"baseId\": \"pistol\", \"type\": 1}", Me.photonView.viewID);
+        Engine.Frame();
+        Assert.Same(gun, Get<Weapon.WeaponDescriptor>(Me, "lightDescriptor"));
+    }
+
+    [Fact]
     public void TheLastOneStandingWinsTheMatch()
     {
         MatchWorld.StartSolo();
         NetworkedPlayer other = MatchWorld.AddPlayer(Me.transform.position + Vector3.right * 5f);
-        Engine.RunFor(2.5f);
-        Assert.NotNull(Get<CratePickup>(other, "crate"));
         MatchWorld.Hit(other, 0.5f, Me);
         Assert.False(Active(UIManager.Instance(), "coverScreen"));
-        MatchWorld.Hit(other, 0.6f, Me);
+        MatchWorld.Dies(other, Me);
         Assert.True(other.isDead);
         Assert.True(Active(UIManager.Instance(), "coverScreen"));
         Assert.Equal(1, MatchWorld.Match.ScoresList().First(s => s.player == PhotonNetwork.player).kills);
@@ -220,7 +247,9 @@ public class MatchTests
     public void SyncWritesThePlayerAndAReadingCopyTakesItInTheSameOrder()
     {
         MatchWorld.StartDuo();
-        NetworkedPlayer copy = MatchWorld.AddPlayer(new Vector3(3f, 0f, 3f));
+        MatchWorld.AddPlayer(new Vector3(3f, 0f, 3f));
+        NetworkedPlayer copy = MatchWorld.AddPlayer(new Vector3(-3f, 0f, 3f));
+        Assert.Equal(1, copy.teamId);
         MatchWorld.Hit(Me, 0.25f);
         var written = new PhotonStream(true, null);
         typeof(NetworkedPlayer).GetMethod("OnPhotonSerializeView", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(Me, new object[] { written, new PhotonMessageInfo() });

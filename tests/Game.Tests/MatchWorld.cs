@@ -40,21 +40,32 @@ static class MatchWorld
     }
 
     /// <summary>
-    /// Another player's object as the master holds it (owned by another actor, so scored apart from the
-    /// local player), set up and spawned there. Being this client's view, it reads the same sticks.
+    /// Another client's player joins and its copy here is set up and spawned there, as this client
+    /// receives them (SetUpPlayer, SpawnRPC); its client runs nowhere, so it stays where the stream
+    /// and RPCs a test sends for it put it.
     /// </summary>
     public static NetworkedPlayer AddPlayer(Vector3 at, string name = "Other")
     {
+        PhotonPlayer owner = PhotonNetwork.room.AddRemotePlayer(name);
         NetworkedPlayer other = PhotonNetwork.Instantiate("NetworkedPlayer", at, Quaternion.identity, 0).GetComponent<NetworkedPlayer>();
+        other.photonView.TransferOwnership(owner.ID);
+        // Its Awake took the camera while the new view was still this client's.
         FollowPlayer.Instance().SetPlayer(Me);
-        var setup = new NetworkedPlayer.PlayerSetupInfo { headId = Head.SelectedHeadId(), name = name };
+        var setup = new NetworkedPlayer.PlayerSetupInfo { headId = Head.SelectedHeadId() };
         other.photonView.RPC("SetUpPlayer", PhotonTargets.AllBuffered, JsonUtility.ToJson(setup), false);
-        other.name = name;
-        other.photonView.TransferOwnership(PhotonNetwork.player.ID + 1);
-        other.photonView.RPC("DoSpawnWithPosition", PhotonTargets.All, at);
-        other.transform.position = at;
+        other.photonView.RPC("SpawnRPC", PhotonTargets.All, at, Quaternion.identity);
         Engine.Frame();
         return other;
+    }
+
+    /// <summary>What another client sends when its player dies from the killer's shot (null: the zone).</summary>
+    public static void Dies(NetworkedPlayer other, NetworkedPlayer killer)
+    {
+        other.photonView.RPC("Die", PhotonTargets.All, Vector3.forward, 1f);
+        if (killer != null)
+            Match.photonView.RPC("ReportKill", PhotonTargets.All, killer.photonView.owner, -1, other.photonView.owner, -1, (int)Scoreboard.ScoreType.KILL);
+        else
+            Match.photonView.RPC("ReportBoundsDeath", PhotonTargets.All, other.photonView.owner, -1);
     }
 
     /// <summary>A shot for that damage hits the player, from the shooter (null: from nowhere).</summary>
