@@ -132,7 +132,7 @@ public class MatchManager : Photon.PunBehaviour
             player.photonView.RPC("AssignTeam", PhotonTargets.AllBuffered, teamSlots++ / TeamSize());
     }
 
-    public int TeamSize()
+    private int TeamSize()
     {
         return gameType == GameType.DUO ? 2 : gameType == GameType.SQUAD ? 4 : 1;
     }
@@ -278,7 +278,7 @@ public class MatchManager : Photon.PunBehaviour
         EndMatch();
     }
 
-    public ScoreboardEntry Score(PhotonPlayer player, int aiViewId)
+    private ScoreboardEntry Score(PhotonPlayer player, int aiViewId)
     {
         return scores.FirstOrDefault(s => s.aiViewId == aiViewId && (aiViewId >= 0 || s.player == player));
     }
