@@ -41,7 +41,10 @@ public class PhotonView : Photon.MonoBehaviour
         if (viewID == 0) viewID = PhotonNetwork.NextViewId();
     }
 
-    public PhotonPlayer owner { get { return ownerId > 0 ? PhotonNetwork.playerList.FirstOrDefault(p => p.ID == ownerId) : null; } }
+    public PhotonPlayer owner
+    {
+        get { return ownerId > 0 && ownerId == PhotonNetwork.player.ID ? PhotonNetwork.player : PhotonNetwork.playerList.FirstOrDefault(p => ownerId > 0 && p.ID == ownerId); }
+    }
 
     /// <summary>This client's own view, or one whose owner is not in the room (a scene's) while this client is the master.</summary>
     public bool isMine { get { return owner == PhotonNetwork.player || (owner == null && PhotonNetwork.isMasterClient); } }
