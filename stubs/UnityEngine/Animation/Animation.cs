@@ -1,15 +1,18 @@
 // Stand-in for UnityEngine's Animator, AnimatorStateInfo, Animation, AnimationCurve and Keyframe.
 // No controller or clip is loaded, so nothing moves: an Animator keeps its parameters, and its
 // current state is the one Play or CrossFade named (a cross-fade lasts its duration in seconds).
-// AnimationCurve interpolates its keys for real.
+// AnimationCurve interpolates its keys for real. A clip's animation event is the host's to give
+// (Engine.AnimationEvent): the trigger that starts the clip sends it on the next frame.
 using System;
 using System.Collections.Generic;
+using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
     public class Animator : Behaviour
     {
         Dictionary<string, object> parameters = new Dictionary<string, object>();
+        internal Dictionary<string, string> clipEvents = new Dictionary<string, string>();
         string state = "";
         float transitionEnd;
         public float speed = 1f;
@@ -17,7 +20,12 @@ namespace UnityEngine
         public void SetBool(string name, bool value) { parameters[name] = value; }
         public bool GetBool(string name) { return parameters.TryGetValue(name, out object v) && v is bool b && b; }
         /// <summary>A trigger stays set: no transition consumes it.</summary>
-        public void SetTrigger(string name) { parameters[name] = true; }
+        public void SetTrigger(string name)
+        {
+            parameters[name] = true;
+            if (clipEvents.TryGetValue(name, out string function))
+                Later.Do(() => { if (this) gameObject.SendMessage(function); });
+        }
         public void SetInteger(string name, int value) { parameters[name] = value; }
 
         public void Play(string stateName) { CrossFade(stateName, 0f); }
