@@ -98,7 +98,64 @@ public static class Scenes
         Add<MeshRenderer>("objectToTexture", promo.transform);
         Child("widget", promo.transform, false);
         BuildStore(ui);
-        menus.menus = new Menu[] { start, CharacterMenu(ui), SubMenu<Menu>(ui, "FriendsMenu", MenuType.FRIENDS), SubMenu<Menu>(ui, "MatchOverMenu", MenuType.MP_MATCH_OVER) };
+        menus.menus = new Menu[] { start, CharacterMenu(ui), SubMenu<Menu>(ui, "FriendsMenu", MenuType.FRIENDS), MatchOverMenu(ui) };
+    }
+
+    /// <summary>
+    /// The match-over menu, awake from the start and showing its first child when open: the results
+    /// (their texts are the menu's blank placeholders), the loot box that banks the prize coins when it
+    /// closes, the coins' and the rewarded ad's animator, the trophies, play again and the picture
+    /// button; then the two snapshot rigs (kept) that picture the best result, for this menu and for
+    /// sharing from the main menu and the character menu's shares window.
+    /// </summary>
+    static Menu MatchOverMenu(Transform ui)
+    {
+        MenuMatchOverMP menu = SubMenu<MenuMatchOverMP>(ui, "MatchOverMenu", MenuType.MP_MATCH_OVER);
+        menu.staysAwake = true;
+        Transform m = Child("content", menu.transform, false).transform;
+        menu.transform.Find("Back").SetParent(m, false); // content is now its first child
+        menu.gameObject.SetActive(true);
+        Add<LootBoxMenuController>("lootBox", m);
+        Add<AfterMatchCoins>("coins", Child("resultsPanel_NORMAL", m).transform);
+        Child("trophyBodyParent", m);
+        Animator dm = Engine.AnimationEvent(Add<Animator>("dmAnimator", m), "GetCoins", "DoCoinUIUpdate");
+        Engine.Set(dm.gameObject.AddComponent<DoResultsShim>(), "menu", menu);
+        Transform buttons = Child("continueButtons", dm.transform, false).transform;
+        Add<Button>("Continue", buttons).onClick.AddListener(() => MenusManager.Instance().OpenMenu(MenuType.START));
+        Button again = Add<Button>("PlayAgain", buttons);
+        again.onClick.AddListener(() => menu.PlayAgain(""));
+        Engine.Set(menu, "playAgainButtons", new[] { again });
+        Transform ad = Child("rewardedAdButton", dm.transform, false).transform;
+        Add<Button>("WatchAd", ad).onClick.AddListener(menu.WatchAdPressed);
+        Add<Button>("NoThanks", ad).onClick.AddListener(menu.NoThanksPressed);
+        Transform trophy = Child("trophy", dm.transform).transform;
+        Add<Button>("TrophyPrize", trophy).onClick.AddListener(menu.TrophyPrizeAccepted);
+        foreach (string art in new[] { "trophies", "trophyTitles", "topBands", "midBands", "bottomBands" })
+            Engine.Set(menu, art, TrophiesManager.targetXP.Select(xp => Child(art, trophy, false)).ToArray());
+        Animator picture = Add<Animator>("pictureButton", m);
+        Add<Button>("Share", picture.transform).onClick.AddListener(() => HighScoreSnapshot.Instance().Share());
+        GameObject photo = Child("snapshotRenderer", picture.transform, false);
+
+        GameObject shares = ui.Find("CharacterMenu/CharacterSelectButtons/sharesWindow").gameObject;
+        Add<SharesCount>("SharesCount", shares.transform);
+        HighScoreSnapshot best = SnapshotRig<HighScoreSnapshot, SnapshotCamera>(shares);
+        Engine.Set(Engine.Set(best, "mmo", menu), "snapshotRenderers", new[] { photo.AddComponent<MeshRenderer>() });
+        ShareSnapshot share = SnapshotRig<ShareSnapshot, SnapshotShareCamera>(shares);
+        Add<Button>("Share", shares.transform).onClick.AddListener(share.Share);
+        ui.Find("StartMenu/ShareButton").gameObject.AddComponent<Button>().onClick.AddListener(share.Share);
+        return menu;
+    }
+
+    /// <summary>A snapshot's rig: its camera (rendered on demand), the body's place and a light.</summary>
+    static T SnapshotRig<T, TCamera>(GameObject sharesWindow) where T : Snapshot where TCamera : MonoBehaviour
+    {
+        T rig = Add<T>(typeof(T).Name);
+        Camera camera = Add<Camera>("camera", rig.transform);
+        camera.enabled = false;
+        camera.gameObject.AddComponent<TCamera>();
+        Child("bodyParent", rig.transform);
+        Add<Light>("light", rig.transform);
+        return Engine.Set(rig, "sharesWindow", sharesWindow);
     }
 
     /// <summary>

@@ -187,22 +187,24 @@ public class MatchManager : Photon.PunBehaviour
         return scores;
     }
 
+    /// <summary>The local player's entry; false when it is not on the scoreboard.</summary>
     public bool MyScore(out ScoreboardEntry score)
     {
-        // TODO [15] the local player's entry
-        score = null;
-        return false;
+        score = Score(PhotonNetwork.player, -1);
+        return score != null;
     }
 
+    /// <summary>The match is over and the local player has left its room: its results are out.</summary>
     public bool GameHasEnded()
     {
-        // TODO [15]
-        return false;
+        return matchEnded && !PhotonNetwork.inRoom;
     }
 
+    /// <summary>The ragdolls the match left under the manager go before the next match.</summary>
     public void CleanUp()
     {
-        // TODO [15] what a match leaves behind before the next
+        foreach (Rigidbody ragdoll in GetComponentsInChildren<Rigidbody>(true))
+            Destroy(ragdoll.gameObject);
     }
 
     public void ForceMatchStarted()

@@ -23,8 +23,9 @@ public class MissionsManager : MonoBehaviour
         PlayerPrefs.SetInt(key, PlayerPrefs.GetInt(key, 0) + amount);
     }
 
+    /// <summary>An item equipped counts one toward its goal, whatever its rarity.</summary>
     public void EquippedItem(MissionGoal goal, Rarity rarity, int id)
     {
-        // TODO [15] progress the goal for an item equipped
+        ProgressMissions(goal);
     }
 }

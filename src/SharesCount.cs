@@ -8,8 +8,13 @@ public class SharesCount : MonoBehaviour
 {
     [SerializeField] Text text;
 
+    void OnEnable()
+    {
+        UpdateText();
+    }
+
     public void UpdateText()
     {
-        // TODO [15] the text of the count
+        text.text = PlayerPrefs.GetInt("numShares", 0).ToString();
     }
 }

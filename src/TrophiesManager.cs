@@ -1,11 +1,15 @@
 using UnityEngine;
 
 /// <summary>
-/// The trophies the player has unlocked, kept in PlayerPrefs "trophyUnlocked".
+/// The trophies the player unlocks with XP (the total in PlayerPrefs "highScore"). trophyUnlocked, kept
+/// in PlayerPrefs "trophyUnlocked", is the last one unlocked; trophy 0, at no XP, is where everyone starts.
 /// </summary>
 public class TrophiesManager : MonoBehaviour
 {
     public static int trophyUnlocked;
+
+    // The XP at which each trophy unlocks.
+    public static readonly int[] targetXP = { 0, 500, 1500, 3500, 7000, 12000 };
 
     private static TrophiesManager trophiesManager;
 
@@ -20,22 +24,27 @@ public class TrophiesManager : MonoBehaviour
         trophyUnlocked = PlayerPrefs.GetInt("trophyUnlocked", 0);
     }
 
+    /// <summary>The XP of the next trophy (of the last one once all are unlocked).</summary>
     public int GetCurrentTargetXP()
     {
-        // TODO [15] the XP of the next trophy
-        return 0;
+        return GetTargetXP(Mathf.Min(trophyUnlocked + 1, targetXP.Length - 1));
     }
 
     public int GetTargetXP(int trophy)
     {
-        // TODO [15]
-        return 0;
+        return targetXP[trophy];
     }
 
-    /// <summary>Adds the XP; true when a trophy unlocks (then trophyUnlocked is that trophy).</summary>
+    /// <summary>
+    /// XP just earned, already in the player's total; true when the total reaches the next trophy, which
+    /// is then trophyUnlocked.
+    /// </summary>
     public bool SubmitXP(int xp)
     {
-        // TODO [15]
-        return false;
+        if (xp <= 0 || trophyUnlocked >= targetXP.Length - 1 || PlayerPrefs.GetInt("highScore", 0) < GetCurrentTargetXP())
+            return false;
+        trophyUnlocked++;
+        PlayerPrefs.SetInt("trophyUnlocked", trophyUnlocked);
+        return true;
     }
 }

@@ -69,7 +69,7 @@ public class MenuTests
         Assert.False(MenuWorld.Get<Camera>(menus, "menuCamera").enabled);
         Assert.False(menus.menuLight.activeSelf);
         Assert.False(MenuWorld.Get<GameObject>(MenuArena.Instance(), "arena").activeSelf);
-        Assert.All(menus.menus, m => Assert.False(m.gameObject.activeSelf));
+        Assert.All(menus.menus, m => Assert.False((m.staysAwake ? m.transform.GetChild(0) : m.transform).gameObject.activeSelf));
         menus.OpenMenu(MenuType.FRIENDS);
         Assert.True(MenuWorld.Get<Camera>(menus, "menuCamera").enabled);
         Assert.Equal(MenuType.COUNT, MenusManager.lastMenu);
