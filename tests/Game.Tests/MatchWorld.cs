@@ -73,4 +73,15 @@ static class MatchWorld
 
     /// <summary>A field of the local player, any access.</summary>
     public static T Get<T>(string field) { return MenuWorld.Get<T>(Me, field); }
+
+    /// <summary>A quick match in offline mode, the bots at that difficulty, run until the local player has spawned.</summary>
+    public static void StartOffline(Difficulty difficulty)
+    {
+        MenuWorld.StartReturning();
+        GameController.difficulty = difficulty;
+        NetworkManagerWiz.Instance().EnterOfflineMode();
+        NetworkManagerWiz.Instance().JoinRandomGame();
+        if (!Engine.RunUntil(() => Me != null && Me.IsAlive(), 2000))
+            throw new TimeoutException("the local player did not spawn");
+    }
 }
