@@ -28,7 +28,7 @@ public class MatchOverTests
         Me.photonView.RPC("EquipGunWithDescriptor", PhotonTargets.All, PrefabFactory.Instance.GetWeaponDescriptor(Rarity.RARE, Weapon.Type.HEAVY), false);
         string armour = PrefabFactory.Instance.RandomArmorPrefabId(Rarity.RARE, Clothing.Type.BODY_ARMOR, true, false);
         Me.photonView.RPC("EquipClothingWithDescriptor", PhotonTargets.All, PrefabFactory.Instance.GetClothingDescriptor(armour));
-        MatchWorld.Hit(MatchWorld.AddPlayer(Me.transform.position + Vector3.right * 5f), 2f);
+        MatchWorld.Dies(MatchWorld.AddPlayer(Me.transform.position + Vector3.right * 5f), null);
         Engine.RunFor(3.5f);
         Assert.Equal(MenuType.MP_MATCH_OVER, MenusManager.Instance().GetCurMenuType());
     }
@@ -119,7 +119,7 @@ public class MatchOverTests
         Assert.True(ragdoll == null);
         Assert.True(Engine.RunUntil(() => MatchWorld.Match != match && Me != null && Me.IsAlive(), 2000));
         NetworkedPlayer next = MatchWorld.AddPlayer(Me.transform.position + Vector3.right * 5f);
-        MatchWorld.Hit(next, 2f, Me);
+        MatchWorld.Dies(next, Me);
         Assert.Equal("1/2", Text("rankValueText"));
         Assert.Empty(Engine.exceptions);
     }
