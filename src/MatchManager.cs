@@ -274,6 +274,8 @@ public class MatchManager : Photon.PunBehaviour
             SoundManager.PlaySound2D(GameSound.Gameplay_MatchEnd, 1f);
         if (UIManager.Instance() != null)
             UIManager.Instance().CoverScreen();
+        // The kill that ended the match is reported right after the death: score once it is in.
+        yield return null;
         if (MenuMatchOverMP.Instance() != null)
             MenuMatchOverMP.Instance().Populate(rank, TeamSize() > 1 ? Totalteams() : TotalPlayers());
         yield return new WaitForSeconds(endDelay);

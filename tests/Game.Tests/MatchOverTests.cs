@@ -120,7 +120,10 @@ public class MatchOverTests
         Assert.True(Engine.RunUntil(() => MatchWorld.Match != match && Me != null && Me.IsAlive(), 2000));
         NetworkedPlayer next = MatchWorld.AddPlayer(Me.transform.position + Vector3.right * 5f);
         MatchWorld.Dies(next, Me);
+        Engine.Frame();
         Assert.Equal("1/2", Text("rankValueText"));
+        // The winning kill is reported after the death that ended the match, and still counts.
+        Assert.Equal(1, GameController.playerStats.onlineKills);
         Assert.Empty(Engine.exceptions);
     }
 
