@@ -527,7 +527,7 @@ public class FireEffect : MonoBehaviour
 											shooter.photonView.viewID,
 											shooter.AiPhotonViewId(),
 											(int)(dino != null ? dino.attackImpactEffect : gunDescriptor.meleeImpactEffect),
-											dino != null ? default(Weapon.Effect) : descriptor.effect); //NOTE: client must be aware of who is attacking them to do damage
+											dino != null ? Weapon.Effect.DINO : descriptor.effect); //NOTE: client must be aware of who is attacking them to do damage
 									}
 									else {
 										if(shooter == NetworkedPlayer.myPlayer) {

@@ -11,6 +11,8 @@ public class NetworkedProjectile : Photon.MonoBehaviour
 
     [SerializeField]
     private float speed = 3.0f;
+    [SerializeField]
+    private float damage = 0.2f;
     private Rigidbody rb;
     private Timeline<Vector3> timeline;
 
@@ -101,7 +103,7 @@ public class NetworkedProjectile : Photon.MonoBehaviour
         // Another player's hit is reported to everyone; anything else makes the projectile explode
         if (hitPlayer != null && !hitPlayer.photonView.isMine)
         {
-            hitPlayer.photonView.RPC("HitCheck", PhotonTargets.All, transform.position, photonView.viewID);
+            hitPlayer.photonView.RPC("HitCheck", PhotonTargets.All, damage, hitPlayer.transform.InverseTransformPoint(transform.position), transform.forward, photonView.viewID, -1, Weapon.Effect.NONE);
             // Ignore further contact with this player so one projectile reports one hit per
             // target.
             Physics.IgnoreCollision(sphereCollider, c, true);

@@ -313,7 +313,7 @@ public class Projectile : MonoBehaviour {
 						if (!Physics.Linecast(transform.position, hitPlayer_aoe.transform.position + Vector3.up * .6f, obstacleMask)) {
 							hitPlayer_aoe.photonView.RPC("MeleeHitCheck", PhotonTargets.All,
 								hitPlayer_aoe == shooter ? damage * .1f : damage,
-								hitPlayer_aoe.transform.position,
+								Vector3.zero,
 								(hitPlayer_aoe.transform.position - transform.position).normalized, 
 								shooter.photonView.viewID, 
 								shooter.AiPhotonViewId(), 
@@ -321,9 +321,9 @@ public class Projectile : MonoBehaviour {
 								effect
 							);
 							hitPlayers.Add(hitPlayer_aoe);
-						} else if (shooter == NetworkedPlayer.myPlayer) {
-							hitPlayer.ShowTeammateMarker();
 						}
+					} else if (hitPlayer_aoe != null && shooter == NetworkedPlayer.myPlayer) {
+						hitPlayer_aoe.ShowTeammateMarker();
 					}
 				}
 			}
