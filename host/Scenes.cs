@@ -21,6 +21,7 @@ public static class Scenes
             Engine.RegisterScene(level.ToString(), () => { BuildLevel(); BuildArena(level); });
         RegisterMatchPrefabs();
         RegisterAr();
+        RegisterCombat();
     }
 
     // AR mode: its scene (the device's camera, the gaze calibration, the world map shared over Photon,
@@ -47,6 +48,87 @@ public static class Scenes
         Add<ArMatchManager>("ArMatchManager");
         Add<ArUIController>("ArUI");
         Engine.Set(Add<ARCoreController>("ARCoreController"), "TrackedPlanePrefab", Resources.Load<GameObject>("TrackedPlane"));
+    }
+
+    /// <summary>
+    /// Combat: the impact effects and the laser's projectile that EffectsManager pools, the networked
+    /// projectile, a dinosaur's body (the kinds' stats are the game's data) and its corpse, an emote;
+    /// the players' attack parts: the swing's mask, the tracers' reach, the muzzle flash, the emotes.
+    /// </summary>
+    static void RegisterCombat()
+    {
+        foreach (var (name, sound) in new[] { ("HitImpact", GameSound.Gameplay_Impact), ("BiteImpact", GameSound.Gameplay_Bite),
+            ("LaserImpact", GameSound.Gameplay_Impact), ("LaserExplosion", GameSound.Gameplay_Explosion) })
+            Engine.RegisterPrefab(name, go => { go.AddComponent<ParticleSystem>(); go.AddComponent<ImpactEffect>().impactSound = sound; });
+        Engine.RegisterPrefab("LaserShot", go =>
+        {
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<SphereCollider>().radius = 0.2f;
+            go.AddComponent<ParticleSystem>();
+            go.AddComponent<TrailRenderer>();
+            Engine.Set(Engine.Set(Engine.Set(go.AddComponent<Projectile>(), "speed", 20f), "range", 15f), "areaOfEffectRadius", 2.5f);
+            foreach (var (field, effect) in new[] { ("worldImpactEffect", E_EFFECTTYPE.LASER_IMPACT), ("playerImpactEffect", E_EFFECTTYPE.LASER_IMPACT),
+                ("areaOfEffectWorldEffect", E_EFFECTTYPE.LASER_EXPLOSION), ("areaOfEffectPlayerEffect", E_EFFECTTYPE.LASER_IMPACT) })
+                Engine.Set(go.GetComponent<Projectile>(), field, effect);
+        });
+        Engine.RegisterPrefab("NetworkedProjectile", go =>
+        {
+            go.AddComponent<PhotonView>();
+            go.AddComponent<Rigidbody>();
+            SphereCollider trigger = go.AddComponent<SphereCollider>();
+            trigger.isTrigger = true;
+            trigger.enabled = false;
+            go.AddComponent<NetworkedProjectile>();
+        });
+        GameObject corpse = Engine.RegisterPrefab("DinoRagdoll", go =>
+        {
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<CapsuleCollider>().center = Vector3.up;
+            go.AddComponent<RagdollSplash>();
+            Add<SphereCollider>("bone", go.transform).gameObject.AddComponent<RagdollSplashTrigger>();
+        });
+        Engine.RegisterPrefab("Dinosaur", go =>
+        {
+            go.AddComponent<CapsuleCollider>().center = Vector3.up;
+            go.AddComponent<Animator>();
+            Engine.Set(go.AddComponent<BaseDinosaur>(), "ragdollPrefab", corpse);
+        });
+        Engine.RegisterPrefab("Emote", go => { go.AddComponent<ParticleSystem>(); go.AddComponent<EmoteEffect>().sound = GameSound.Gameplay_Emote; }).GetComponent<EmoteEffect>().duration = 1f;
+        foreach (string prefab in new[] { "NetworkedPlayer", "AIPlayer" })
+        {
+            NetworkedPlayer player = Resources.Load<NetworkedPlayer>(prefab);
+            if (player == null) continue;
+            FireEffect fire = player.GetComponentInChildren<FireEffect>();
+            Engine.Set(fire, "meleeMask", (LayerMask)((1 << LayerMask.NameToLayer("Players")) | (1 << LayerMask.NameToLayer("Obstacles"))));
+            fire.muzzleFlash = fire.gameObject.AddComponent<ParticleSystem>();
+            foreach (var (tracer, range) in new[] { ("tracer_short", 8f), ("tracer_standard", 15f), ("tracer_long", 30f) })
+                Engine.Set(fire.transform.Find(tracer).GetComponent<BulletTracer>(), "range", range);
+            Engine.Set(player, "emoteEffects", new[] { Resources.Load<EmoteEffect>("Emote") });
+        }
+    }
+
+    /// <summary>A map's effects (what EffectsManager pools, by type) and its dinosaurs, one of each kind, that players can mount.</summary>
+    static void BuildCombat(Transform arena)
+    {
+        Engine.Set(GameObject.Find("EffectsManager").GetComponent<EffectsManager>(), "effectPrefabs", new[] {
+            (E_EFFECTTYPE.PROJECTILE_LASERSHORT, "LaserShot"), (E_EFFECTTYPE.HIT_IMPACT, "HitImpact"), (E_EFFECTTYPE.BITE_IMPACT, "BiteImpact"),
+            (E_EFFECTTYPE.LASER_IMPACT, "LaserImpact"), (E_EFFECTTYPE.LASER_EXPLOSION, "LaserExplosion") }
+            .Select(e => new EffectsManager.EffectPrefab { type = e.Item1, prefab = Resources.Load<GameObject>(e.Item2) }).ToArray());
+        WorldDinosaur.Type[] kinds = { WorldDinosaur.Type.RAPTOR, WorldDinosaur.Type.TRICERATOPS, WorldDinosaur.Type.TREX };
+        for (int i = 0; i < kinds.Length; i++)
+        {
+            GameObject dino = new GameObject("Dinosaur") { layer = LayerMask.NameToLayer("Pickups") };
+            dino.transform.SetParent(arena, false);
+            dino.transform.localPosition = Quaternion.Euler(0f, i * 120f + 60f, 0f) * Vector3.forward * 20f;
+            dino.AddComponent<PhotonView>();
+            dino.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeAll;
+            SphereCollider prompt = dino.AddComponent<SphereCollider>();
+            prompt.isTrigger = true;
+            prompt.radius = 3f;
+            dino.AddComponent<CapsuleCollider>().center = Vector3.up;
+            dino.AddComponent<Animator>();
+            dino.AddComponent<WorldDinosaur>().dinoType = kinds[i];
+        }
     }
 
     static void BuildMenu()
@@ -229,6 +311,7 @@ public static class Scenes
         Add<Arrow>("Arrow", ui);
         if (level == Level.INTRO)
             Add<TutorialManager>("TutorialManager");
+        BuildCombat(arena.transform);
     }
 
     /// <summary>What PhotonNetwork.Instantiate makes in a match.</summary>

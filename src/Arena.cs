@@ -150,15 +150,25 @@ public class Arena : Photon.PunBehaviour
         // TODO [13]
     }
 
+    /// <summary>Master: the world dino is ridden, so hidden.</summary>
     [PunRPC]
     protected void MountDino(int playerViewId, int dinoViewId)
     {
-        // TODO [12] master: the world dino is ridden (hide it)
+        PhotonView view = PhotonView.Find(dinoViewId);
+        if (view != null)
+            view.GetComponent<WorldDinosaur>().isHidden = true;
     }
 
+    /// <summary>Master: the world dino is back where its rider left it, with the health it kept; a dead one stays hidden.</summary>
     [PunRPC]
     protected void DismountDino(Vector3 position, Quaternion rotation, int dinoViewId, float health)
     {
-        // TODO [12] master: the world dino back at the pose with that health
+        PhotonView view = PhotonView.Find(dinoViewId);
+        if (view == null)
+            return;
+        WorldDinosaur dino = view.GetComponent<WorldDinosaur>();
+        dino.ForcePlacement(position, rotation);
+        dino.currentHealth = health;
+        dino.isHidden = health <= 0f;
     }
 }

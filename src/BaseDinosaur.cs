@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// A dinosaur's body and stats: the world dinosaur's model, and the copy a rider carries.
+/// A dinosaur's body and stats, the copy a rider carries. Each kind's body is the Dinosaur prefab
+/// with that kind's stats, which ship with the game in Resources/Dinosaurs/KIND.
 /// </summary>
 public class BaseDinosaur : MonoBehaviour
 {
@@ -24,35 +26,81 @@ public class BaseDinosaur : MonoBehaviour
     public float lungeSpeed;
     public E_EFFECTTYPE attackImpactEffect;
 
+    /// <summary>What is left when it dies: the corpse, which splashes into water.</summary>
+    [SerializeField] private GameObject ragdollPrefab;
+
     private WorldDinosaur worldCounterpart;
+    private float nextAttack;
+
+    private static readonly Dictionary<WorldDinosaur.Type, BaseDinosaur> kinds = new Dictionary<WorldDinosaur.Type, BaseDinosaur>();
+    private static Transform kindHolder;
+
+    /// <summary>The body of that kind, made once a match (kept out of play); null for a kind without stats.</summary>
+    public static BaseDinosaur Prefab(WorldDinosaur.Type type)
+    {
+        BaseDinosaur prefab;
+        if (kinds.TryGetValue(type, out prefab) && prefab != null)
+            return prefab;
+        TextAsset stats = Resources.Load<TextAsset>("Dinosaurs/" + type);
+        if (stats == null)
+            return null;
+        if (kindHolder == null)
+        {
+            kindHolder = new GameObject("Dinosaurs").transform;
+            kindHolder.gameObject.SetActive(false);
+        }
+        prefab = Instantiate(Resources.Load<BaseDinosaur>("Dinosaur"), kindHolder);
+        prefab.name = type.ToString();
+        JsonUtility.FromJsonOverwrite(stats.text, prefab);
+        return kinds[type] = prefab;
+    }
+
+    private Animator animator
+    {
+        get { return GetComponentInChildren<Animator>(); }
+    }
 
     /// <summary>Takes the damage; true when the dino died, with what it did not absorb in rest.</summary>
     public bool Damage(float damage, out float rest)
     {
-        // TODO [12] absorb damage into health
-        rest = damage;
-        return false;
-    }
-
-    public bool CanAttack()
-    {
-        // TODO [12] attack period
+        health -= damage;
+        rest = Mathf.Max(0f, -health);
+        if (health > 0f)
+            return false;
+        health = 0f;
         return true;
     }
 
+    /// <summary>At most one attack an attack period.</summary>
+    public bool CanAttack()
+    {
+        if (Time.time < nextAttack)
+            return false;
+        nextAttack = Time.time + attackPeriod;
+        return true;
+    }
+
+    /// <summary>The rider's animation state, which the dino's animator names its states after.</summary>
     public void AnimTransition(NetworkedPlayer.AnimationState state, bool force)
     {
-        // TODO [12] rider's animation state to the dino's animator
+        Animator a = animator;
+        if (a != null && (force || !a.GetCurrentAnimatorStateInfo(0).IsName(state.ToString())))
+            a.CrossFade(state.ToString(), 0.1f);
     }
 
     public void DoAttackAnimation(bool lunging)
     {
-        // TODO [12]
+        Animator a = animator;
+        if (a != null)
+            a.SetTrigger(lunging ? "LungeAttack" : "Attack");
     }
 
     public void DropRagdoll(Vector3 velocity, Vector3 position, Quaternion rotation)
     {
-        // TODO [12]
+        GameObject ragdoll = Instantiate(ragdollPrefab, position, rotation);
+        foreach (Rigidbody rb in ragdoll.GetComponentsInChildren<Rigidbody>())
+            rb.velocity = velocity;
+        Destroy(ragdoll, 5f);
     }
 
     public void ToggleColliders(bool on)

@@ -26,5 +26,13 @@ public enum GameSound
     Gameplay_Player_Die,
     Gameplay_Player_DieFemale,
     Gameplay_Water_Splash,
-    Gameplay_MatchEnd
+    Gameplay_MatchEnd,
+    Gameplay_Swing,
+    Gameplay_Shot_Light,
+    Gameplay_Shot_Medium,
+    Gameplay_Shot_Heavy,
+    Gameplay_Shot_Laser,
+    Gameplay_Impact,
+    Gameplay_Explosion,
+    Gameplay_Emote
 }

@@ -560,6 +560,10 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
     void MountOverTime(WorldDinosaur dino) {
         if(!IsOnDino() && !_mounting && IsAlive() && !isDead && photonView != null) {
             StartCoroutine(RidingRoutine(dino, transform.position, transform.rotation, dino.transform.position, dino.transform.rotation));
+            // As a dismount does, the owner tells the master that the world dino is now ridden.
+            if(photonView.isMine) {
+                Arena.Current().photonView.RPC("MountDino", PhotonTargets.MasterClient, photonView.viewID, dino.photonView.viewID);
+            }
         }
     }
 

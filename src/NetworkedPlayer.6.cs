@@ -404,6 +404,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour  {
 
         animator.SetInteger("EmoteType", emoteType);
         animator.SetTrigger("Emote");
+        if (emoteEffect != null)
+            emoteEffect.Play();
 
         //Wait for the animation to play through its transition and into the emote
         yield return Util.WaitForSeconds(emoteEffect != null ? emoteEffect.duration + 0.1f : 1f, 0.1f);

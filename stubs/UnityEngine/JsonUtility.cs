@@ -76,5 +76,8 @@ namespace UnityEngine
             if (string.IsNullOrEmpty(json)) return null;
             return JsonConvert.DeserializeObject(json, type, settings);
         }
+
+        /// <summary>The fields the JSON names are set on the object (a component too); the others stay.</summary>
+        public static void FromJsonOverwrite(string json, object objectToOverwrite) { JsonConvert.PopulateObject(json, objectToOverwrite, settings); }
     }
 }
