@@ -8,8 +8,8 @@ using UnityEngine;
 public class OtherClient
 {
     public readonly PhotonPlayer player;
-    /// <summary>The RPCs this client sent it, oldest first.</summary>
-    public readonly List<(string method, object[] args)> rpcs = new List<(string, object[])>();
+    /// <summary>The RPCs this client sent it (the view's id, the method, the arguments), oldest first.</summary>
+    public readonly List<(int view, string method, object[] args)> rpcs = new List<(int, string, object[])>();
     /// <summary>The last state each of this client's views sent it, by view id.</summary>
     public readonly Dictionary<int, object[]> views = new Dictionary<int, object[]>();
 

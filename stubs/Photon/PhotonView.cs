@@ -69,7 +69,7 @@ public class PhotonView : Photon.MonoBehaviour
     public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
     {
         if (targetPlayer != null && targetPlayer == PhotonNetwork.player) Execute(methodName, parameters ?? new object[0]);
-        else targetPlayer?.client?.rpcs.Add((methodName, parameters ?? new object[0]));
+        else targetPlayer?.client?.rpcs.Add((viewID, methodName, parameters ?? new object[0]));
     }
 
     internal void Execute(string methodName, object[] parameters)

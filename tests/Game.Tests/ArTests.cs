@@ -58,7 +58,7 @@ public class ArTests : IDisposable
     /// <summary>A frame of limited tracking: no point is seen.</summary>
     static void Status(ARWorldMappingStatus mapping) { Feed(ARTrackingState.ARTrackingStateLimited, mapping); }
 
-    static string Rpc((string method, object[] args) rpc) { return rpc.method + " " + string.Join(" ", rpc.args); }
+    static string Rpc((int view, string method, object[] args) rpc) { return rpc.method + " " + string.Join(" ", rpc.args); }
 
     static byte[] MapBytes()
     {

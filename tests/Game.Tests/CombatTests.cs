@@ -55,8 +55,8 @@ public class CombatTests
         Me.FireOneOffAttack();
         Engine.Frames(10);
         Assert.Equal(ammo - 1, MenuWorld.Get<int>(Me, "lightAmmo"));
-        Assert.Equal(1f - 0.08f, first.health, 4);
-        Assert.Equal(1f, behind.health);
+        Assert.Equal(1f - 0.08f, Health(first), 4);
+        Assert.Equal(1f, Health(behind));
         Assert.True(Me.GetComponentInChildren<FireEffect>().muzzleFlash.isPlaying);
         LineRenderer trace = Shown("tracer_standard").Select(t => t.GetComponentInChildren<LineRenderer>()).Single(l => l.positionCount == 2 && l.GetPosition(0).y > 0f);
         Assert.InRange(trace.GetPosition(1).x - Me.transform.position.x, 4f, 5f);
@@ -80,10 +80,10 @@ public class CombatTests
             Me.FireOneOffAttack();
             Engine.RunFor(0.5f);
         }
-        Assert.Equal(1f, mate.health);
+        Assert.Equal(1f, Health(mate));
         Assert.True(MenuWorld.Get<Animator>(mate, "teammateMarkerAnimator").GetBool("HitTeam"));
-        Assert.Equal(1f - 0.08f, foe.health, 4);
-        Assert.Equal(1f, shielded.health);
+        Assert.Equal(1f - 0.08f, Health(foe), 4);
+        Assert.Equal(1f, Health(shielded));
     }
 
     [Fact]
@@ -96,7 +96,7 @@ public class CombatTests
         Attack(Vector2.zero);
         Engine.RunFor(0.5f);
         Attack(null);
-        Assert.Equal(1f, target.health);
+        Assert.Equal(1f, Health(target));
     }
 
     [Fact]
@@ -109,13 +109,13 @@ public class CombatTests
         Face(Vector3.right);
         Me.FireOneOffAttack();
         Engine.RunFor(0.4f);
-        Assert.Equal(0.9f, front.health, 4);
-        Assert.Equal(1f, back.health);
-        Assert.Equal(1f, far.health);
+        Assert.Equal(0.9f, Health(front), 4);
+        Assert.Equal(1f, Health(back));
+        Assert.Equal(1f, Health(far));
         Face(Vector3.back);
         Me.FireOneOffAttack();
         Engine.RunFor(0.4f);
-        Assert.Equal(1f, walled.health);
+        Assert.Equal(1f, Health(walled));
         GameObject impact = Shown("HitImpact").First();
         Assert.True(impact.GetComponent<ParticleSystem>().isPlaying);
         Engine.RunFor(1.5f);
@@ -136,11 +136,11 @@ public class CombatTests
         Me.FireOneOffAttack();
         Engine.RunFor(1f);
         // Three shots of 0.2: the target takes each once (the blast, not also the direct hit), as does its neighbour.
-        Assert.Equal(0.4f, target.health, 4);
-        Assert.Equal(0.4f, near.health, 4);
-        Assert.Equal(1f, out_.health);
-        Assert.Equal(1f, covered.health);
-        Assert.Equal(1f, mate.health);
+        Assert.Equal(0.4f, Health(target), 4);
+        Assert.Equal(0.4f, Health(near), 4);
+        Assert.Equal(1f, Health(out_));
+        Assert.Equal(1f, Health(covered));
+        Assert.Equal(1f, Health(mate));
         Assert.True(MenuWorld.Get<Animator>(mate, "teammateMarkerAnimator").GetBool("HitTeam"));
         Assert.Contains(Shown("LaserImpact"), e => (e.transform.position - near.transform.position).magnitude < 0.01f);
         Engine.RunFor(6f);
@@ -185,7 +185,7 @@ public class CombatTests
         Face(Vector3.right);
         Me.FireOneOffAttack();
         Engine.RunFor(1f);
-        Assert.Equal(0.8f, prey.health, 4);
+        Assert.Equal(0.8f, Health(prey), 4);
         Assert.Equal(Weapon.Effect.DINO, prey.GetComponent<HitSpy>().effect);
         Assert.True(Me.baseDinoObj.GetComponent<Animator>().GetBool("LungeAttack"));
 

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.StandIn;
 
@@ -46,9 +48,10 @@ static class MatchWorld
     /// </summary>
     public static NetworkedPlayer AddPlayer(Vector3 at, string name = "Other")
     {
-        PhotonPlayer owner = OtherClient.JoinRoom(name).player;
+        OtherClient client = OtherClient.JoinRoom(name);
         NetworkedPlayer other = PhotonNetwork.Instantiate("NetworkedPlayer", at, Quaternion.identity, 0).GetComponent<NetworkedPlayer>();
-        other.photonView.TransferOwnership(owner.ID);
+        other.photonView.TransferOwnership(client.player.ID);
+        clients[other] = client;
         // Its Awake took the camera while the new view was still this client's.
         FollowPlayer.Instance().SetPlayer(Me);
         var setup = new NetworkedPlayer.PlayerSetupInfo { headId = Head.SelectedHeadId() };
@@ -56,6 +59,18 @@ static class MatchWorld
         other.photonView.RPC("SpawnRPC", PhotonTargets.All, at, Quaternion.identity);
         Engine.Frame();
         return other;
+    }
+
+    static readonly Dictionary<NetworkedPlayer, OtherClient> clients = new Dictionary<NetworkedPlayer, OtherClient>();
+
+    /// <summary>
+    /// A player's health: its own here, else as its client takes the hits it was sent (HitCheck,
+    /// MeleeHitCheck: the damage first), with nothing worn.
+    /// </summary>
+    public static float Health(NetworkedPlayer player)
+    {
+        if (player.photonView.isMine) return player.health;
+        return 1f - clients[player].rpcs.Where(r => r.view == player.photonView.viewID && r.method.EndsWith("HitCheck")).Sum(r => (float)r.args[0]);
     }
 
     /// <summary>What another client sends when its player dies from the killer's shot (null: the zone).</summary>
