@@ -643,9 +643,9 @@ public class AIController : SimpleFSM
         int colliderCount = 0;
 
         while (true) {
-            // With no target it takes the nearest enemy on the map; otherwise it looks for a
-            // closer enemy within 10 units.
-            if (target == null && aiPlayer != null) {
+            // With no live target it takes the nearest enemy on the map; otherwise it looks for
+            // a closer enemy within 10 units.
+            if ((target == null || !target.IsAlive()) && aiPlayer != null) {
                 SetTarget(aiPlayer.GetNearestEnemy(), true, false);
             }
             else {

@@ -44,6 +44,9 @@ public class Job
 
     private IEnumerator Run()
     {
+        // The first step waits a frame, so that whoever made the job holds it (State.AddJob) before
+        // the job can change anything.
+        yield return null;
         while (!killed && routine.MoveNext())
             yield return routine.Current;
         running = false;
