@@ -18,8 +18,9 @@ public static class Scenes
     {
         Engine.RegisterScene(Menu, BuildMenu);
         foreach (Level level in new[] { Level.BLITZ, Level.INTRO, Level.MAP1 })
-            Engine.RegisterScene(level.ToString(), () => { BuildLevel(); BuildArena(level); });
+            Engine.RegisterScene(level.ToString(), () => { BuildLevel(); BuildArena(level); BuildWanderLoop(); });
         RegisterMatchPrefabs();
+        RegisterBots();
         RegisterAr();
     }
 
@@ -205,9 +206,9 @@ public static class Scenes
     {
         Arena arena = Add<Arena>("Arena");
         arena.gameObject.AddComponent<PhotonView>();
-        Engine.Set(arena, "spawnPoints", Enumerable.Range(0, 8).Select(i => Child("SpawnPoint", arena.transform).transform).ToArray());
-        for (int i = 0; i < 8; i++)
-            arena.transform.GetChild(i).localPosition = Quaternion.Euler(0f, i * 45f, 0f) * Vector3.forward * 40f;
+        Engine.Set(arena, "spawnPoints", Enumerable.Range(0, 18).Select(i => Child("SpawnPoint", arena.transform).transform).ToArray());
+        for (int i = 0; i < 18; i++)
+            arena.transform.GetChild(i).localPosition = Quaternion.Euler(0f, i * 20f, 0f) * Vector3.forward * 40f;
         Add<NetworkController>("NetworkController").gameObject.AddComponent<PhotonView>();
         Add<PrefabFactory>("PrefabFactory");
         Add<EffectsManager>("EffectsManager");
@@ -234,20 +235,44 @@ public static class Scenes
     /// <summary>What PhotonNetwork.Instantiate makes in a match.</summary>
     static void RegisterMatchPrefabs()
     {
-        Engine.RegisterPrefab("NetworkedPlayer", go =>
-        {
-            go.layer = LayerMask.NameToLayer("Players");
-            go.AddComponent<PhotonView>();
-            NetworkedPlayer player = go.AddComponent<NetworkedPlayer>();
-            Engine.Set(Engine.Set(player, "grenadeTargetMask", (LayerMask)(1 << go.layer)), "aimAssistBlockMask", (LayerMask)(1 << LayerMask.NameToLayer("Obstacles")));
-            go.AddComponent<CapsuleCollider>().center = Vector3.up;
-            go.AddComponent<SphereCollider>().isTrigger = true;
-            go.AddComponent<NavMeshObstacle>();
-            FireEffect fire = Engine.Set(Add<FireEffect>("fireEffect", go.transform), "shooter", player);
-            foreach (string tracer in new[] { "tracer_standard", "tracer_short", "tracer_long" })
-                Engine.Set(fire, tracer, Engine.Set(Add<BulletTracer>(tracer, fire.transform), "shooter", player));
-        });
+        Engine.RegisterPrefab("NetworkedPlayer", Player<NetworkedPlayer>);
         Engine.RegisterPrefab("CratePickup", go => go.AddComponent<CratePickup>());
+    }
+
+    static void Player<T>(GameObject go) where T : NetworkedPlayer
+    {
+        go.layer = LayerMask.NameToLayer("Players");
+        go.AddComponent<PhotonView>();
+        NetworkedPlayer player = go.AddComponent<T>();
+        Engine.Set(Engine.Set(player, "grenadeTargetMask", (LayerMask)(1 << go.layer)), "aimAssistBlockMask", (LayerMask)(1 << LayerMask.NameToLayer("Obstacles")));
+        go.AddComponent<CapsuleCollider>().center = Vector3.up;
+        go.AddComponent<SphereCollider>().isTrigger = true;
+        go.AddComponent<NavMeshObstacle>();
+        FireEffect fire = Engine.Set(Add<FireEffect>("fireEffect", go.transform), "shooter", player);
+        foreach (string tracer in new[] { "tracer_standard", "tracer_short", "tracer_long" })
+            Engine.Set(fire, tracer, Engine.Set(Add<BulletTracer>(tracer, fire.transform), "shooter", player));
+    }
+
+    /// <summary>
+    /// The bots: a player driven by its AIController on a NavMeshAgent, which sees players and pickups
+    /// on their layers; a map's wander loop (outer nodes, and inner ones inside the last zone).
+    /// </summary>
+    static void RegisterBots()
+    {
+        Engine.RegisterPrefab("AIPlayer", go =>
+        {
+            Player<AIPlayer>(go);
+            go.AddComponent<NavMeshAgent>();
+            Engine.Set(Engine.Set(go.AddComponent<AIController>(), "targetMask", (LayerMask)(1 << go.layer)), "pickupsMask", (LayerMask)(1 << LayerMask.NameToLayer("Pickups")));
+        });
+    }
+
+    static void BuildWanderLoop()
+    {
+        AIWanderLoop loop = Add<AIWanderLoop>("AIWanderLoop");
+        loop.nodes = Enumerable.Range(0, 8).Select(i => Child("node", loop.transform).transform).ToArray();
+        for (int i = 0; i < 8; i++)
+            loop.nodes[i].localPosition = Quaternion.Euler(0f, i * 45f, 0f) * Vector3.forward * (i % 2 == 0 ? 22f : 8f);
     }
 
     static T Add<T>(string name, Transform parent = null) where T : Component

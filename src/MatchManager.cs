@@ -17,6 +17,7 @@ public class MatchManager : Photon.PunBehaviour
     private const float endDelay = 3f;
     // Teammates land this far apart.
     private const float teamSpacing = 1.5f;
+    private const string botPrefabPath = "Prefabs/AIPlayer";
 
     public GameType gameType;
     public static bool isInTutorial;
@@ -75,6 +76,7 @@ public class MatchManager : Photon.PunBehaviour
             yield return null;
         while (!matchStarted && Time.time < startTime + StartTimerLength() && (PhotonNetwork.room == null || PhotonNetwork.room.PlayerCount < PhotonNetwork.room.MaxPlayers));
         CloseRoom();
+        yield return AddBots();
         ForceMatchStarted();
         var teamSpawns = new Dictionary<int, Vector3>();
         foreach (NetworkedPlayer player in networkedPlayers.ToArray())
@@ -296,20 +298,42 @@ public class MatchManager : Photon.PunBehaviour
         return view != null && NetworkedPlayer.TryGetFromPhotonView(view, out player) ? player : null;
     }
 
+    /// <summary>A bot lands beside the first human of its team, after the bots already placed there.</summary>
     public void PlaceAINearHumanTeammate(NetworkedPlayer bot)
     {
-        // TODO [14]
+        NetworkedPlayer human = networkedPlayers.FirstOrDefault(p => p != null && !(p is AIPlayer) && p.IsTeammate(bot));
+        if (human == null)
+            return;
+        int place = networkedPlayers.OfType<AIPlayer>().TakeWhile(p => p != bot).Count(p => p.IsTeammate(bot)) + 1;
+        bot.SetSpawnPosition(human.nextSpawnPosition + Vector3.right * teamSpacing * place);
     }
 
+    /// <summary>A human's spawn point moved: its bot teammates move with it.</summary>
     public void InformAIsOfSpawnChange(NetworkedPlayer player)
     {
-        // TODO [14]
+        foreach (NetworkedPlayer bot in networkedPlayers.OfType<AIPlayer>().Where(p => p.IsTeammate(player)).ToArray())
+            PlaceAINearHumanTeammate(bot);
     }
 
     public List<AIPlayer> AITeammates(AIPlayer bot)
     {
-        // TODO [14]
-        return new List<AIPlayer>();
+        return networkedPlayers.OfType<AIPlayer>().Where(p => p != bot && p.IsTeammate(bot)).ToList();
+    }
+
+    /// <summary>The master fills the room's empty places with bots, each with a random head and a name as players have.</summary>
+    IEnumerator AddBots()
+    {
+        int count = PhotonNetwork.room != null ? PhotonNetwork.room.MaxPlayers - PhotonNetwork.room.PlayerCount : 0;
+        PrefabFactory.PrefabEntry[] heads = PrefabFactory.Instance.headEntries;
+        for (int i = 0; i < count; i++)
+        {
+            AIPlayer bot = PhotonNetwork.Instantiate(botPrefabPath, new Vector3(0f, -100f, 0f), Quaternion.identity, 0).GetComponent<AIPlayer>();
+            var setup = new NetworkedPlayer.PlayerSetupInfo { headId = heads[Random.Range(0, heads.Length)].id, name = GameController.RandomName(true) };
+            bot.photonView.RPC("SetUpPlayer", PhotonTargets.AllBuffered, JsonUtility.ToJson(setup), false);
+            bot.MakeDrops();
+        }
+        // The bots join the match as they start.
+        yield return null;
     }
 
     [PunRPC]
@@ -351,9 +375,16 @@ public class MatchManager : Photon.PunBehaviour
             UIManager.Instance().RefreshPlayerList(ScoresList());
     }
 
+    /// <summary>The master tells a bot's teammates whom it attacks: bots join in.</summary>
     [PunRPC]
     protected void ReportTarget(int aiViewId, int targetViewId)
     {
-        // TODO [14]
+        NetworkedPlayer bot = Player(aiViewId);
+        NetworkedPlayer target = Player(targetViewId);
+        if (bot == null || target == null)
+            return;
+        foreach (NetworkedPlayer p in networkedPlayers.ToArray())
+            if (p != bot && p != target && p.IsTeammate(bot))
+                p.InformOfAttackingTeammate(target);
     }
 }

@@ -19,9 +19,12 @@ static class MatchWorld
 
     public static void StartTutorial(Action before = null) { Start(GameType.SOLO, true, before); }
 
-    static void Start(GameType type, bool tutorial, Action before)
+    /// <summary>A match whose room has places for that many bots (the other starts' rooms have none).</summary>
+    public static void StartWithBots(GameType type, int bots, Action before = null) { Start(type, false, before, bots); }
+
+    static void Start(GameType type, bool tutorial, Action before, int bots = 0)
     {
-        MenuWorld.StartReturning(before);
+        MenuWorld.StartReturning(() => { ServerSideSettings.settings.maxPlayersPerMap = new[] { 1 + bots, 1, 1 + bots, 1 + bots }; before?.Invoke(); });
         MenuWorld.Online();
         GameController.SelectedGameType = type;
         if (tutorial)
