@@ -14,7 +14,8 @@ public class CombatTests
         Me.photonView.RPC("EquipGunWithDescriptor", PhotonTargets.All, PrefabFactory.Instance.GetWeaponDescriptor(rarity, type), false);
         Engine.Frame();
         Me.SwitchToGun(type);
-        Engine.Frame();
+        // Past the aim-up and cooldown gates, which count from the start of play.
+        Engine.RunFor(0.5f);
         Face(Vector3.right);
     }
 
@@ -106,6 +107,7 @@ public class CombatTests
         NetworkedPlayer front = Other(new Vector3(1.5f, 0f, 0f), "Front"), back = Other(new Vector3(-1.5f, 0f, 0f), "Back");
         NetworkedPlayer far = Other(new Vector3(2.5f, 0f, 0f), "Far"), walled = Other(new Vector3(0.2f, 0f, -1.5f), "Walled");
         Wall(new Vector3(0f, 0f, -0.8f), new Vector3(3f, 5f, 0.3f));
+        Engine.RunFor(0.5f);
         Face(Vector3.right);
         Me.FireOneOffAttack();
         Engine.RunFor(0.4f);
