@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Rendering;
-using UnityEngine.Profiling;
 using System.Collections;
 using System.Collections.Generic;
 

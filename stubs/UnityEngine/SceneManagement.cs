@@ -10,8 +10,6 @@ namespace UnityEngine.SceneManagement
         internal readonly int handle;
         internal Scene(int handle) { this.handle = handle; }
         public string name { get { return Engine.SceneNameAt(handle - 1); } }
-        public int buildIndex { get { return handle - 1; } }
-        public bool isLoaded { get { return handle != 0; } }
     }
 
     public enum LoadSceneMode { Single, Additive }

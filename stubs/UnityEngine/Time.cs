@@ -9,7 +9,6 @@ namespace UnityEngine
 
         public static float time { get { return now; } }
         public static float unscaledTime { get { return unscaledNow; } }
-        public static float fixedTime { get { return fixedNow; } }
         public static float realtimeSinceStartup { get { return realNow; } }
         public static float deltaTime { get { return delta; } }
         public static float unscaledDeltaTime { get { return unscaledDelta; } }

@@ -38,8 +38,6 @@ namespace UnityEngine
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { name = state }; }
 
-        public bool IsInTransition(int layerIndex) { return Time.time < transitionEnd; }
-
         /// <summary>Back to the defaults: no parameter set, no state.</summary>
         public void Rebind()
         {

@@ -45,18 +45,11 @@ namespace UnityEngine
             return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
         }
 
-        public bool Intersects(Bounds b)
-        {
-            Vector3 lo = min, hi = max, blo = b.min, bhi = b.max;
-            return lo.x <= bhi.x && hi.x >= blo.x && lo.y <= bhi.y && hi.y >= blo.y && lo.z <= bhi.z && hi.z >= blo.z;
-        }
-
         public Vector3 ClosestPoint(Vector3 p)
         {
             Vector3 lo = min, hi = max;
             return new Vector3(Mathf.Clamp(p.x, lo.x, hi.x), Mathf.Clamp(p.y, lo.y, hi.y), Mathf.Clamp(p.z, lo.z, hi.z));
         }
 
-        public float SqrDistance(Vector3 p) => (ClosestPoint(p) - p).sqrMagnitude;
     }
 }

@@ -80,37 +80,18 @@ namespace UnityEngine
         public static float Log(float f) => MathF.Log(f);
         public static float Log(float f, float p) => MathF.Log(f, p);
         public static float Floor(float f) => MathF.Floor(f);
-        public static float Ceil(float f) => MathF.Ceiling(f);
         public static float Round(float f) => MathF.Round(f);
         public static int FloorToInt(float f) => (int)MathF.Floor(f);
         public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
         public static int RoundToInt(float f) => (int)MathF.Round(f);
 
-        public static bool Approximately(float a, float b) =>
-            Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-
         public static float Repeat(float t, float length) => Clamp(t - Floor(t / length) * length, 0f, length);
-
-        public static float PingPong(float t, float length)
-        {
-            t = Repeat(t, length * 2f);
-            return length - Abs(t - length);
-        }
-
-        public static float SmoothStep(float from, float to, float t)
-        {
-            t = Clamp01(t);
-            t = t * t * (3f - 2f * t);
-            return to * t + from * (1f - t);
-        }
 
         public static float DeltaAngle(float current, float target)
         {
             float d = Repeat(target - current, 360f);
             return d > 180f ? d - 360f : d;
         }
-
-        public static float LerpAngle(float a, float b, float t) => a + DeltaAngle(a, b) * Clamp01(t);
 
         public static float MoveTowardsAngle(float current, float target, float maxDelta)
         {

@@ -30,16 +30,6 @@ namespace UnityEngine
 
         public static Vector3 insideUnitSphere => onUnitSphere * MathF.Cbrt(value);
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float phi = Range(0f, 2f * Mathf.PI);
-                float r = MathF.Sqrt(value);
-                return new Vector2(r * MathF.Cos(phi), r * MathF.Sin(phi));
-            }
-        }
-
         // Uniformly distributed unit quaternion (Shoemake's method).
         public static Quaternion rotation
         {

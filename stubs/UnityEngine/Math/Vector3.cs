@@ -93,17 +93,7 @@ namespace UnityEngine
             return onNormal * (Dot(vector, onNormal) / sq);
         }
 
-        public static Vector3 ProjectOnPlane(Vector3 vector, Vector3 planeNormal)
-        {
-            float sq = Dot(planeNormal, planeNormal);
-            if (sq < Mathf.Epsilon) return vector;
-            return vector - planeNormal * (Dot(vector, planeNormal) / sq);
-        }
-
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-
-        public static Vector3 ClampMagnitude(Vector3 vector, float maxLength) =>
-            vector.sqrMagnitude > maxLength * maxLength ? vector.normalized * maxLength : vector;
 
         public static Vector3 Min(Vector3 a, Vector3 b) =>
             new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));

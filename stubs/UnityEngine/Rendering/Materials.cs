@@ -39,7 +39,6 @@ namespace UnityEngine
 
         public void SetColor(string name, Color value) { colors[name] = value; }
         public Color GetColor(string name) { return colors.TryGetValue(name, out Color c) ? c : Color.white; }
-        public void SetFloat(string name, float value) { floats[name] = value; }
         public void SetTextureOffset(string name, Vector2 value) { offsets[name] = value; }
         public Vector2 GetTextureOffset(string name) { return offsets.TryGetValue(name, out Vector2 v) ? v : Vector2.zero; }
         public void SetTextureScale(string name, Vector2 value) { scales[name] = value; }
@@ -57,7 +56,6 @@ namespace UnityEngine
         public static Shader Find(string name) { return new Shader { name = name }; }
 
         public static void SetGlobalFloat(string name, float value) { globals[name] = value; }
-        public static float GetGlobalFloat(string name) { return globals.TryGetValue(name, out float v) ? v : 0f; }
     }
 
     public class Texture : Object

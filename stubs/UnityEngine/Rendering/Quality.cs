@@ -1,6 +1,5 @@
-// Stand-in for UnityEngine's QualitySettings, ShadowQuality, Gizmos and ScreenCapture and for
-// UnityEngine.Profiling.Profiler: settings are kept, gizmos and samples go nowhere, and a screen
-// capture is a blank image of the screen's size.
+// Stand-in for UnityEngine's QualitySettings, ShadowQuality, Gizmos and ScreenCapture: settings are
+// kept, gizmos go nowhere, and a screen capture is a blank image of the screen's size.
 using System.IO;
 using System.IO.Compression;
 using UnityEngine.StandIn;
@@ -65,14 +64,5 @@ namespace UnityEngine
             Big(b, 8 + data.Length, ~crc);
             s.Write(b, 0, b.Length);
         }
-    }
-}
-
-namespace UnityEngine.Profiling
-{
-    public static class Profiler
-    {
-        public static void BeginSample(string name) { }
-        public static void EndSample() { }
     }
 }
