@@ -218,12 +218,6 @@ public class MatchManager : Photon.PunBehaviour
             ZoneController.Instance().StartZone();
     }
 
-    public void ForceMatchEnded()
-    {
-        matchEnded = true;
-        CloseRoom();
-    }
-
     /// <summary>The local player leaves the match for the results (or the main menu after an error or the tutorial).</summary>
     public void EndMatch(int withError = -1)
     {

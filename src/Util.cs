@@ -5,7 +5,7 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Small helpers shared by the game's classes: logging, random choice, waits, web requests, layers,
-/// bounds, ordinals and child search.
+/// bounds and ordinals.
 /// </summary>
 public static class Util
 {
@@ -160,24 +160,5 @@ public static class Util
         if (tens >= 11 && tens <= 13)
             return n + "th";
         return n + (ones == 1 ? "st" : ones == 2 ? "nd" : ones == 3 ? "rd" : "th");
-    }
-
-    /// <summary>
-    /// The first descendant of that name, searched level by level.
-    /// </summary>
-    public static Transform FindDeepChild(this Transform parent, string name)
-    {
-        Queue<Transform> queue = new Queue<Transform>();
-        queue.Enqueue(parent);
-        while (queue.Count > 0)
-        {
-            foreach (Transform child in queue.Dequeue())
-            {
-                if (child.name == name)
-                    return child;
-                queue.Enqueue(child);
-            }
-        }
-        return null;
     }
 }
