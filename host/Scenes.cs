@@ -18,10 +18,12 @@ public static class Scenes
     {
         Engine.RegisterScene(Menu, BuildMenu);
         foreach (Level level in new[] { Level.BLITZ, Level.INTRO, Level.MAP1 })
-            Engine.RegisterScene(level.ToString(), () => { BuildLevel(); BuildArena(level); });
+            Engine.RegisterScene(level.ToString(), () => { BuildLevel(); BuildArena(level); BuildWanderLoop(); });
         RegisterMatchPrefabs();
+        RegisterBots();
         RegisterPickupPrefabs();
         RegisterAr();
+        RegisterCombat();
     }
 
     // AR mode: its scene (the device's camera, the gaze calibration, the world map shared over Photon,
@@ -48,6 +50,87 @@ public static class Scenes
         Add<ArMatchManager>("ArMatchManager");
         Add<ArUIController>("ArUI");
         Engine.Set(Add<ARCoreController>("ARCoreController"), "TrackedPlanePrefab", Resources.Load<GameObject>("TrackedPlane"));
+    }
+
+    /// <summary>
+    /// Combat: the impact effects and the laser's projectile that EffectsManager pools, the networked
+    /// projectile, a dinosaur's body (the kinds' stats are the game's data) and its corpse, an emote;
+    /// the players' attack parts: the swing's mask, the tracers' reach, the muzzle flash, the emotes.
+    /// </summary>
+    static void RegisterCombat()
+    {
+        foreach (var (name, sound) in new[] { ("HitImpact", GameSound.Gameplay_Impact), ("BiteImpact", GameSound.Gameplay_Bite),
+            ("LaserImpact", GameSound.Gameplay_Impact), ("LaserExplosion", GameSound.Gameplay_Explosion) })
+            Engine.RegisterPrefab(name, go => { go.AddComponent<ParticleSystem>(); go.AddComponent<ImpactEffect>().impactSound = sound; });
+        Engine.RegisterPrefab("LaserShot", go =>
+        {
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<SphereCollider>().radius = 0.2f;
+            go.AddComponent<ParticleSystem>();
+            go.AddComponent<TrailRenderer>();
+            Engine.Set(Engine.Set(Engine.Set(go.AddComponent<Projectile>(), "speed", 20f), "range", 15f), "areaOfEffectRadius", 2.5f);
+            foreach (var (field, effect) in new[] { ("worldImpactEffect", E_EFFECTTYPE.LASER_IMPACT), ("playerImpactEffect", E_EFFECTTYPE.LASER_IMPACT),
+                ("areaOfEffectWorldEffect", E_EFFECTTYPE.LASER_EXPLOSION), ("areaOfEffectPlayerEffect", E_EFFECTTYPE.LASER_IMPACT) })
+                Engine.Set(go.GetComponent<Projectile>(), field, effect);
+        });
+        Engine.RegisterPrefab("NetworkedProjectile", go =>
+        {
+            go.AddComponent<PhotonView>();
+            go.AddComponent<Rigidbody>();
+            SphereCollider trigger = go.AddComponent<SphereCollider>();
+            trigger.isTrigger = true;
+            trigger.enabled = false;
+            go.AddComponent<NetworkedProjectile>();
+        });
+        GameObject corpse = Engine.RegisterPrefab("DinoRagdoll", go =>
+        {
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<CapsuleCollider>().center = Vector3.up;
+            go.AddComponent<RagdollSplash>();
+            Add<SphereCollider>("bone", go.transform).gameObject.AddComponent<RagdollSplashTrigger>();
+        });
+        Engine.RegisterPrefab("Dinosaur", go =>
+        {
+            go.AddComponent<CapsuleCollider>().center = Vector3.up;
+            go.AddComponent<Animator>();
+            Engine.Set(go.AddComponent<BaseDinosaur>(), "ragdollPrefab", corpse);
+        });
+        Engine.RegisterPrefab("Emote", go => { go.AddComponent<ParticleSystem>(); go.AddComponent<EmoteEffect>().sound = GameSound.Gameplay_Emote; }).GetComponent<EmoteEffect>().duration = 1f;
+        foreach (string prefab in new[] { "NetworkedPlayer", "AIPlayer" })
+        {
+            NetworkedPlayer player = Resources.Load<NetworkedPlayer>(prefab);
+            if (player == null) continue;
+            FireEffect fire = player.GetComponentInChildren<FireEffect>();
+            Engine.Set(fire, "meleeMask", (LayerMask)((1 << LayerMask.NameToLayer("Players")) | (1 << LayerMask.NameToLayer("Obstacles"))));
+            fire.muzzleFlash = fire.gameObject.AddComponent<ParticleSystem>();
+            foreach (var (tracer, range) in new[] { ("tracer_short", 8f), ("tracer_standard", 15f), ("tracer_long", 30f) })
+                Engine.Set(fire.transform.Find(tracer).GetComponent<BulletTracer>(), "range", range);
+            Engine.Set(player, "emoteEffects", new[] { Resources.Load<EmoteEffect>("Emote") });
+        }
+    }
+
+    /// <summary>A map's effects (what EffectsManager pools, by type) and its dinosaurs, one of each kind, that players can mount.</summary>
+    static void BuildCombat(Transform arena)
+    {
+        Engine.Set(GameObject.Find("EffectsManager").GetComponent<EffectsManager>(), "effectPrefabs", new[] {
+            (E_EFFECTTYPE.PROJECTILE_LASERSHORT, "LaserShot"), (E_EFFECTTYPE.HIT_IMPACT, "HitImpact"), (E_EFFECTTYPE.BITE_IMPACT, "BiteImpact"),
+            (E_EFFECTTYPE.LASER_IMPACT, "LaserImpact"), (E_EFFECTTYPE.LASER_EXPLOSION, "LaserExplosion") }
+            .Select(e => new EffectsManager.EffectPrefab { type = e.Item1, prefab = Resources.Load<GameObject>(e.Item2) }).ToArray());
+        WorldDinosaur.Type[] kinds = { WorldDinosaur.Type.RAPTOR, WorldDinosaur.Type.TRICERATOPS, WorldDinosaur.Type.TREX };
+        for (int i = 0; i < kinds.Length; i++)
+        {
+            GameObject dino = new GameObject("Dinosaur") { layer = LayerMask.NameToLayer("Pickups") };
+            dino.transform.SetParent(arena, false);
+            dino.transform.localPosition = Quaternion.Euler(0f, i * 120f + 60f, 0f) * Vector3.forward * 20f;
+            dino.AddComponent<PhotonView>();
+            dino.AddComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeAll;
+            SphereCollider prompt = dino.AddComponent<SphereCollider>();
+            prompt.isTrigger = true;
+            prompt.radius = 3f;
+            dino.AddComponent<CapsuleCollider>().center = Vector3.up;
+            dino.AddComponent<Animator>();
+            dino.AddComponent<WorldDinosaur>().dinoType = kinds[i];
+        }
     }
 
     static void BuildMenu()
@@ -99,7 +182,64 @@ public static class Scenes
         Add<MeshRenderer>("objectToTexture", promo.transform);
         Child("widget", promo.transform, false);
         BuildStore(ui);
-        menus.menus = new Menu[] { start, CharacterMenu(ui), SubMenu<Menu>(ui, "FriendsMenu", MenuType.FRIENDS), SubMenu<Menu>(ui, "MatchOverMenu", MenuType.MP_MATCH_OVER) };
+        menus.menus = new Menu[] { start, CharacterMenu(ui), SubMenu<Menu>(ui, "FriendsMenu", MenuType.FRIENDS), MatchOverMenu(ui) };
+    }
+
+    /// <summary>
+    /// The match-over menu, awake from the start and showing its first child when open: the results
+    /// (their texts are the menu's blank placeholders), the loot box that banks the prize coins when it
+    /// closes, the coins' and the rewarded ad's animator, the trophies, play again and the picture
+    /// button; then the two snapshot rigs (kept) that picture the best result, for this menu and for
+    /// sharing from the main menu and the character menu's shares window.
+    /// </summary>
+    static Menu MatchOverMenu(Transform ui)
+    {
+        MenuMatchOverMP menu = SubMenu<MenuMatchOverMP>(ui, "MatchOverMenu", MenuType.MP_MATCH_OVER);
+        menu.staysAwake = true;
+        Transform m = Child("content", menu.transform, false).transform;
+        menu.transform.Find("Back").SetParent(m, false); // content is now its first child
+        menu.gameObject.SetActive(true);
+        Add<LootBoxMenuController>("lootBox", m);
+        Add<AfterMatchCoins>("coins", Child("resultsPanel_NORMAL", m).transform);
+        Child("trophyBodyParent", m);
+        Animator dm = Engine.AnimationEvent(Add<Animator>("dmAnimator", m), "GetCoins", "DoCoinUIUpdate");
+        Engine.Set(dm.gameObject.AddComponent<DoResultsShim>(), "menu", menu);
+        Transform buttons = Child("continueButtons", dm.transform, false).transform;
+        Add<Button>("Continue", buttons).onClick.AddListener(() => MenusManager.Instance().OpenMenu(MenuType.START));
+        Button again = Add<Button>("PlayAgain", buttons);
+        again.onClick.AddListener(() => menu.PlayAgain(""));
+        Engine.Set(menu, "playAgainButtons", new[] { again });
+        Transform ad = Child("rewardedAdButton", dm.transform, false).transform;
+        Add<Button>("WatchAd", ad).onClick.AddListener(menu.WatchAdPressed);
+        Add<Button>("NoThanks", ad).onClick.AddListener(menu.NoThanksPressed);
+        Transform trophy = Child("trophy", dm.transform).transform;
+        Add<Button>("TrophyPrize", trophy).onClick.AddListener(menu.TrophyPrizeAccepted);
+        foreach (string art in new[] { "trophies", "trophyTitles", "topBands", "midBands", "bottomBands" })
+            Engine.Set(menu, art, TrophiesManager.targetXP.Select(xp => Child(art, trophy, false)).ToArray());
+        Animator picture = Add<Animator>("pictureButton", m);
+        Add<Button>("Share", picture.transform).onClick.AddListener(() => HighScoreSnapshot.Instance().Share());
+        GameObject photo = Child("snapshotRenderer", picture.transform, false);
+
+        GameObject shares = ui.Find("CharacterMenu/CharacterSelectButtons/sharesWindow").gameObject;
+        Add<SharesCount>("SharesCount", shares.transform);
+        HighScoreSnapshot best = SnapshotRig<HighScoreSnapshot, SnapshotCamera>(shares);
+        Engine.Set(Engine.Set(best, "mmo", menu), "snapshotRenderers", new[] { photo.AddComponent<MeshRenderer>() });
+        ShareSnapshot share = SnapshotRig<ShareSnapshot, SnapshotShareCamera>(shares);
+        Add<Button>("Share", shares.transform).onClick.AddListener(share.Share);
+        ui.Find("StartMenu/ShareButton").gameObject.AddComponent<Button>().onClick.AddListener(share.Share);
+        return menu;
+    }
+
+    /// <summary>A snapshot's rig: its camera (rendered on demand), the body's place and a light.</summary>
+    static T SnapshotRig<T, TCamera>(GameObject sharesWindow) where T : Snapshot where TCamera : MonoBehaviour
+    {
+        T rig = Add<T>(typeof(T).Name);
+        Camera camera = Add<Camera>("camera", rig.transform);
+        camera.enabled = false;
+        camera.gameObject.AddComponent<TCamera>();
+        Child("bodyParent", rig.transform);
+        Add<Light>("light", rig.transform);
+        return Engine.Set(rig, "sharesWindow", sharesWindow);
     }
 
     /// <summary>
@@ -206,9 +346,9 @@ public static class Scenes
     {
         Arena arena = Add<Arena>("Arena");
         arena.gameObject.AddComponent<PhotonView>();
-        Engine.Set(arena, "spawnPoints", Enumerable.Range(0, 8).Select(i => Child("SpawnPoint", arena.transform).transform).ToArray());
-        for (int i = 0; i < 8; i++)
-            arena.transform.GetChild(i).localPosition = Quaternion.Euler(0f, i * 45f, 0f) * Vector3.forward * 40f;
+        Engine.Set(arena, "spawnPoints", Enumerable.Range(0, 18).Select(i => Child("SpawnPoint", arena.transform).transform).ToArray());
+        for (int i = 0; i < 18; i++)
+            arena.transform.GetChild(i).localPosition = Quaternion.Euler(0f, i * 20f, 0f) * Vector3.forward * 40f;
         Add<NetworkController>("NetworkController").gameObject.AddComponent<PhotonView>();
         Engine.Set(Add<PrefabFactory>("PrefabFactory"), "pickupUIPrefab", Resources.Load<AmmoPickupUI>("AmmoPickupUI"));
         Add<EffectsManager>("EffectsManager");
@@ -231,24 +371,13 @@ public static class Scenes
         BuildPickupsAndHud(arena.transform, ui.GetComponent<UIManager>());
         if (level == Level.INTRO)
             Add<TutorialManager>("TutorialManager");
+        BuildCombat(arena.transform);
     }
 
     /// <summary>What PhotonNetwork.Instantiate makes in a match.</summary>
     static void RegisterMatchPrefabs()
     {
-        Engine.RegisterPrefab("NetworkedPlayer", go =>
-        {
-            go.layer = LayerMask.NameToLayer("Players");
-            go.AddComponent<PhotonView>();
-            NetworkedPlayer player = go.AddComponent<NetworkedPlayer>();
-            Engine.Set(Engine.Set(player, "grenadeTargetMask", (LayerMask)(1 << go.layer)), "aimAssistBlockMask", (LayerMask)(1 << LayerMask.NameToLayer("Obstacles")));
-            go.AddComponent<CapsuleCollider>().center = Vector3.up;
-            go.AddComponent<SphereCollider>().isTrigger = true;
-            go.AddComponent<NavMeshObstacle>();
-            FireEffect fire = Engine.Set(Add<FireEffect>("fireEffect", go.transform), "shooter", player);
-            foreach (string tracer in new[] { "tracer_standard", "tracer_short", "tracer_long" })
-                Engine.Set(fire, tracer, Engine.Set(Add<BulletTracer>(tracer, fire.transform), "shooter", player));
-        });
+        Engine.RegisterPrefab("NetworkedPlayer", Player<NetworkedPlayer>);
     }
 
     /// <summary>
@@ -325,7 +454,7 @@ public static class Scenes
         Button dino = Add<Button>("dinoPrompt", hud);
         dino.onClick.AddListener(ui.DinoPromptPressed);
         dino.gameObject.SetActive(false);
-        Engine.Set(Engine.Set(Engine.Set(ui, "weaponSlots", weaponSlots), "clothingSlots", clothingSlots), "teammateColors", new[] { Color.green, Color.cyan, Color.yellow, Color.magenta });
+        Engine.Set(Engine.Set(Engine.Set(ui, "weaponSlots", weaponSlots), "clothingSlots", clothingSlots), "teammateColors", new[] { Color.green, Color.cyan, Color.yellow, Color.red });
         RectTransform canvas = Add<RectTransform>("EdgeMarkers", ui.transform);
         canvas.gameObject.AddComponent<Canvas>();
         Engine.Set(canvas.gameObject.AddComponent<EdgeMarkerController>(), "markers", Enumerable.Range(0, 4).Select(i =>
@@ -334,6 +463,42 @@ public static class Scenes
             marker.gameObject.SetActive(false);
             return marker.gameObject.AddComponent<EdgeMarker>();
         }).ToArray());
+    }
+
+    static void Player<T>(GameObject go) where T : NetworkedPlayer
+    {
+        go.layer = LayerMask.NameToLayer("Players");
+        go.AddComponent<PhotonView>();
+        NetworkedPlayer player = go.AddComponent<T>();
+        Engine.Set(Engine.Set(player, "grenadeTargetMask", (LayerMask)(1 << go.layer)), "aimAssistBlockMask", (LayerMask)(1 << LayerMask.NameToLayer("Obstacles")));
+        go.AddComponent<CapsuleCollider>().center = Vector3.up;
+        go.AddComponent<SphereCollider>().isTrigger = true;
+        go.AddComponent<NavMeshObstacle>();
+        FireEffect fire = Engine.Set(Add<FireEffect>("fireEffect", go.transform), "shooter", player);
+        foreach (string tracer in new[] { "tracer_standard", "tracer_short", "tracer_long" })
+            Engine.Set(fire, tracer, Engine.Set(Add<BulletTracer>(tracer, fire.transform), "shooter", player));
+    }
+
+    /// <summary>
+    /// The bots: a player driven by its AIController on a NavMeshAgent, which sees players and pickups
+    /// on their layers; a map's wander loop (outer nodes, and inner ones inside the last zone).
+    /// </summary>
+    static void RegisterBots()
+    {
+        Engine.RegisterPrefab("AIPlayer", go =>
+        {
+            Player<AIPlayer>(go);
+            go.AddComponent<NavMeshAgent>();
+            Engine.Set(Engine.Set(go.AddComponent<AIController>(), "targetMask", (LayerMask)(1 << go.layer)), "pickupsMask", (LayerMask)(1 << LayerMask.NameToLayer("Pickups")));
+        });
+    }
+
+    static void BuildWanderLoop()
+    {
+        AIWanderLoop loop = Add<AIWanderLoop>("AIWanderLoop");
+        loop.nodes = Enumerable.Range(0, 8).Select(i => Child("node", loop.transform).transform).ToArray();
+        for (int i = 0; i < 8; i++)
+            loop.nodes[i].localPosition = Quaternion.Euler(0f, i * 45f, 0f) * Vector3.forward * (i % 2 == 0 ? 22f : 8f);
     }
 
     static T Add<T>(string name, Transform parent = null) where T : Component

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Rendering;
-using UnityEngine.Profiling;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -560,6 +559,10 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
     void MountOverTime(WorldDinosaur dino) {
         if(!IsOnDino() && !_mounting && IsAlive() && !isDead && photonView != null) {
             StartCoroutine(RidingRoutine(dino, transform.position, transform.rotation, dino.transform.position, dino.transform.rotation));
+            // As a dismount does, the owner tells the master that the world dino is now ridden.
+            if(photonView.isMine) {
+                Arena.Current().photonView.RPC("MountDino", PhotonTargets.MasterClient, photonView.viewID, dino.photonView.viewID);
+            }
         }
     }
 

@@ -1,9 +1,11 @@
 // Stand-in for PUN classic's rooms, players and matchmaking types: a Room here is the in-process
 // server's own room (see PhotonNetwork.cs), so what the game sets on it (IsOpen, IsVisible) is
 // what later matchmaking sees.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using ExitGames.Client.Photon;
+using UnityEngine.StandIn;
 
 public class Room
 {

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.StandIn;
 
@@ -19,9 +21,12 @@ static class MatchWorld
 
     public static void StartTutorial(Action before = null) { Start(GameType.SOLO, true, before); }
 
-    static void Start(GameType type, bool tutorial, Action before)
+    /// <summary>A match whose room has places for that many bots (the other starts' rooms have none).</summary>
+    public static void StartWithBots(GameType type, int bots, Action before = null) { Start(type, false, before, bots); }
+
+    static void Start(GameType type, bool tutorial, Action before, int bots = 0)
     {
-        MenuWorld.StartReturning(before);
+        MenuWorld.StartReturning(() => { ServerSideSettings.settings.maxPlayersPerMap = new[] { 1 + bots, 1, 1 + bots, 1 + bots }; before?.Invoke(); });
         MenuWorld.Online();
         GameController.SelectedGameType = type;
         if (tutorial)
@@ -40,21 +45,45 @@ static class MatchWorld
     }
 
     /// <summary>
-    /// Another player's object as the master holds it (owned by another actor, so scored apart from the
-    /// local player), set up and spawned there. Being this client's view, it reads the same sticks.
+    /// Another client's player joins and its copy here is set up and spawned there, as this client
+    /// receives them (SetUpPlayer, SpawnRPC); its client runs nowhere, so it stays where the stream
+    /// and RPCs a test sends for it put it.
     /// </summary>
     public static NetworkedPlayer AddPlayer(Vector3 at, string name = "Other")
     {
+        OtherClient client = OtherClient.JoinRoom(name);
         NetworkedPlayer other = PhotonNetwork.Instantiate("NetworkedPlayer", at, Quaternion.identity, 0).GetComponent<NetworkedPlayer>();
+        other.photonView.TransferOwnership(client.player.ID);
+        clients[other] = client;
+        // Its Awake took the camera while the new view was still this client's.
         FollowPlayer.Instance().SetPlayer(Me);
-        var setup = new NetworkedPlayer.PlayerSetupInfo { headId = Head.SelectedHeadId(), name = name };
+        var setup = new NetworkedPlayer.PlayerSetupInfo { headId = Head.SelectedHeadId() };
         other.photonView.RPC("SetUpPlayer", PhotonTargets.AllBuffered, JsonUtility.ToJson(setup), false);
-        other.name = name;
-        other.photonView.TransferOwnership(PhotonNetwork.player.ID + 1);
-        other.photonView.RPC("DoSpawnWithPosition", PhotonTargets.All, at);
-        other.transform.position = at;
+        other.photonView.RPC("SpawnRPC", PhotonTargets.All, at, Quaternion.identity);
         Engine.Frame();
         return other;
+    }
+
+    static readonly Dictionary<NetworkedPlayer, OtherClient> clients = new Dictionary<NetworkedPlayer, OtherClient>();
+
+    /// <summary>
+    /// A player's health: its own here, else as its client takes the hits it was sent (HitCheck,
+    /// MeleeHitCheck: the damage first), with nothing worn.
+    /// </summary>
+    public static float Health(NetworkedPlayer player)
+    {
+        if (player.photonView.isMine) return player.health;
+        return 1f - clients[player].rpcs.Where(r => r.view == player.photonView.viewID && r.method.EndsWith("HitCheck")).Sum(r => (float)r.args[0]);
+    }
+
+    /// <summary>What another client sends when its player dies from the killer's shot (null: the zone).</summary>
+    public static void Dies(NetworkedPlayer other, NetworkedPlayer killer)
+    {
+        other.photonView.RPC("Die", PhotonTargets.All, Vector3.forward, 1f);
+        if (killer != null)
+            Match.photonView.RPC("ReportKill", PhotonTargets.All, killer.photonView.owner, -1, other.photonView.owner, -1, (int)Scoreboard.ScoreType.KILL);
+        else
+            Match.photonView.RPC("ReportBoundsDeath", PhotonTargets.All, other.photonView.owner, -1);
     }
 
     /// <summary>A shot for that damage hits the player, from the shooter (null: from nowhere).</summary>
@@ -73,4 +102,15 @@ static class MatchWorld
 
     /// <summary>A field of the local player, any access.</summary>
     public static T Get<T>(string field) { return MenuWorld.Get<T>(Me, field); }
+
+    /// <summary>A quick match in offline mode, the bots at that difficulty, run until the local player has spawned.</summary>
+    public static void StartOffline(Difficulty difficulty)
+    {
+        MenuWorld.StartReturning();
+        GameController.difficulty = difficulty;
+        NetworkManagerWiz.Instance().EnterOfflineMode();
+        NetworkManagerWiz.Instance().JoinRandomGame();
+        if (!Engine.RunUntil(() => Me != null && Me.IsAlive(), 2000))
+            throw new TimeoutException("the local player did not spawn");
+    }
 }
