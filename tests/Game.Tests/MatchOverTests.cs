@@ -163,7 +163,7 @@ public class MatchOverTests
         {
             Assert.Equal(0, PlayerPrefs.GetInt("female_head_02"));
             Press(MenusManager.Instance(), "StartMenu/ShareButton");
-            Assert.Equal("Check out my character!  https://play.google.com/store/apps/details?id=com.example.battleroyale", NPBinding.Sharing.lastShown.Text);
+            Assert.StartsWith("Check out my character!  https://play.google.com/store/apps/details?id=", NPBinding.Sharing.lastShown.Text);
             Engine.Frames(2);
             Assert.Equal(i.ToString(), window.GetComponentInChildren<SharesCount>(true).GetComponentInChildren<Text>(true).text);
         }

@@ -78,7 +78,7 @@ public class StoreTests : IClassFixture<StandInServers>
         Assert.Equal(300, GameController.numGems);
 
         Assert.True(Engine.RunUntil(() => Commits().Split("pid").Length == commits + 2, 100));
-        Assert.EndsWith("{\"package\":\"Unknown\",\"pid\":\"wiz_dinosroyale_gemspack\"},{\"package\":\"Unknown\",\"pid\":\"wiz_dinosroyale_survivorpack\"}]", Commits());
+        Assert.EndsWith("{\"package\":\"Unknown\",\"pid\":\"" + Purchaser.kProductIDGemsPack + "\"},{\"package\":\"Unknown\",\"pid\":\"" + Purchaser.kProductID_survivorpack + "\"}]", Commits());
         Assert.Empty(Engine.exceptions);
     }
 
@@ -95,7 +95,7 @@ public class StoreTests : IClassFixture<StandInServers>
     {
         Start(() => { PlayerPrefs.SetInt("beastPackPurchased", 1); PlayerPrefs.SetInt("diamondMember", 1); });
         Store.BuyProductID(Purchaser.kProductID_vic);
-        Assert.True(MenuWorld.Logged("####ERROR: product: wiz_dinosroyale_vic is not configured!"));
+        Assert.True(MenuWorld.Logged("####ERROR: product: " + Purchaser.kProductID_vic + " is not configured!"));
         Press("canvas/coinGroup/BuyBeastPack");
         Press("canvas/coinGroup/noAdsStoreButton");
         Assert.Empty(Billing.requested);
