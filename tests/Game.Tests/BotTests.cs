@@ -182,6 +182,23 @@ public class BotTests
     }
 
     [Fact]
+    public void ABotMountsTheMapsDinosaurItReachesAndIsThrownOffWhenItDies()
+    {
+        AIPlayer bot = StartWithBot();
+        Equip(bot, Weapon.Type.LIGHT);
+        WorldDinosaur dino = Object.FindObjectsOfType<WorldDinosaur>().OrderBy(d => Distance(d, bot)).First();
+        Place(bot, dino.transform.position + Vector3.right * 4f);
+        Assert.True(Engine.RunUntil(() => bot.IsOnDino() && !bot.MovementLocked(), 2000));
+        Assert.True(dino.IsHidden());
+        BaseDinosaur ridden = bot.baseDinoObj;
+        while (ridden.health > 0f)
+            MatchWorld.Hit(bot, 0.25f);
+        Assert.True(Engine.RunUntil(() => !bot.IsOnDino(), 200));
+        Assert.True(bot.IsAlive());
+        Assert.Empty(Engine.exceptions);
+    }
+
+    [Fact]
     public void AKilledBotDiesStopsAndLeavesTheMatch()
     {
         AIPlayer bot = BotBesideMe(false);
