@@ -61,7 +61,7 @@ public class ServerSideSettings
     /// </summary>
     public int MaxPlayers(int map, GameType gameType)
     {
-        int players = map >= 0 && map < maxPlayersPerMap.Length ? maxPlayersPerMap[map] : maxPlayersPerMap[0];
+        int players = maxPlayersPerMap[map];
         int teamSize = gameType == GameType.DUO ? 2 : gameType == GameType.SQUAD ? 4 : 1;
         return players / teamSize * teamSize;
     }
