@@ -14,7 +14,6 @@ public class LootBoxMenuController : MonoBehaviour
         GameController.GetCoins(MenuMatchOverMP.numPrizeCoins);
         MenuMatchOverMP.numPrizeCoins = 0;
         GameController.Save();
-        if (CurrencyUI.Instance() != null)
-            CurrencyUI.Instance().UpdateUI();
+        CurrencyUI.Instance().UpdateUI();
     }
 }
