@@ -38,12 +38,7 @@ namespace ExitGames.Client.Photon.Chat
         void OnStatusUpdate(string user, int status, bool gotMessage, object message);
     }
 
-    public class ChatChannel
-    {
-        public readonly string Name;
-
-        public ChatChannel(string name) { Name = name; }
-    }
+    public class ChatChannel { }
 
     public class ChatClient
     {
@@ -121,7 +116,7 @@ namespace ExitGames.Client.Photon.Chat
             this.channels.UnionWith(channels);
             inbox.Add(() =>
             {
-                foreach (string c in channels) PublicChannels[c] = new ChatChannel(c);
+                foreach (string c in channels) PublicChannels[c] = new ChatChannel();
                 listener.OnSubscribed(channels, channels.Select(c => true).ToArray());
             });
             return true;

@@ -1,7 +1,6 @@
 // Stand-in for the VoxelBusters native plug-in: the share sheet and native alerts are the device's. A
-// shown sheet or alert is logged and kept for a test to read; its callback comes on a later frame with
-// what a user who closed it gives (the sheet: CLOSED; the alert: no button).
-using System.Linq;
+// shown sheet or alert is logged (the sheet kept for a test to read); its callback comes on a later
+// frame with what a user who closed it gives (the sheet: CLOSED; the alert: no button).
 using UnityEngine;
 using UnityEngine.StandIn;
 using VoxelBusters.NativePlugins;
@@ -40,15 +39,9 @@ namespace VoxelBusters.NativePlugins.Internal
 
     public class NativeUI
     {
-        public string[] lastAlert;
-
-        public NativeUI() { Engine.Hook(Engine.Phase.Reset, () => lastAlert = null); }
-
-        /// <summary>lastAlert holds the title, the message and the buttons.</summary>
         public void ShowAlertDialogWithMultipleButtons(string title, string message, string[] buttons, AlertDialogCompletion onCompletion)
         {
             Debug.Log("Alert: " + title + ": " + message + " [" + string.Join(" | ", buttons) + "]");
-            lastAlert = new[] { title, message }.Concat(buttons).ToArray();
             Later.Do(() => onCompletion?.Invoke(null));
         }
 

@@ -16,12 +16,11 @@ namespace VoxelBusters.NativePlugins
 
     public class NotificationService
     {
-        public bool registered;
         public readonly List<LocalNotification> scheduled = new List<LocalNotification>();
 
-        public NotificationService() { Engine.Hook(Engine.Phase.Reset, () => { registered = false; scheduled.Clear(); }); }
+        public NotificationService() { Engine.Hook(Engine.Phase.Reset, scheduled.Clear); }
 
-        public void RegisterNotificationTypes() { registered = true; }
+        public void RegisterNotificationTypes() { }
 
         public void CancelAllLocalNotifications() { scheduled.Clear(); }
 
