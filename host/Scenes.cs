@@ -99,7 +99,6 @@ public static class Scenes
         foreach (string prefab in new[] { "NetworkedPlayer", "AIPlayer" })
         {
             NetworkedPlayer player = Resources.Load<NetworkedPlayer>(prefab);
-            if (player == null) continue;
             FireEffect fire = player.GetComponentInChildren<FireEffect>();
             Engine.Set(fire, "meleeMask", (LayerMask)((1 << LayerMask.NameToLayer("Players")) | (1 << LayerMask.NameToLayer("Obstacles"))));
             fire.muzzleFlash = fire.gameObject.AddComponent<ParticleSystem>();
