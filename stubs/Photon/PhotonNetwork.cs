@@ -58,7 +58,7 @@ public static class PhotonNetwork
     public static PhotonPlayer[] playerList { get { return room != null ? room.players.ToArray() : new PhotonPlayer[0]; } }
     public static string playerName { get { return player.NickName; } set { player.NickName = value; } }
     public static CloudRegionCode CloudRegion { get { return CloudRegionCode.none; } }
-    public static int countOfPlayers { get { return state == ConnectionState.Connected ? 1 : 0; } }
+    public static int countOfPlayers { get { return state != ConnectionState.Connected ? 0 : rooms.Sum(r => r.PlayerCount) + (inRoom ? 0 : 1); } }
     public static double time { get { return Time.realtimeSinceStartup; } }
 
     public static bool offlineMode
