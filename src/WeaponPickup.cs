@@ -196,8 +196,7 @@ public class WeaponPickup : WorldPickup
                             }
 
                             AmmoPickup pickup = AmmoPickup.Create(weaponType, less: false);
-                            if (pickup != null)
-                                pickup.Drop(position + (Vector3.up * 0.25f), Quaternion.Euler(Vector3.up * Random.Range(0.0f, 360.0f)), false);
+                            pickup.Drop(position + (Vector3.up * 0.25f), Quaternion.Euler(Vector3.up * Random.Range(0.0f, 360.0f)), false);
                         }
                     }
                 }
@@ -453,8 +452,7 @@ public class WeaponPickup : WorldPickup
                         }
 
                         AmmoPickup pickup = AmmoPickup.Create(weapon.type, less: false);
-                        if (pickup != null)
-                            pickup.Drop(position + (Vector3.up * 0.25f), Quaternion.Euler(Vector3.up * Random.Range(0.0f, 360.0f)), false);
+                        pickup.Drop(position + (Vector3.up * 0.25f), Quaternion.Euler(Vector3.up * Random.Range(0.0f, 360.0f)), false);
                     }
                 }
             }
