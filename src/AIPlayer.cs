@@ -35,8 +35,7 @@ public class AIPlayer : NetworkedPlayer
     {
         modifiedRunSpeed = runSpeed;
         DontDestroyOnLoad(gameObject);
-        if (controller != null)
-            controller.enabled = photonView.isMine;
+        controller.enabled = photonView.isMine;
     }
 
     protected override void Update()
@@ -69,8 +68,6 @@ public class AIPlayer : NetworkedPlayer
     /// <summary>The agent walks at the player's speed, held while movement is locked or a teammate is in the way.</summary>
     void Walk()
     {
-        if (navAgent == null)
-            return;
         navAgent.speed = MovementLocked() ? 0f : (ShouldBeAimingStrict() ? WalkSpeed() : RunSpeed()) * SpeedMultiplier() * stutterStepMultiplier;
         stutterStepMultiplier = Mathf.MoveTowards(stutterStepMultiplier, 1f, Time.deltaTime);
         Vector3 way = navAgent.destination - transform.position;
@@ -86,7 +83,7 @@ public class AIPlayer : NetworkedPlayer
     /// <summary>The aim follows the target smoothly; in reach and on aim the trigger is held, else let go.</summary>
     void AimAndAttack()
     {
-        NetworkedPlayer target = controller != null ? controller.target : null;
+        NetworkedPlayer target = controller.target;
         bool attack = false;
         if (target != null && target.IsAlive() && body != null && body.bodyPivot != null)
         {
@@ -132,15 +129,14 @@ public class AIPlayer : NetworkedPlayer
 
     public bool TargetingDino()
     {
-        return controller != null && controller.TargetingDino();
+        return controller.TargetingDino();
     }
 
     public void DoDie()
     {
-        if (controller != null && controller.enabled)
+        if (controller.enabled)
             controller.Die();
-        if (navAgent != null)
-            navAgent.enabled = false;
+        navAgent.enabled = false;
     }
 
     public void PauseFiring()
@@ -157,7 +153,7 @@ public class AIPlayer : NetworkedPlayer
 
     public void SetDestination(Vector3 position)
     {
-        if (navAgent != null && navAgent.enabled)
+        if (navAgent.enabled)
             navAgent.SetDestination(position);
     }
 
@@ -225,7 +221,7 @@ public class AIPlayer : NetworkedPlayer
     /// <summary>The owner's controller hears who hit the bot (null: nobody it knows).</summary>
     void TellHit(int shooterId)
     {
-        if (!photonView.isMine || !IsAlive() || controller == null)
+        if (!photonView.isMine || !IsAlive())
             return;
         PhotonView view = PhotonView.Find(shooterId);
         NetworkedPlayer hitter;
@@ -234,13 +230,13 @@ public class AIPlayer : NetworkedPlayer
 
     public override void InformOfAttackedTeammate(NetworkedPlayer attacker)
     {
-        if (controller != null && controller.enabled)
+        if (controller.enabled)
             controller.TeammateHit(attacker);
     }
 
     public override void InformOfAttackingTeammate(NetworkedPlayer target)
     {
-        if (controller != null && controller.enabled)
+        if (controller.enabled)
             controller.TeammateAttacking(target);
     }
 }
