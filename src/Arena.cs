@@ -107,9 +107,9 @@ public class Arena : Photon.PunBehaviour
     protected void MakeCrate(int playerViewId)
     {
         PhotonView view = PhotonView.Find(playerViewId);
-        CratePickup crate = view != null ? PrefabFactory.Instance.CreateCrate(Vector3.down * 1000f, Quaternion.identity) : null;
-        if (crate == null)
+        if (view == null)
             return;
+        CratePickup crate = PrefabFactory.Instance.CreateCrate(Vector3.down * 1000f, Quaternion.identity);
         crate.SetMasterOwnerInfo(view.owner);
         view.RPC("RegisterCrate", PhotonTargets.AllBuffered, crate.photonView.viewID);
     }
@@ -125,13 +125,8 @@ public class Arena : Photon.PunBehaviour
         if (view == null)
             return;
         GameObject health = PhotonNetwork.Instantiate("HealthPickup", Vector3.down * 1000f, Quaternion.identity, 0);
-        view.RPC("RegisterDrops", PhotonTargets.AllBuffered, ViewId(health != null ? health.transform : null), ViewId(AmmoPickup.Create(Weapon.Type.LIGHT, true)),
-            ViewId(AmmoPickup.Create(Weapon.Type.MEDIUM, true)), ViewId(AmmoPickup.Create(Weapon.Type.HEAVY, true)));
-    }
-
-    private static int ViewId(Component pickup)
-    {
-        return pickup != null ? pickup.GetComponent<PhotonView>().viewID : -1;
+        view.RPC("RegisterDrops", PhotonTargets.AllBuffered, health.GetComponent<PhotonView>().viewID, AmmoPickup.Create(Weapon.Type.LIGHT, true).photonView.viewID,
+            AmmoPickup.Create(Weapon.Type.MEDIUM, true).photonView.viewID, AmmoPickup.Create(Weapon.Type.HEAVY, true).photonView.viewID);
     }
 
     [PunRPC]

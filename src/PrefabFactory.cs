@@ -188,11 +188,10 @@ public class PrefabFactory : Singleton<PrefabFactory>
 		indicator.GetComponent<AmmoPickupUI>().Indicate(type, amount);
 	}
 
-	/// <summary>A networked crate (the registered "CratePickup" prefab); null outside a room.</summary>
+	/// <summary>A networked crate (the registered "CratePickup" prefab).</summary>
 	public CratePickup CreateCrate(Vector3 position, Quaternion rotation)
 	{
-		GameObject crate = PhotonNetwork.Instantiate("CratePickup", position, rotation, 0);
-		return crate == null ? null : crate.GetComponent<CratePickup>();
+		return PhotonNetwork.Instantiate("CratePickup", position, rotation, 0).GetComponent<CratePickup>();
 	}
 
 	/// <summary>An empty ragdoll that the body's model is handed to (Body.Ragdollify).</summary>
