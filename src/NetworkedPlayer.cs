@@ -956,15 +956,9 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
 
     /// <summary>The camera follows a random player still alive.</summary>
     void SpectateRandomPlayer() {
-        List<NetworkedPlayer> alive = MatchManager.Instance().NetworkedPlayers().Where(p => p != null && p != this && p.IsAlive()).ToList();
-        if(alive.Count == 0) {
-            return;
-        }
-        NetworkedPlayer spectated = alive[UnityEngine.Random.Range(0, alive.Count)];
-        SetObserver(spectated);
-        if(FollowPlayer.Instance() != null) {
-            FollowPlayer.Instance().SetPlayer(spectated);
-        }
+        List<NetworkedPlayer> others = MatchManager.Instance().NetworkedPlayers().Where(p => p != this).ToList();
+        Util.Shuffle(others);
+        UIManager.Instance().Spectate(others);
     }
 
     /// <summary>A player that was already dead leaves the match for everyone.</summary>
