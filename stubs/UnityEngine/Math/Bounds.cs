@@ -11,11 +11,11 @@ namespace UnityEngine
 
         public Bounds(Vector3 center, Vector3 size) { m_Center = center; m_Extents = size * 0.5f; }
 
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public Vector3 extents { get => m_Extents; set => m_Extents = value; }
-        public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
-        public Vector3 min { get => m_Center - m_Extents; set => SetMinMax(value, max); }
-        public Vector3 max { get => m_Center + m_Extents; set => SetMinMax(min, value); }
+        public Vector3 center => m_Center;
+        public Vector3 extents => m_Extents;
+        public Vector3 size => m_Extents * 2f;
+        public Vector3 min => m_Center - m_Extents;
+        public Vector3 max => m_Center + m_Extents;
 
         private void SetMinMax(Vector3 min, Vector3 max)
         {
@@ -31,25 +31,10 @@ namespace UnityEngine
             Encapsulate(bounds.m_Center + bounds.m_Extents);
         }
 
-        public void Expand(float amount)
-        {
-            amount *= 0.5f;
-            m_Extents += new Vector3(amount, amount, amount);
-        }
-
-        public void Expand(Vector3 amount) => m_Extents += amount * 0.5f;
-
         public bool Contains(Vector3 p)
         {
             Vector3 lo = min, hi = max;
             return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
         }
-
-        public Vector3 ClosestPoint(Vector3 p)
-        {
-            Vector3 lo = min, hi = max;
-            return new Vector3(Mathf.Clamp(p.x, lo.x, hi.x), Mathf.Clamp(p.y, lo.y, hi.y), Mathf.Clamp(p.z, lo.z, hi.z));
-        }
-
     }
 }

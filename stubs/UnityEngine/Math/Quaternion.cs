@@ -56,7 +56,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Wrap(ex), Wrap(ey), Wrap(ez));
             }
-            set => this = Euler(value);
         }
 
         private static float Wrap(double radians)
@@ -137,12 +136,6 @@ namespace UnityEngine
         }
 
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-
-        public static float Angle(Quaternion a, Quaternion b)
-        {
-            float d = MathF.Min(MathF.Abs(Dot(a, b)), 1f);
-            return d > 1f - 1e-6f ? 0f : MathF.Acos(d) * 2f * Mathf.Rad2Deg;
-        }
 
         public static Quaternion Lerp(Quaternion a, Quaternion b, float t)
         {

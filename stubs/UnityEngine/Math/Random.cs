@@ -29,16 +29,5 @@ namespace UnityEngine
         }
 
         public static Vector3 insideUnitSphere => onUnitSphere * MathF.Cbrt(value);
-
-        // Uniformly distributed unit quaternion (Shoemake's method).
-        public static Quaternion rotation
-        {
-            get
-            {
-                float u1 = value, u2 = Range(0f, 2f * Mathf.PI), u3 = Range(0f, 2f * Mathf.PI);
-                float a = MathF.Sqrt(1f - u1), b = MathF.Sqrt(u1);
-                return new Quaternion(a * MathF.Sin(u2), a * MathF.Cos(u2), b * MathF.Sin(u3), b * MathF.Cos(u3));
-            }
-        }
     }
 }
