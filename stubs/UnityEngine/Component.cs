@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: messages, coroutines and Invoke
-// run from the frame loop in StandIn/Engine.cs.
+// Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: messages and coroutines run from
+// the frame loop in StandIn/Engine.cs.
 using System;
 using System.Collections;
 using UnityEngine.StandIn;
@@ -21,10 +21,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return go.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return go.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return go.GetComponentInParent<T>(); }
-
-        public void SendMessage(string methodName) { go.SendMessage(methodName); }
-        public void SendMessage(string methodName, object value) { go.SendMessage(methodName, value); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) { go.SendMessage(methodName, value, options); }
     }
 
     public class Behaviour : Component
@@ -49,17 +45,14 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
 
-        public void StopAllCoroutines() { Engine.StopCoroutines(this, c => true); }
-
-        public void Invoke(string methodName, float time) { Engine.ScheduleInvoke(this, methodName, time); }
+        public void StopAllCoroutines() { Engine.StopCoroutines(this); }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
     }
 
     [AttributeUsage(AttributeTargets.Field)]

@@ -10,7 +10,6 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
-        internal IEnumerator routine;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal object waitFor;
         internal int yieldFrame;
@@ -24,10 +23,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
-
     /// <summary>Asked each frame; the coroutine waits while keepWaiting holds.</summary>
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -37,13 +32,6 @@ namespace UnityEngine
         public void Reset() { }
     }
 
-    public sealed class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
-    }
-
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> predicate;
@@ -51,18 +39,10 @@ namespace UnityEngine
         public override bool keepWaiting { get { return !predicate(); } }
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return predicate(); } }
-    }
-
     /// <summary>A scene load in progress; done once the frame loop has loaded the scene.</summary>
     public class AsyncOperation : YieldInstruction
     {
         internal bool done;
         public bool isDone { get { return done; } }
-        public float progress { get { return done ? 1f : 0f; } }
     }
 }

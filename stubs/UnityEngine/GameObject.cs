@@ -15,8 +15,6 @@ namespace UnityEngine
         internal int sceneHandle;
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, new Type[0]) { }
 
         public GameObject(string name, params Type[] components)
@@ -62,8 +60,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type needed in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (needed != null && GetComponent(needed) == null) AddComponent(needed);
+                if (GetComponent(req.m_Type0) == null) AddComponent(req.m_Type0);
             if (type == typeof(Transform)) return transform;
             if (type == typeof(RectTransform))
             {
@@ -89,13 +86,9 @@ namespace UnityEngine
 
         public T[] GetComponents<T>() { return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray(); }
 
-        public Component[] GetComponents(Type type) { return components.Where(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray(); }
-
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
 
         public T GetComponentInChildren<T>(bool includeInactive) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
-
-        public Component GetComponentInChildren(Type type) { return GetComponentsInChildren(type, false).FirstOrDefault(); }
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
 
@@ -131,17 +124,15 @@ namespace UnityEngine
             return default(T);
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+        public void SendMessage(string methodName) { SendMessage(methodName, null); }
 
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        public void SendMessage(string methodName, object value)
         {
             bool received = false;
             foreach (Component c in components.ToArray())
                 if (c is MonoBehaviour mb && !mb.destroyed)
                     received |= Engine.Send(mb, methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver)
+            if (!received)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
@@ -162,6 +153,4 @@ namespace UnityEngine
         }
 
     }
-
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 }

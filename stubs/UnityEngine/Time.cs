@@ -4,12 +4,12 @@ namespace UnityEngine
 {
     public static class Time
     {
-        internal static float now, unscaledNow, fixedNow, realNow, delta, unscaledDelta;
+        internal static float now, unscaledNow, delta, unscaledDelta;
         internal static int frames;
 
         public static float time { get { return now; } }
         public static float unscaledTime { get { return unscaledNow; } }
-        public static float realtimeSinceStartup { get { return realNow; } }
+        public static float realtimeSinceStartup { get { return unscaledNow; } }
         public static float deltaTime { get { return delta; } }
         public static float unscaledDeltaTime { get { return unscaledDelta; } }
         public static float smoothDeltaTime { get { return delta; } }
