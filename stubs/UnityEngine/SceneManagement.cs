@@ -27,14 +27,11 @@ namespace UnityEngine.SceneManagement
         public static void LoadScene(int sceneBuildIndex) { Engine.RequestScene(Engine.SceneNameAt(sceneBuildIndex), LoadSceneMode.Single); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) { return Engine.RequestScene(sceneName, LoadSceneMode.Single); }
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return Engine.RequestScene(Engine.SceneNameAt(sceneBuildIndex), LoadSceneMode.Single); }
     }
 }
 
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-    public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 }

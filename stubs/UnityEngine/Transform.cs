@@ -18,11 +18,7 @@ namespace UnityEngine
         public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
         public Vector3 localScale { get { return localScl; } set { localScl = value; } }
 
-        public Vector3 localEulerAngles
-        {
-            get { return localRot.eulerAngles; }
-            set { localRot = Quaternion.Euler(value); }
-        }
+        public Vector3 localEulerAngles { get { return localRot.eulerAngles; } }
 
         public Transform parent
         {

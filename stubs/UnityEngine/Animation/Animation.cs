@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine's Animator, AnimatorStateInfo, Animation, AnimationCurve and Keyframe.
 // No controller or clip is loaded, so nothing moves: an Animator keeps its parameters, and its
-// current state is the one Play or CrossFade named (a cross-fade lasts its duration in seconds).
+// current state is the one Play or CrossFade named.
 // AnimationCurve interpolates its keys for real. A clip's animation event is the host's to give
 // (Engine.AnimationEvent): the trigger that starts the clip sends it on the next frame.
 using System;
@@ -14,7 +14,6 @@ namespace UnityEngine
         Dictionary<string, object> parameters = new Dictionary<string, object>();
         internal Dictionary<string, string> clipEvents = new Dictionary<string, string>();
         string state = "";
-        float transitionEnd;
         public float speed = 1f;
 
         public void SetBool(string name, bool value) { parameters[name] = value; }
@@ -30,11 +29,7 @@ namespace UnityEngine
 
         public void Play(string stateName) { CrossFade(stateName, 0f); }
 
-        public void CrossFade(string stateName, float transitionDuration)
-        {
-            state = stateName;
-            transitionEnd = Time.time + transitionDuration;
-        }
+        public void CrossFade(string stateName, float transitionDuration) { state = stateName; }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo { name = state }; }
 
@@ -43,7 +38,6 @@ namespace UnityEngine
         {
             parameters.Clear();
             state = "";
-            transitionEnd = 0f;
         }
     }
 
@@ -69,23 +63,12 @@ namespace UnityEngine
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;
-
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
-        }
     }
 
     [Serializable]
     public class AnimationCurve
     {
         public Keyframe[] keys = new Keyframe[0];
-
-        public AnimationCurve() { }
-
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         /// <summary>Cubic Hermite between the keys around time, with their tangents; clamped outside them.</summary>
         public float Evaluate(float time)

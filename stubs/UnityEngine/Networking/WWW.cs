@@ -30,8 +30,6 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, null, null) { }
 
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
-
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             request = WebTransport.Send(url, postData, headers, out string refused);

@@ -12,14 +12,12 @@ namespace UnityEngine
         readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
         readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
         readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
-        public int renderQueue = 2000;
 
         internal Material() { }
 
         public Material(Material source)
         {
             name = source.name;
-            renderQueue = source.renderQueue;
             colors = new Dictionary<string, Color>(source.colors);
             floats = new Dictionary<string, float>(source.floats);
             textures = new Dictionary<string, Texture>(source.textures);

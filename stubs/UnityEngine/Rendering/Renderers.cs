@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's renderers (Renderer, MeshRenderer, SkinnedMeshRenderer, LineRenderer,
+// Stand-in for UnityEngine's renderers (Renderer, MeshRenderer, LineRenderer,
 // TrailRenderer), MeshFilter and Mesh, and UnityEngine.Rendering.ShadowCastingMode: they keep their
 // state and draw nothing. A renderer's bounds are those of a unit cube under its transform.
 using UnityEngine.Rendering;
@@ -54,8 +54,6 @@ namespace UnityEngine
     }
 
     public class MeshRenderer : Renderer { }
-
-    public class SkinnedMeshRenderer : Renderer { }
 
     public class TrailRenderer : Renderer { }
 
