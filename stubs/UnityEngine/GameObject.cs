@@ -12,7 +12,6 @@ namespace UnityEngine
         internal bool active = true;
         internal bool isPrefab;
         internal bool dontDestroy;
-        internal int sceneHandle;
         public int layer;
 
         public GameObject(string name) : this(name, new Type[0]) { }
@@ -136,21 +135,7 @@ namespace UnityEngine
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
-        public static GameObject Find(string name)
-        {
-            if (name.Contains("/"))
-            {
-                string[] parts = name.Trim('/').Split('/');
-                foreach (GameObject root in Engine.Live().Where(g => g.transform.parentTransform == null && g.activeInHierarchy))
-                    if (root.name == parts[0])
-                    {
-                        Transform t = parts.Length == 1 ? root.transform : root.transform.Find(string.Join("/", parts.Skip(1)));
-                        if (t != null && t.go.activeInHierarchy) return t.go;
-                    }
-                return null;
-            }
-            return Engine.Live().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-        }
+        public static GameObject Find(string name) { return Engine.Live().FirstOrDefault(g => g.name == name && g.activeInHierarchy); }
 
     }
 }

@@ -66,8 +66,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public TextureFormat format = TextureFormat.RGBA32;
-
         internal Texture2D() { }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
@@ -76,7 +74,6 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
         }
 
         /// <summary>Copies from RenderTexture.active, which holds nothing drawn: the texture stays blank.</summary>
