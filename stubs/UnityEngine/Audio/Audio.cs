@@ -7,9 +7,7 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        internal float seconds = 1f;
-
-        public float length { get { return seconds; } }
+        public float length { get { return 1f; } }
     }
 
     public static class AudioListener

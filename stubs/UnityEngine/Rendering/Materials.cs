@@ -84,11 +84,9 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        static RenderTexture current;
+        static RenderTexture() { Engine.Hook(Engine.Phase.Reset, () => active = null); }
 
-        static RenderTexture() { Engine.Hook(Engine.Phase.Reset, () => current = null); }
-
-        public static RenderTexture active { get { return current; } set { current = value; } }
+        public static RenderTexture active { get; set; }
     }
 
     public class Sprite : Object { }
