@@ -28,13 +28,7 @@ namespace UnityEngine
 
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
 
-        public static float Angle(Vector2 from, Vector2 to)
-        {
-            float d = MathF.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-            if (d < 1e-15f) return 0f;
-            float c = Mathf.Clamp((from.x * to.x + from.y * to.y) / d, -1f, 1f);
-            return MathF.Acos(c) * Mathf.Rad2Deg;
-        }
+        public static float Angle(Vector2 from, Vector2 to) => Vector3.Angle(new Vector3(from.x, from.y, 0f), new Vector3(to.x, to.y, 0f));
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
         public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);

@@ -178,16 +178,6 @@ namespace UnityEngine
             return false;
         }
 
-        static Rigidbody Body(Collider c)
-        {
-            for (Transform t = c.transform; t != null; t = t.parent)
-            {
-                Rigidbody rb = t.gameObject.GetComponent<Rigidbody>();
-                if (rb != null) return rb;
-            }
-            return null;
-        }
-
         static void Step()
         {
             var all = new List<Collider>();
@@ -200,7 +190,7 @@ namespace UnityEngine
             var now = new Dictionary<(int, int), (Collider, Collider)>();
             var entered = new List<(Collider, Collider, Vector3)>();
             // Each collider's body and bounding sphere, once a step.
-            Rigidbody[] bodies = all.Select(Body).ToArray();
+            Rigidbody[] bodies = all.Select(c => c.GetComponentInParent<Rigidbody>()).ToArray();
             var spheres = new (Vector3 c, float r)[all.Count];
             for (int i = 0; i < all.Count; i++) all[i].Bounding(out spheres[i].c, out spheres[i].r);
             for (int i = 0; i < all.Count; i++)
@@ -238,7 +228,7 @@ namespace UnityEngine
         /// <summary>To the behaviours of the collider's object and of its body's, disabled ones too, as Unity does.</summary>
         static void Send(Collider self, string message, object arg)
         {
-            Rigidbody rb = Body(self);
+            Rigidbody rb = self.GetComponentInParent<Rigidbody>();
             foreach (GameObject go in new[] { self.gameObject, rb != null ? rb.gameObject : null }.Distinct())
                 if (go != null && go.activeInHierarchy)
                     foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
