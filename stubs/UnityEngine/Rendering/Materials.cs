@@ -7,9 +7,8 @@ namespace UnityEngine
 {
     public class Material : Object
     {
-        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+        public Color color = Color.white;
+        public Texture mainTexture;
         readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
         readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
 
@@ -18,25 +17,14 @@ namespace UnityEngine
         public Material(Material source)
         {
             name = source.name;
-            colors = new Dictionary<string, Color>(source.colors);
-            floats = new Dictionary<string, float>(source.floats);
-            textures = new Dictionary<string, Texture>(source.textures);
+            color = source.color;
+            mainTexture = source.mainTexture;
             offsets = new Dictionary<string, Vector2>(source.offsets);
             scales = new Dictionary<string, Vector2>(source.scales);
         }
 
         internal override Object CloneAsset() { return new Material(this) { name = name + "(Clone)" }; }
 
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-
-        public Texture mainTexture
-        {
-            get { return textures.TryGetValue("_MainTex", out Texture t) ? t : null; }
-            set { textures["_MainTex"] = value; }
-        }
-
-        public void SetColor(string name, Color value) { colors[name] = value; }
-        public Color GetColor(string name) { return colors.TryGetValue(name, out Color c) ? c : Color.white; }
         public void SetTextureOffset(string name, Vector2 value) { offsets[name] = value; }
         public Vector2 GetTextureOffset(string name) { return offsets.TryGetValue(name, out Vector2 v) ? v : Vector2.zero; }
         public void SetTextureScale(string name, Vector2 value) { scales[name] = value; }
