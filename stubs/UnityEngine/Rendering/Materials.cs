@@ -7,38 +7,24 @@ namespace UnityEngine
 {
     public class Material : Object
     {
-        readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
-        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+        public Color color = Color.white;
+        public Texture mainTexture;
         readonly Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>();
         readonly Dictionary<string, Vector2> scales = new Dictionary<string, Vector2>();
-        public int renderQueue = 2000;
 
         internal Material() { }
 
         public Material(Material source)
         {
             name = source.name;
-            renderQueue = source.renderQueue;
-            colors = new Dictionary<string, Color>(source.colors);
-            floats = new Dictionary<string, float>(source.floats);
-            textures = new Dictionary<string, Texture>(source.textures);
+            color = source.color;
+            mainTexture = source.mainTexture;
             offsets = new Dictionary<string, Vector2>(source.offsets);
             scales = new Dictionary<string, Vector2>(source.scales);
         }
 
         internal override Object CloneAsset() { return new Material(this) { name = name + "(Clone)" }; }
 
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-
-        public Texture mainTexture
-        {
-            get { return textures.TryGetValue("_MainTex", out Texture t) ? t : null; }
-            set { textures["_MainTex"] = value; }
-        }
-
-        public void SetColor(string name, Color value) { colors[name] = value; }
-        public Color GetColor(string name) { return colors.TryGetValue(name, out Color c) ? c : Color.white; }
         public void SetTextureOffset(string name, Vector2 value) { offsets[name] = value; }
         public Vector2 GetTextureOffset(string name) { return offsets.TryGetValue(name, out Vector2 v) ? v : Vector2.zero; }
         public void SetTextureScale(string name, Vector2 value) { scales[name] = value; }
@@ -68,8 +54,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public TextureFormat format = TextureFormat.RGBA32;
-
         internal Texture2D() { }
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
@@ -78,7 +62,6 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
         }
 
         /// <summary>Copies from RenderTexture.active, which holds nothing drawn: the texture stays blank.</summary>
@@ -89,11 +72,9 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        static RenderTexture current;
+        static RenderTexture() { Engine.Hook(Engine.Phase.Reset, () => active = null); }
 
-        static RenderTexture() { Engine.Hook(Engine.Phase.Reset, () => current = null); }
-
-        public static RenderTexture active { get { return current; } set { current = value; } }
+        public static RenderTexture active { get; set; }
     }
 
     public class Sprite : Object { }
