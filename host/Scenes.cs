@@ -147,8 +147,11 @@ public static class Scenes
         game.gameObject.AddComponent<MissionsManager>();
         game.gameObject.AddComponent<TrophiesManager>();
         Add<NetworkManagerWiz>("NetworkManager").gameObject.AddComponent<LobbyManager>();
-        Engine.Set(Add<SoundManager>("SoundManager"), "soundDict", Enum.GetValues(typeof(GameSound)).Cast<GameSound>()
+        SoundManager sound = Engine.Set(Add<SoundManager>("SoundManager"), "soundDict", Enum.GetValues(typeof(GameSound)).Cast<GameSound>()
             .Select(s => new SoundManager.GameSoundEntry { gameSound = s, soundClip = new AudioClip { name = s.ToString() } }).ToList());
+        // In a match, sounds fade from full within 10 m of the followed player to nothing past 40 m.
+        Engine.Set(Engine.Set(sound, "attenuationFalloffStart", 10f), "attenuationFalloffEnd", 40f);
+        Engine.Set(sound, "attenuationFalloffCurve", new AnimationCurve { keys = new[] { new Keyframe { value = 1f, outTangent = -1f }, new Keyframe { time = 1f, inTangent = -1f } } });
         Add<EventManager>("EventManager");
 
         // The menus and the windows over them live under MenusManager, which is kept too.

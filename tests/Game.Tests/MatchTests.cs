@@ -259,4 +259,16 @@ public class MatchTests
         Assert.Equal((0.75f, false, Me.teamId, Me.nextSpawnPosition), (copy.health, copy.isDead, copy.teamId, copy.nextSpawnPosition));
         Assert.Equal(Me.transform.position, copy.transform.position);
     }
+
+    [Fact]
+    public void InAMatchASoundFadesWithItsDistanceFromTheFollowedPlayer()
+    {
+        MatchWorld.StartSolo();
+        AudioSource source = MenuWorld.Get<AudioSource>(Object.FindObjectOfType<SoundManager>(), "audioSource2D");
+        Engine.RunFor(2f);
+        SoundManager.PlaySoundAt(GameSound.Gameplay_Impact, FollowPlayer.Instance().transform.position + Vector3.right * 100f);
+        Assert.False(source.isPlaying);
+        SoundManager.PlaySoundAt(GameSound.Gameplay_Impact, FollowPlayer.Instance().transform.position + Vector3.right * 25f);
+        Assert.True(source.isPlaying);
+    }
 }
