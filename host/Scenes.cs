@@ -172,10 +172,9 @@ public static class Scenes
         Panel("prompt", Add<JoinGamePromptController>("JoinGamePrompt", ui).transform, "friendNameText");
         Engine.Set(Engine.Set(Add<Emailer>("Emailer", ui), "subject", "Support request"), "body", "Please describe the problem:");
         Child("prompt", Engine.Set(Add<RateUsPrompt>("RateUsPrompt", ui), "appStoreLinkAnd", GameController.GAME_URL).transform, false);
-        Button solos = Add<Button>("SolosButton", Child("matchmakingPanelObj", ui, false).transform);
-        solos.onClick.AddListener(() => GameController.SelectedGameType = GameType.SOLO);
-        solos.gameObject.AddComponent<SolosButton>();
         MenuStart start = Add<MenuStart>("StartMenu", ui);
+        Add<Button>("PlayButton", start.transform).onClick.AddListener(menus.OpenMatchmakingMenu);
+        MatchmakingPanel(ui);
         Add<BestScoresUI>("BestScores", start.transform);
         Add<QuitBack>("QuitBack", start.transform);
         Add<ShowMenuArena>("ShowMenuArena", start.transform);
@@ -322,6 +321,27 @@ public static class Scenes
         Add<RewardBox>("RewardBox", ui);
         Child("videoButton", Add<DailyPrize>("DailyPrize", ui).transform);
         Child("window", Add<PerkPrompt>("PerkPrompt", ui).transform);
+    }
+
+    /// <summary>
+    /// The matchmaking panel that Play opens: a quick match of each game type (SOLO pressed by itself
+    /// when team modes are off), a private game, and its back button, which closes it.
+    /// </summary>
+    static void MatchmakingPanel(Transform ui)
+    {
+        GameObject panel = Child("matchmakingPanelObj", ui, false);
+        foreach (GameType type in new[] { GameType.SOLO, GameType.DUO, GameType.SQUAD })
+            Add<Button>(type + "Button", panel.transform).onClick.AddListener(() =>
+            {
+                panel.SetActive(false);
+                GameController.SelectedGameType = type;
+                NetworkManagerWiz.Instance().JoinRandomGame();
+            });
+        panel.transform.Find("SOLOButton").gameObject.AddComponent<SolosButton>();
+        Add<Button>("PrivateGameButton", panel.transform).onClick.AddListener(() => { panel.SetActive(false); NetworkManagerWiz.Instance().CreateGame(true); });
+        Button back = Add<Button>("Back", panel.transform);
+        back.onClick.AddListener(() => panel.SetActive(false));
+        back.gameObject.AddComponent<BackButton>().priority = 2;
     }
 
     /// <summary>A closed menu whose back button returns to the main menu.</summary>

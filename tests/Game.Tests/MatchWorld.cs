@@ -32,7 +32,10 @@ static class MatchWorld
         if (tutorial)
             NetworkManagerWiz.Instance().DoTutorial();
         else
-            NetworkManagerWiz.Instance().JoinRandomGame();
+        {
+            MenuWorld.Press(MenusManager.Instance(), "StartMenu/PlayButton");
+            MenuWorld.Press(MenusManager.Instance(), "matchmakingPanelObj/" + type + "Button");
+        }
         if (!Engine.RunUntil(() => Me != null && Me.IsAlive(), 2000))
             throw new TimeoutException("the local player did not spawn");
     }

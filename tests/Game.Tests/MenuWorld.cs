@@ -56,6 +56,9 @@ static class MenuWorld
         throw new MissingFieldException(owner.GetType().Name, field);
     }
 
+    /// <summary>A press of the button at that path under the root, as a user makes it.</summary>
+    public static void Press(Component root, string path) { root.transform.Find(path).GetComponent<UnityEngine.UI.Button>().onClick.Invoke(); }
+
     public static bool Logged(string text) { return Engine.log.Any(l => l.Contains(text)); }
 }
 
