@@ -77,7 +77,9 @@ namespace UnityEngine.StandIn
 
         static object Copy(object v, Dictionary<Object, Object> map, int depth)
         {
-            if (v == null || v is string || v is Delegate) return v;
+            if (v == null || v is string) return v;
+            // A listener on a component of the hierarchy calls the clone's, as a persistent listener does.
+            if (v is Delegate d) return d.Target is Object target && map.TryGetValue(target, out Object mapped) ? Delegate.CreateDelegate(d.GetType(), mapped, d.Method) : d;
             if (v is Object o) return map.TryGetValue(o, out Object m) ? m : o;
             Type t = v.GetType();
             if (t.IsPrimitive || t.IsEnum) return v;
@@ -136,7 +138,7 @@ namespace UnityEngine.StandIn
 
         /// <summary>
         /// Sets each serialized reference of the game's components under the given roots that nothing
-        /// set, as the scene or prefab would have: a child named after the field, a matching component
+        /// set, as the scene or prefab would have: a child named after the field, a matching component (not on a child named after another field)
         /// on the object or its children, one in the loaded scenes (game types, scenes only), else a
         /// blank placeholder child named after the field. Arrays stay empty, and so do the fields
         /// hidden from the inspector ([HideInInspector]), which no scene sets.
@@ -178,7 +180,9 @@ namespace UnityEngine.StandIn
             }
             if (typeof(Component).IsAssignableFrom(t) && !typeof(Transform).IsAssignableFrom(t))
             {
-                Component own = c.go.GetComponentsInChildren(t, true).FirstOrDefault(x => !used.Contains(x));
+                // A child named after another of the fields is that field's.
+                var names = new HashSet<string>(SerializedFields(c.GetType()).Where(x => x != f).Select(x => x.Name), StringComparer.OrdinalIgnoreCase);
+                Component own = c.go.GetComponentsInChildren(t, true).FirstOrDefault(x => !used.Contains(x) && (x.go == c.go || !names.Contains(x.name)));
                 if (own != null) return own;
                 if (inScene && IsGameType(t))
                 {
