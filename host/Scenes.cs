@@ -7,6 +7,7 @@ using GoogleARCore.Examples.Common;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
 using UnityEngine.UI;
 
@@ -37,7 +38,9 @@ public static class Scenes
 
     static void BuildAr()
     {
-        Camera arCamera = Add<Camera>("AR Camera");
+        // The device's camera, posed by the tracking device; it culls from above the table, so nothing on it is dropped.
+        Camera arCamera = Add<ArCoreCameraScaler>("AR Camera").gameObject.AddComponent<Camera>();
+        arCamera.gameObject.AddComponent<DisableFrustumCulling>();
         Engine.Set(Add<Camera>("CullingCamera").gameObject.AddComponent<ArCullingSetup>(), "arCamera", arCamera);
         ARCalibrationGuide guide = Engine.Set(Engine.Set(Add<ARCalibrationGuide>("ARCalibrationGuide"), "radius", 1f), "minSpacing", 1.5f);
         GameObject node = Child("nodeProto", guide.transform, false);
@@ -158,28 +161,40 @@ public static class Scenes
         MenusManager menus = Add<MenusManager>("MenusManager");
         Transform ui = menus.transform;
         Add<Camera>("menuCamera", ui);
-        Child("menuLight", ui);
+        Add<Light>("menuLight", ui).gameObject.AddComponent<DisableLightCulling>();
+        // The UI's event system lasts through a match; its drag threshold follows the screen's size.
+        Add<EventSystem>("EventSystem").gameObject.AddComponent<DragThreshholdSetter>().gameObject.AddComponent<DontDestroy>();
         Child("arena", Add<MenuArena>("MenuArena", ui).transform);
         Add<CurrencyUI>("CurrencyUI", ui);
         Add<InfoAnimController>("InfoAnim", ui);
         Add<ArModeController>("ArModeController", ui);
         Child("window", Add<AlertWindow>("AlertWindow", ui).transform, false);
         Child("window", Add<ConfirmationWindow>("ConfirmationWindow", ui).transform, false);
-        Child("panels", Add<TutorialPanels>("TutorialPanels", ui).transform, false);
+        TutorialPanels tutorial = Add<TutorialPanels>("TutorialPanels", ui);
+        Add<Button>("Close", Child("panels", tutorial.transform, false).transform).onClick.AddListener(tutorial.CloseTutorialPanels);
         Transform overlay = Add<ConnectionOverlay>("ConnectionOverlay", ui).transform;
         foreach (string prompt in new[] { "loadingPrompt", "connectingPrompt", "joinFriendFailPrompt", "joinFailPrompt" })
             Child(prompt, overlay, false);
+        // The connecting prompt's dot pulses; a failure to join hides after three seconds.
+        Add<dotPulse>("dot", overlay.Find("connectingPrompt"));
+        foreach (string failure in new[] { "joinFriendFailPrompt", "joinFailPrompt" })
+            Engine.Set(overlay.Find(failure).gameObject.AddComponent<HideAfter>(), "after", 3f);
         Panel("prompt", Add<JoinGamePromptController>("JoinGamePrompt", ui).transform, "friendNameText");
         Engine.Set(Engine.Set(Add<Emailer>("Emailer", ui), "subject", "Support request"), "body", "Please describe the problem:");
         Child("prompt", Engine.Set(Add<RateUsPrompt>("RateUsPrompt", ui), "appStoreLinkAnd", GameController.GAME_URL).transform, false);
         MenuStart start = Add<MenuStart>("StartMenu", ui);
         Add<Button>("PlayButton", start.transform).onClick.AddListener(menus.OpenMatchmakingMenu);
+        Add<Button>("CharactersButton", start.transform).onClick.AddListener(() => { menus.PrepareCharacterMenuTransition(); menus.TransitionFromStartMenu(); });
+        Add<Button>("FriendsButton", start.transform).onClick.AddListener(() => { menus.PrepareFriendsMenuTransition(); menus.TransitionFromStartMenu(); });
+        // The coins this event can still give pulse between white and gold.
+        Engine.Set(Engine.Set(Engine.Set(Add<Text>("earnableCoinsText", start.transform).gameObject.AddComponent<SinColor>(), "colorA", Color.white), "colorB", Color.yellow), "speed", 4f);
         MatchmakingPanel(ui);
         Add<BestScoresUI>("BestScores", start.transform);
         Add<QuitBack>("QuitBack", start.transform);
         Add<ShowMenuArena>("ShowMenuArena", start.transform);
         Add<SharingUI>("ShareButton", start.transform);
         PromoButton promo = Add<Animation>("PromoButton", start.transform).gameObject.AddComponent<PromoButton>();
+        promo.gameObject.AddComponent<Button>().onClick.AddListener(promo.OnClick);
         Add<MeshRenderer>("objectToTexture", promo.transform);
         Child("widget", promo.transform, false);
         BuildStore(ui);
@@ -214,6 +229,7 @@ public static class Scenes
         Add<Button>("WatchAd", ad).onClick.AddListener(menu.WatchAdPressed);
         Add<Button>("NoThanks", ad).onClick.AddListener(menu.NoThanksPressed);
         Transform trophy = Child("trophy", dm.transform).transform;
+        trophy.gameObject.AddComponent<DisableShimForAnim>();
         Add<Button>("TrophyPrize", trophy).onClick.AddListener(menu.TrophyPrizeAccepted);
         foreach (string art in new[] { "trophies", "trophyTitles", "topBands", "midBands", "bottomBands" })
             Engine.Set(menu, art, TrophiesManager.targetXP.Select(xp => Child(art, trophy, false)).ToArray());
@@ -263,7 +279,12 @@ public static class Scenes
         Engine.Set(Engine.Set(select, "gemImages", buttons.Select(b => Child("gem", b.transform)).ToArray()), "vidImages", buttons.Select(b => Child("vid", b.transform)).ToArray());
         GameObject insta = Child("instaSubWindow", select.transform, false);
         Child("sharesWindow", select.transform, false);
-        Child("diamondMemWindow", select.transform, false);
+        GameObject diamond = Child("diamondMemWindow", select.transform, false);
+        Add<Button>("Subscribe", diamond.transform).onClick.AddListener(() => Purchaser.Instance().BuySubscription());
+        Add<Button>("Close", diamond.transform).onClick.AddListener(() => diamond.SetActive(false));
+        Add<Button>("diamondButton", select.transform).onClick.AddListener(() => diamond.SetActive(true));
+        // Battle takes the chosen character back to the main menu's matchmaking.
+        Add<Button>("battleButton", select.transform).onClick.AddListener(() => { MenusManager.Instance().OpenMenu(MenuType.START); MenusManager.Instance().OpenMatchmakingMenu(); });
         Add<Button>("Previous", m).onClick.AddListener(() => CharacterWheel.Instance.Turn(-1));
         Add<Button>("Next", m).onClick.AddListener(() => CharacterWheel.Instance.Turn(1));
         SocialPrize social = Engine.Set(Add<SocialPrize>("SocialPrize", m), "instaWindow", insta);
@@ -273,7 +294,9 @@ public static class Scenes
         Add<RectTransform>("scrollRect", characters.transform).gameObject.AddComponent<ScrollRect>();
         Add<Image>("loadingBar", characters.transform);
         Add<Button>("dismissButton", characters.transform).onClick.AddListener(() => characters.gameObject.SetActive(false));
-        Add<Image>("mainImage", Add<CharacterPanelEntry>("entryProto", Child("entryParent", characters.transform).transform).transform);
+        CharacterPanelEntry character = Add<CharacterPanelEntry>("entryProto", Child("entryParent", characters.transform).transform);
+        Add<Image>("mainImage", character.transform);
+        character.gameObject.AddComponent<Button>().onClick.AddListener(character.OnButtonPressed);
         characters.gameObject.SetActive(false);
         Add<Button>("CharactersButton", m).onClick.AddListener(() => characters.gameObject.SetActive(true));
 
@@ -313,14 +336,16 @@ public static class Scenes
         GameObject confirmation = GameObject.Find("ConfirmationWindow").transform.Find("window").gameObject;
         Add<Button>("OK", confirmation.transform).onClick.AddListener(() => confirmation.SetActive(false));
 
-        Child("specialOfferWindow", Add<AdController>("AdController").transform, false);
-        Add<WatchAgainMenu>("WatchAgainMenu", ui);
+        Transform ads = Add<AdController>("AdController").transform;
+        Child("specialOfferWindow", ads, false);
         Transform lootBox = Add<LootBox>("LootBox", ui).transform;
         Child("spinButton", lootBox, false);
-        Child("reSpinButton", lootBox);
-        Add<RewardBox>("RewardBox", ui);
         Child("videoButton", Add<DailyPrize>("DailyPrize", ui).transform);
-        Child("window", Add<PerkPrompt>("PerkPrompt", ui).transform);
+        // The windows that offer a reward for a rewarded video, each with its button.
+        foreach (var (window, reward) in new[] { (Add<WatchAgainMenu>("WatchAgainMenu", ui).transform, AdController.RewardID.FREE_GEMS),
+            (lootBox, AdController.RewardID.RE_SPIN), (Add<RewardBox>("RewardBox", ui).transform, AdController.RewardID.PRIZE_BOX_COINS),
+            (Child("window", Add<PerkPrompt>("PerkPrompt", ui).transform).transform, AdController.RewardID.POWER_UP), (Child("newEventWindow", ads).transform, AdController.RewardID.MORE_BATTLE_COINS) })
+            Add<Button>(reward == AdController.RewardID.RE_SPIN ? "reSpinButton" : "videoButton", window).onClick.AddListener(() => AdController.Instance().ShowRewardedVideoAd(reward));
     }
 
     /// <summary>
@@ -375,7 +400,9 @@ public static class Scenes
         Engine.Set(Add<PrefabFactory>("PrefabFactory"), "pickupUIPrefab", Resources.Load<AmmoPickupUI>("AmmoPickupUI"));
         Add<EffectsManager>("EffectsManager");
         Add<ZoneController>("Zone");
-        Add<PlayAreaWall>("PlayAreaWall");
+        // The zone's wall: its texture scrolls, and repeats along the wall as the wall grows.
+        Transform wall = Add<PlayAreaWall>("PlayAreaWall").transform;
+        Engine.Set(Add<MeshRenderer>("wallMesh", wall).gameObject.AddComponent<AnimatedTexture>(), "scaleObject", wall);
         Add<FootstepController>("FootstepController");
         Add<VisibilityController>("VisibilityController");
         Add<InputManager>("InputManager");
@@ -392,7 +419,14 @@ public static class Scenes
         Add<Arrow>("Arrow", ui);
         BuildPickupsAndHud(arena.transform, ui.GetComponent<UIManager>());
         if (level == Level.INTRO)
+        {
             Add<TutorialManager>("TutorialManager");
+            // A hologram of an enemy stands beside the tutorial's loot.
+            HologramEnemy hologram = Add<HologramEnemy>("HologramEnemy", arena.transform);
+            hologram.transform.localPosition = Vector3.forward * 30f;
+            Engine.Set(Engine.Set(hologram, "spawnEffect", Resources.Load<GameObject>("HitImpact")), "dieEffect", Resources.Load<GameObject>("LaserExplosion"));
+            Engine.Set(Engine.Set(hologram, "spawnSound", new AudioClip { name = "HologramSpawn" }), "dieSound", new AudioClip { name = "HologramDie" });
+        }
         BuildCombat(arena.transform);
     }
 
@@ -461,6 +495,8 @@ public static class Scenes
             WeaponSlot slot = weaponSlots[(int)hudOrder[i]] = Add<WeaponSlot>(hudOrder[i] + "Slot", hud);
             slot.gameObject.AddComponent<Button>().onClick.AddListener(() => ui.GunButtonPressed(button));
             Add<Button>("compare", slot.transform).onClick.AddListener(() => slot.SelectComparedWeapon(slot.currentComparisonPickup));
+            // The bonus ammo's "+" flashes when the bonus comes.
+            Add<Text>("ammoText_plus", slot.transform).gameObject.AddComponent<HighlightFlash>();
         }
         var clothingSlots = new ClothingSlot[(int)Clothing.Type.SHIRT];
         for (int i = 0; i < clothingSlots.Length; i++)
@@ -496,6 +532,7 @@ public static class Scenes
         go.AddComponent<CapsuleCollider>().center = Vector3.up;
         go.AddComponent<SphereCollider>().isTrigger = true;
         go.AddComponent<NavMeshObstacle>();
+        Add<HealthBar>("healthBar", go.transform).gameObject.AddComponent<FaceCamera>();
         FireEffect fire = Engine.Set(Add<FireEffect>("fireEffect", go.transform), "shooter", player);
         foreach (string tracer in new[] { "tracer_standard", "tracer_short", "tracer_long" })
             Engine.Set(fire, tracer, Engine.Set(Add<BulletTracer>(tracer, fire.transform), "shooter", player));

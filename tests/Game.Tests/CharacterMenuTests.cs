@@ -46,7 +46,7 @@ public class CharacterMenuTests
     {
         MenuWorld.StartReturning(() => PlayerPrefs.SetString("selectedHead", "gary_head"));
         MenuWorld.Online();
-        MenusManager.Instance().OpenMenu(MenuType.CHARACTER);
+        MenuWorld.Press(MenuStart.Instance, "CharactersButton");
         Transform menu = MenuCharacter.Instance().transform;
         CharacterPanelEntry[] entries = OpenCharacterList(menu);
         Assert.Equal(PrefabFactory.Instance.headEntries.Select(h => h.id), entries.Select(e => MenuWorld.Get<string>(e, "id")));
@@ -56,12 +56,12 @@ public class CharacterMenuTests
         Assert.True(Active(Entry("gary_head"), "selectedImage"));
         Assert.True(Entry("gary_head").GetComponentInChildren<Head>().transform.Find("shootingHead").gameObject.activeSelf);
 
-        Entry("male_head_01").OnButtonPressed();
+        Entry("male_head_01").GetComponent<Button>().onClick.Invoke();
         Assert.Equal("Open Costume Boxes to unlock", MenuWorld.Get<Text>(InfoAnimController.Instance(), "text").text);
         Assert.Equal("gary_head", PlayerPrefs.GetString("selectedHead"));
 
         // A player who never played the tutorial is taken there once a character is chosen.
-        Entry("female_head_01").OnButtonPressed();
+        Entry("female_head_01").GetComponent<Button>().onClick.Invoke();
         Assert.Equal("female_head_01", PlayerPrefs.GetString("selectedHead"));
         Engine.Frame();
         Assert.Equal("female_head_01", SoldierStand.Instance().GetComponentInChildren<Head>().id);

@@ -29,7 +29,7 @@ public class MenuTests
         // A new player sees the tutorial panels; closing them opens the main menu.
         Assert.True(MenuWorld.Get<GameObject>(TutorialPanels.Instance(), "panels").activeSelf);
         Assert.False(MenuStart.hasOpened);
-        TutorialPanels.Instance().CloseTutorialPanels();
+        MenuWorld.Press(TutorialPanels.Instance(), "panels/Close");
         Assert.Equal(MenuType.START, MenusManager.Instance().GetCurMenuType());
         Assert.True(MenuStart.hasOpened);
         Assert.Equal(PlayerPrefs.GetString("playerName"), MenuWorld.Get<Text>(MenuStart.Instance, "playerNameText").text);
@@ -45,8 +45,7 @@ public class MenuTests
         Assert.True(MenuStart.Instance.gameObject.activeSelf);
         Assert.False(character.gameObject.activeSelf);
 
-        menus.PrepareCharacterMenuTransition();
-        menus.TransitionFromStartMenu();
+        MenuWorld.Press(MenuStart.Instance, "CharactersButton");
         Assert.True(character.gameObject.activeSelf);
         Assert.False(MenuStart.Instance.gameObject.activeSelf);
         Assert.Equal(MenuType.START, MenusManager.lastMenu);
@@ -163,7 +162,7 @@ public class MenuTests
         Engine.RunFor(7f);
         Assert.False(File.Exists(save));
 
-        TutorialPanels.Instance().CloseTutorialPanels();
+        MenuWorld.Press(TutorialPanels.Instance(), "panels/Close");
         Engine.RunFor(3.5f);
         Assert.Contains("\"numCoins\":40", File.ReadAllText(save));
 

@@ -116,13 +116,13 @@ public class StoreTests : IClassFixture<StandInServers>
     {
         MenuWorld.StartReturning();
         AdController ads = AdController.Instance();
-        ads.ShowRewardedVideoAd(AdController.RewardID.MORE_BATTLE_COINS);
+        MenuWorld.Press(ads, "newEventWindow/videoButton");
         Assert.True(MenuWorld.Logged("Rewarded Ad not ready"));
         Engine.Frames(2);
         Assert.True(Advertisement.isInitialized);
         Assert.Equal(50, GameController.earnableCoins);
 
-        ads.ShowRewardedVideoAd(AdController.RewardID.MORE_BATTLE_COINS);
+        MenuWorld.Press(ads, "newEventWindow/videoButton");
         Assert.True(AdController.inAd && AudioListener.volume == 0f);
         Engine.Frames(2);
         Assert.Equal((75, true, "75"), (GameController.earnableCoins, GameController.IsEarnableCoinsBonusEnabled(), Label(MenuStart.Instance, "earnableCoinsText")));
@@ -130,19 +130,20 @@ public class StoreTests : IClassFixture<StandInServers>
         Assert.True(!AdController.inAd && AudioListener.volume == 1f);
         Assert.True(MenuWorld.Logged("Analytics: WatchedRewardedAd"));
 
+        // Each offer's button plays its video, and the video watched pays its reward.
         RewardBox box = Object.FindObjectOfType<RewardBox>();
         GameObject spin = Window(Object.FindObjectOfType<LootBox>(), "spinButton");
-        var watched = new (AdController.RewardID, System.Func<bool>)[] {
-            (AdController.RewardID.FREE_GEMS, () => GameController.numGems == 5 && Label(ConfirmationWindow.Instance(), "text") == "You got 5 gems!"),
-            (AdController.RewardID.PRIZE_BOX_COINS, () => GameController.numCoins == 65 && !box.gameObject.activeSelf),
-            (AdController.RewardID.RE_SPIN, () => spin.activeSelf),
-            (AdController.RewardID.POWER_UP, () => JsonUtility.FromJson<Weapon.WeaponDescriptor>(PlayerPrefs.GetString("StartBonusDescriptor")) is var gun
+        var watched = new (string, System.Func<bool>)[] {
+            ("WatchAgainMenu/videoButton", () => GameController.numGems == 5 && Label(ConfirmationWindow.Instance(), "text") == "You got 5 gems!"),
+            ("RewardBox/videoButton", () => GameController.numCoins == 65 && !box.gameObject.activeSelf),
+            ("LootBox/reSpinButton", () => spin.activeSelf),
+            ("PerkPrompt/window/videoButton", () => JsonUtility.FromJson<Weapon.WeaponDescriptor>(PlayerPrefs.GetString("StartBonusDescriptor")) is var gun
                 && gun.isReward && gun.rarity == Rarity.RARE && gun.baseId != "") };
-        foreach (var (reward, granted) in watched)
+        foreach (var (offer, granted) in watched)
         {
-            ads.ShowRewardedVideoAd(reward);
+            MenuWorld.Press(MenusManager.Instance(), offer);
             Engine.Frames(2);
-            Assert.True(granted(), reward.ToString());
+            Assert.True(granted(), offer);
         }
         Assert.Empty(Engine.exceptions);
     }
