@@ -309,7 +309,7 @@ public static class Scenes
             ("BuySurvivorPack", store.BuySurvivorPack), ("noAdsHeroStoreButton", store.BuyNoAdsAndHeroPack), ("noAdsStoreButton", store.BuyNoAds), ("Close", store.Dismiss) })
             Add<Button>(name, coins).onClick.AddListener(press);
         coins.Find("noAdsStoreButton").gameObject.AddComponent<HideAdUI>();
-        Add<SettingsMenu>("SettingsMenu", ui).gameObject.SetActive(false);
+        SettingsWindow(ui);
         GameObject confirmation = GameObject.Find("ConfirmationWindow").transform.Find("window").gameObject;
         Add<Button>("OK", confirmation.transform).onClick.AddListener(() => confirmation.SetActive(false));
 
@@ -321,6 +321,49 @@ public static class Scenes
         Add<RewardBox>("RewardBox", ui);
         Child("videoButton", Add<DailyPrize>("DailyPrize", ui).transform);
         Child("window", Add<PerkPrompt>("PerkPrompt", ui).transform);
+    }
+
+    /// <summary>
+    /// The settings window (closed), which the main menu's Settings button opens showing each setting as
+    /// it stands and its Close button (the back key's while it is open) closes: the game invites and aim
+    /// assist toggles, whose check marks show the value each press sets; the cloud backup and restore,
+    /// with the cloud prompt's Accept and Cancel and the message's OK; the support mail; the studio's
+    /// social pages.
+    /// </summary>
+    static void SettingsWindow(Transform ui)
+    {
+        SettingsMenu settings = Add<SettingsMenu>("SettingsMenu", ui);
+        Transform w = settings.transform;
+        GameObject invites = Toggle(w, "InvitesToggle", GameController.ToggleInvites);
+        GameObject aimAssist = Toggle(w, "AimAssistToggle", GameController.ToggleAimAssist);
+        Add<Button>("SettingsButton", ui.Find("StartMenu")).onClick.AddListener(() =>
+        {
+            invites.SetActive(GameController.gameInvites);
+            aimAssist.SetActive(GameController.aimAssist);
+            settings.gameObject.SetActive(true);
+        });
+        Button close = Add<Button>("Close", w);
+        close.onClick.AddListener(() => settings.gameObject.SetActive(false));
+        close.gameObject.AddComponent<BackButton>().priority = 2;
+        GameController game = GameObject.Find("GameController").GetComponent<GameController>();
+        Transform prompt = game.transform.Find("cloudPrompt"), message = game.transform.Find("cloudMessage");
+        SocialPrize social = Engine.Set(Engine.Set(Add<SocialPrize>("SocialPrize", w), "urlDiscord", "https://discord.gg/example_studio"), "urlReddit", "https://www.reddit.com/r/example_studio/");
+        foreach (var (parent, name, press) in new (Transform, string, UnityAction)[] { (w, "BackupButton", game.OnBackupUnlockablesPressed),
+            (w, "RestoreButton", game.OnRestoreUnlockablesPressed), (prompt, "Accept", game.OnCloudPromptAccept), (prompt, "Cancel", game.OnCloudPromptCancel),
+            (message, "OK", game.OnCloudPromptCancel), (w, "SupportButton", ui.Find("Emailer").GetComponent<Emailer>().SendEmail),
+            (w, "FacebookButton", social.OpenFacebook), (w, "TwitterButton", social.OpenTwitter), (w, "YoutubeButton", social.OpenYoutube),
+            (w, "DiscordButton", social.OpenDiscord), (w, "RedditButton", social.OpenReddit), (w, "InstagramButton", social.OpenInstagram) })
+            Add<Button>(name, parent).onClick.AddListener(press);
+        settings.gameObject.SetActive(false);
+    }
+
+    /// <summary>A setting's toggle: a press flips it, and its check mark shows the new value.</summary>
+    static GameObject Toggle(Transform parent, string name, Func<bool> toggle)
+    {
+        Button button = Add<Button>(name, parent);
+        GameObject check = Child("Checkmark", button.transform);
+        button.onClick.AddListener(() => check.SetActive(toggle()));
+        return check;
     }
 
     /// <summary>

@@ -1,0 +1,90 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The settings window, its buttons pressed as a user presses them in the menu the host builds.</summary>
+public class SettingsAndFriendsTests : IClassFixture<StandInServers>
+{
+    static Transform OpenSettings()
+    {
+        MenuWorld.Press(MenusManager.Instance(), "StartMenu/SettingsButton");
+        Transform settings = MenusManager.Instance().transform.Find("SettingsMenu");
+        Assert.True(settings.gameObject.activeSelf);
+        return settings;
+    }
+
+    static (bool, bool) Checked(Transform settings)
+    {
+        return (settings.Find("InvitesToggle/Checkmark").gameObject.activeSelf, settings.Find("AimAssistToggle/Checkmark").gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void TheSettingsTogglesFlipShowTheirValueAndAreKeptAfterARestart()
+    {
+        MenuWorld.StartReturning();
+        Transform settings = OpenSettings();
+        Assert.Equal((false, true), Checked(settings));
+        MenuWorld.Press(settings, "InvitesToggle");
+        MenuWorld.Press(settings, "AimAssistToggle");
+        Assert.Equal((true, false), Checked(settings));
+        Assert.Equal((1, 0), (PlayerPrefs.GetInt("gameInvites"), PlayerPrefs.GetInt("aimAssist")));
+
+        // The back key closes the window rather than the game.
+        Engine.KeyUp(KeyCode.Escape);
+        Engine.Frame();
+        Assert.False(settings.gameObject.activeSelf);
+        Assert.False(MenuWorld.Logged("OnReturnButtonClicked"));
+
+        // The player quits and starts the game again.
+        Engine.Quit();
+        Engine.Reset(Application.persistentDataPath);
+        Scenes.Register();
+        SceneManager.LoadScene(Scenes.Menu);
+        Engine.Frame();
+        Assert.Equal((true, false), Checked(OpenSettings()));
+        Assert.Equal((true, false), (GameController.gameInvites, GameController.aimAssist));
+    }
+
+    static string Accept(Transform game)
+    {
+        MenuWorld.Press(game, "cloudPrompt/Accept");
+        Engine.RunUntil(() => game.Find("cloudMessage").gameObject.activeSelf, 200);
+        return game.Find("cloudMessage/cloudMessageText").GetComponent<Text>().text;
+    }
+
+    [Fact]
+    public void CloudBackupAndRestoreRoundTripThroughTheServerFromTheSettingsWindow()
+    {
+        MenuWorld.StartReturning(() => PlayerPrefs.SetInt("numCoins", 123));
+        Engine.Frames(3);
+        Transform settings = OpenSettings(), game = GameController.Instance.transform;
+        MenuWorld.Press(settings, "BackupButton");
+        MenuWorld.Press(game, "cloudPrompt/Cancel");
+        Assert.False(game.Find("cloudPrompt").gameObject.activeSelf);
+
+        MenuWorld.Press(settings, "BackupButton");
+        Assert.Equal("Your progress was backed up.", Accept(game));
+        MenuWorld.Press(game, "cloudMessage/OK");
+        Assert.False(game.Find("cloudMessage").gameObject.activeSelf);
+        PlayerPrefs.SetInt("numCoins", 0);
+        MenuWorld.Press(settings, "RestoreButton");
+        Assert.Equal("Your progress was restored.", Accept(game));
+        Assert.Equal((123, 123), (PlayerPrefs.GetInt("numCoins"), GameController.numCoins));
+    }
+
+    [Fact]
+    public void TheSupportMailAndEachSocialLinkOpenTheirAddresses()
+    {
+        MenuWorld.StartReturning();
+        Transform settings = OpenSettings();
+        foreach (string link in new[] { "Support", "Twitter", "Youtube", "Discord", "Reddit", "Instagram", "Facebook" })
+            MenuWorld.Press(settings, link + "Button");
+        Engine.RunFor(0.1f);
+        Assert.StartsWith("mailto:support@studio.example?subject=Support%20request&body=", Engine.openedUrls[^7]);
+        Assert.Equal(new[] { "https://twitter.com/example_studio", "https://www.youtube.com/channel/example_studio", "https://discord.gg/example_studio",
+            "https://www.reddit.com/r/example_studio/", "https://www.instagram.com/example_studio/", "https://www.facebook.com/100000000000000" }, Engine.openedUrls.TakeLast(6));
+    }
+}
