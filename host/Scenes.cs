@@ -183,7 +183,7 @@ public static class Scenes
         Add<MeshRenderer>("objectToTexture", promo.transform);
         Child("widget", promo.transform, false);
         BuildStore(ui);
-        menus.menus = new Menu[] { start, CharacterMenu(ui), SubMenu<Menu>(ui, "FriendsMenu", MenuType.FRIENDS), MatchOverMenu(ui) };
+        menus.menus = new Menu[] { start, CharacterMenu(ui), FriendsMenu(ui), MatchOverMenu(ui) };
     }
 
     /// <summary>
@@ -364,6 +364,21 @@ public static class Scenes
         GameObject check = Child("Checkmark", button.transform);
         button.onClick.AddListener(() => check.SetActive(toggle()));
         return check;
+    }
+
+    /// <summary>
+    /// The friends menu: an entry for each friend, with the friend's name and status, and a button that
+    /// invites a friend; and the join prompt's Join and Close.
+    /// </summary>
+    static Menu FriendsMenu(Transform ui)
+    {
+        FriendsMenu menu = SubMenu<FriendsMenu>(ui, "FriendsMenu", MenuType.FRIENDS);
+        Add<Text>("entryProto", Child("entryParent", menu.transform).transform).gameObject.SetActive(false);
+        Add<Button>("InviteButton", menu.transform).onClick.AddListener(() => NetworkManagerWiz.Instance().InviteFriend());
+        JoinGamePromptController join = ui.Find("JoinGamePrompt").GetComponent<JoinGamePromptController>();
+        Add<Button>("Join", join.transform.Find("prompt")).onClick.AddListener(join.Join);
+        Add<Button>("Close", join.transform.Find("prompt")).onClick.AddListener(join.Close);
+        return menu;
     }
 
     /// <summary>

@@ -24,6 +24,7 @@ static class MenuWorld
         GameController.SelectedGameType = GameType.SOLO;
         GameController.difficulty = Difficulty.MEDIUM;
         LobbyManager.expectedUsers = null;
+        NetworkManagerWiz.onFriendStatusesChanged = null;
         MenuMatchOverMP.coinsCollected = MenuMatchOverMP.numPrizeCoins = 0;
         HighScoreSnapshot.highestRank = 1000;
         ServerSideSettings.ParseRoomSettings(File.ReadAllText(Path.Combine(Engine.resourcesPath, "ServerSideSettings.json")));
