@@ -35,21 +35,23 @@ public static class Scenes
         Engine.RegisterScene(Level.AR.ToString(), BuildAr);
     }
 
+    /// <summary>AR mode's parts, under its ArMatchManager, which takes them along when the room is left.</summary>
     static void BuildAr()
     {
-        Camera arCamera = Add<Camera>("AR Camera");
-        Engine.Set(Add<Camera>("CullingCamera").gameObject.AddComponent<ArCullingSetup>(), "arCamera", arCamera);
-        ARCalibrationGuide guide = Engine.Set(Engine.Set(Add<ARCalibrationGuide>("ARCalibrationGuide"), "radius", 1f), "minSpacing", 1.5f);
+        Transform ar = Add<ArMatchManager>("ArMatchManager").transform;
+        Camera arCamera = Add<Camera>("AR Camera", ar);
+        Engine.Set(Add<Camera>("CullingCamera", ar).gameObject.AddComponent<ArCullingSetup>(), "arCamera", arCamera);
+        ARCalibrationGuide guide = Engine.Set(Engine.Set(Add<ARCalibrationGuide>("ARCalibrationGuide", ar), "radius", 1f), "minSpacing", 1.5f);
         GameObject node = Child("nodeProto", guide.transform, false);
         Engine.Set(node.AddComponent<ARCalibrationNode>(), "maxAngle", 15f);
         node.AddComponent<Image>().fillAmount = 0f;
-        NetworkedARManager map = Add<PhotonView>("NetworkedARManager").gameObject.AddComponent<NetworkedARManager>();
+        NetworkedARManager map = Add<PhotonView>("NetworkedARManager", ar).gameObject.AddComponent<NetworkedARManager>();
         Button transmit = Add<Button>("transmitButton", map.transform);
         transmit.onClick.AddListener(map.TransmitSerializedARWorldMap);
         transmit.gameObject.SetActive(false);
-        Add<ArMatchManager>("ArMatchManager");
-        Add<ArUIController>("ArUI");
-        Engine.Set(Add<ARCoreController>("ARCoreController"), "TrackedPlanePrefab", Resources.Load<GameObject>("TrackedPlane"));
+        Add<Button>("readyButton", map.transform).onClick.AddListener(() => ArClient.mine.ToggleReady());
+        Add<ArUIController>("ArUI", ar);
+        Engine.Set(Add<ARCoreController>("ARCoreController", ar), "TrackedPlanePrefab", Resources.Load<GameObject>("TrackedPlane"));
     }
 
     /// <summary>

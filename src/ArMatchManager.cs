@@ -2,8 +2,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The AR match: the game is in AR mode while its scene is up. On joining the room it puts the local
-/// player's ArClient there; it keeps every player's, and play is frozen until each of them is ready.
+/// The AR match: the game is in AR mode while its scene is up. In the room (joined before or after
+/// its scene loads) it puts the local player's ArClient there; it keeps every player's, and play is
+/// frozen until each of them is ready. Leaving the room leaves AR mode, and its parts go with it.
 /// </summary>
 public class ArMatchManager : MonoBehaviour
 {
@@ -26,9 +27,21 @@ public class ArMatchManager : MonoBehaviour
         inArMode = freeze = false;
     }
 
+    void Start()
+    {
+        if (PhotonNetwork.inRoom) OnJoinedRoom();
+    }
+
     void OnJoinedRoom()
     {
         PhotonNetwork.Instantiate("ArClient", Vector3.zero, Quaternion.identity, 0);
+    }
+
+    void OnLeftRoom()
+    {
+        GameController.arMode = false;
+        GameController.SetShadowDistance(false);
+        Destroy(gameObject);
     }
 
     void Update()
