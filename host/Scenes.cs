@@ -27,7 +27,8 @@ public static class Scenes
     }
 
     // AR mode: its scene (the device's camera, the gaze calibration, the world map shared over Photon,
-    // the ARCore watchdog and its planes, the AR screen) and each player's ArClient.
+    // the ARCore watchdog and its planes, the AR screen), which a match's map comes with in AR mode,
+    // and each player's ArClient.
     static void RegisterAr()
     {
         Engine.RegisterPrefab("ArClient", go => go.AddComponent<ArClient>());
@@ -52,6 +53,14 @@ public static class Scenes
         Add<Button>("readyButton", map.transform).onClick.AddListener(() => ArClient.mine.ToggleReady());
         Add<ArUIController>("ArUI", ar);
         Engine.Set(Add<ARCoreController>("ARCoreController", ar), "TrackedPlanePrefab", Resources.Load<GameObject>("TrackedPlane"));
+    }
+
+    /// <summary>The main menu's AR button: AR mode on, with its short shadows, then a quick match, hosted on AR's map.</summary>
+    static void ArModeButton(GameController game, Transform start)
+    {
+        Button ar = Add<Button>("ArModeButton", start);
+        ar.onClick.AddListener(() => { GameController.arMode = true; GameController.SetShadowDistance(true); NetworkManagerWiz.Instance().JoinRandomGame(); });
+        Engine.Set(game, "arModeButton", ar.gameObject);
     }
 
     /// <summary>
@@ -176,6 +185,7 @@ public static class Scenes
         Child("prompt", Engine.Set(Add<RateUsPrompt>("RateUsPrompt", ui), "appStoreLinkAnd", GameController.GAME_URL).transform, false);
         MenuStart start = Add<MenuStart>("StartMenu", ui);
         Add<Button>("PlayButton", start.transform).onClick.AddListener(menus.OpenMatchmakingMenu);
+        ArModeButton(game, start.transform);
         MatchmakingPanel(ui);
         Add<BestScoresUI>("BestScores", start.transform);
         Add<QuitBack>("QuitBack", start.transform);
@@ -363,6 +373,7 @@ public static class Scenes
         MatchManager match = Add<MatchManager>("MatchManager");
         match.gameObject.AddComponent<PhotonView>();
         Add<Text>("QuitGamePrompt", match.transform).gameObject.AddComponent<QuitGamePrompt>().gameObject.SetActive(false);
+        if (GameController.arMode) BuildAr();
     }
 
     /// <summary>What a map holds for a match: the arena and its spawn points, the match's services, the camera and the HUD.</summary>

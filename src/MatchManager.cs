@@ -66,15 +66,15 @@ public class MatchManager : Photon.PunBehaviour
     }
 
     /// <summary>
-    /// The master's part: when the start timer is over (or the room is full) the room closes and every
-    /// player spawns, a team together around its first member's spawn point.
+    /// The master's part: when the start timer is over (or the room is full), and no AR player is still
+    /// getting ready, the room closes and every player spawns, a team together around its first member's spawn point.
     /// </summary>
     IEnumerator RunMatch()
     {
         masterRunning = true;
         do
             yield return null;
-        while (!matchStarted && Time.time < startTime + StartTimerLength() && (PhotonNetwork.room == null || PhotonNetwork.room.PlayerCount < PhotonNetwork.room.MaxPlayers));
+        while (ArMatchManager.freeze || !matchStarted && Time.time < startTime + StartTimerLength() && (PhotonNetwork.room == null || PhotonNetwork.room.PlayerCount < PhotonNetwork.room.MaxPlayers));
         CloseRoom();
         yield return AddBots();
         ForceMatchStarted();
