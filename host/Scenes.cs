@@ -28,7 +28,8 @@ public static class Scenes
     }
 
     // AR mode: its scene (the device's camera, the gaze calibration, the world map shared over Photon,
-    // the ARCore watchdog and its planes, the AR screen) and each player's ArClient.
+    // the ARCore watchdog and its planes, the AR screen), which a match's map comes with in AR mode,
+    // and each player's ArClient.
     static void RegisterAr()
     {
         Engine.RegisterPrefab("ArClient", go => go.AddComponent<ArClient>());
@@ -36,23 +37,33 @@ public static class Scenes
         Engine.RegisterScene(Level.AR.ToString(), BuildAr);
     }
 
+    /// <summary>AR mode's parts, under its ArMatchManager, which takes them along when the room is left.</summary>
     static void BuildAr()
     {
+        Transform ar = Add<ArMatchManager>("ArMatchManager").transform;
         // The device's camera, posed by the tracking device; it culls from above the table, so nothing on it is dropped.
-        Camera arCamera = Add<ArCoreCameraScaler>("AR Camera").gameObject.AddComponent<Camera>();
+        Camera arCamera = Add<ArCoreCameraScaler>("AR Camera", ar).gameObject.AddComponent<Camera>();
         arCamera.gameObject.AddComponent<DisableFrustumCulling>();
-        Engine.Set(Add<Camera>("CullingCamera").gameObject.AddComponent<ArCullingSetup>(), "arCamera", arCamera);
-        ARCalibrationGuide guide = Engine.Set(Engine.Set(Add<ARCalibrationGuide>("ARCalibrationGuide"), "radius", 1f), "minSpacing", 1.5f);
+        Engine.Set(Add<Camera>("CullingCamera", ar).gameObject.AddComponent<ArCullingSetup>(), "arCamera", arCamera);
+        ARCalibrationGuide guide = Engine.Set(Engine.Set(Add<ARCalibrationGuide>("ARCalibrationGuide", ar), "radius", 1f), "minSpacing", 1.5f);
         GameObject node = Child("nodeProto", guide.transform, false);
         Engine.Set(node.AddComponent<ARCalibrationNode>(), "maxAngle", 15f);
         node.AddComponent<Image>().fillAmount = 0f;
-        NetworkedARManager map = Add<PhotonView>("NetworkedARManager").gameObject.AddComponent<NetworkedARManager>();
+        NetworkedARManager map = Add<PhotonView>("NetworkedARManager", ar).gameObject.AddComponent<NetworkedARManager>();
         Button transmit = Add<Button>("transmitButton", map.transform);
         transmit.onClick.AddListener(map.TransmitSerializedARWorldMap);
         transmit.gameObject.SetActive(false);
-        Add<ArMatchManager>("ArMatchManager");
-        Add<ArUIController>("ArUI");
-        Engine.Set(Add<ARCoreController>("ARCoreController"), "TrackedPlanePrefab", Resources.Load<GameObject>("TrackedPlane"));
+        Add<Button>("readyButton", map.transform).onClick.AddListener(() => ArClient.mine.ToggleReady());
+        Add<ArUIController>("ArUI", ar);
+        Engine.Set(Add<ARCoreController>("ARCoreController", ar), "TrackedPlanePrefab", Resources.Load<GameObject>("TrackedPlane"));
+    }
+
+    /// <summary>The main menu's AR button: AR mode on, with its short shadows, then a quick match, hosted on AR's map.</summary>
+    static void ArModeButton(GameController game, Transform start)
+    {
+        Button ar = Add<Button>("ArModeButton", start);
+        ar.onClick.AddListener(() => { GameController.arMode = true; GameController.SetShadowDistance(true); NetworkManagerWiz.Instance().JoinRandomGame(); });
+        Engine.Set(game, "arModeButton", ar.gameObject);
     }
 
     /// <summary>
@@ -188,6 +199,7 @@ public static class Scenes
         Add<Button>("FriendsButton", start.transform).onClick.AddListener(() => { menus.PrepareFriendsMenuTransition(); menus.TransitionFromStartMenu(); });
         // The coins this event can still give pulse between white and gold.
         Engine.Set(Engine.Set(Engine.Set(Add<Text>("earnableCoinsText", start.transform).gameObject.AddComponent<SinColor>(), "colorA", Color.white), "colorB", Color.yellow), "speed", 4f);
+        ArModeButton(game, start.transform);
         MatchmakingPanel(ui);
         Add<BestScoresUI>("BestScores", start.transform);
         Add<QuitBack>("QuitBack", start.transform);
@@ -444,6 +456,7 @@ public static class Scenes
         MatchManager match = Add<MatchManager>("MatchManager");
         match.gameObject.AddComponent<PhotonView>();
         Add<Text>("QuitGamePrompt", match.transform).gameObject.AddComponent<QuitGamePrompt>().gameObject.SetActive(false);
+        if (GameController.arMode) BuildAr();
     }
 
     /// <summary>What a map holds for a match: the arena and its spawn points, the match's services, the camera and the HUD.</summary>
