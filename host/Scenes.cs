@@ -391,6 +391,9 @@ public static class Scenes
             (w, "FacebookButton", social.OpenFacebook), (w, "TwitterButton", social.OpenTwitter), (w, "YoutubeButton", social.OpenYoutube),
             (w, "DiscordButton", social.OpenDiscord), (w, "RedditButton", social.OpenReddit), (w, "InstagramButton", social.OpenInstagram) })
             Add<Button>(name, parent).onClick.AddListener(press);
+        // The cloud prompt asks a player who is not signed in to sign in: its background and its sign-in button.
+        prompt.gameObject.AddComponent<SignInBG>();
+        prompt.Find("Accept").gameObject.AddComponent<SignInButton>();
         settings.gameObject.SetActive(false);
     }
 

@@ -224,17 +224,4 @@ public class CharacterMenuTests
         Assert.Equal(1, MenuWorld.Get<RectTransform>(pants, "clothingParentTransform").childCount);
         Assert.Empty(Engine.exceptions);
     }
-
-    [Fact]
-    public void SocialLinksOpenTheirPages()
-    {
-        OpenCharacterMenu("gary_head");
-        SocialPrize social = SocialPrize.Instance();
-        social.OpenTwitter();
-        social.OpenYoutube();
-        social.OpenFacebook();
-        Engine.RunFor(0.1f);
-        Assert.Equal(new[] { "https://twitter.com/example_studio", "https://www.youtube.com/channel/example_studio", "https://www.facebook.com/100000000000000" },
-            Engine.openedUrls.TakeLast(3));
-    }
 }

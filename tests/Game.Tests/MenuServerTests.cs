@@ -22,9 +22,16 @@ public class MenuServerTests : IClassFixture<StandInServers>
 
     static string CloudMessage() { return MenuWorld.Get<Text>(GameController.Instance, "cloudMessageText").text; }
 
+    /// <summary>A press on the settings window, which the main menu's Settings button opens.</summary>
+    static void Press(string button)
+    {
+        MenuWorld.Press(MenuStart.Instance, "SettingsButton");
+        MenuWorld.Press(MenusManager.Instance(), "SettingsMenu/" + button);
+    }
+
     static void Accept()
     {
-        GameController.Instance.OnCloudPromptAccept();
+        MenuWorld.Press(GameController.Instance, "cloudPrompt/Accept");
         Engine.RunUntil(() => MenuWorld.Get<GameObject>(GameController.Instance, "cloudMessage").activeSelf, 200);
     }
 
@@ -40,8 +47,11 @@ public class MenuServerTests : IClassFixture<StandInServers>
         NetworkManagerWiz.Instance().AddFriend("erin");
         string friendId = PlayerPrefs.GetString("friendId");
 
-        GameController.Instance.OnBackupUnlockablesPressed();
+        Press("BackupButton");
         Assert.Equal("Are you sure? This cannot be undone.", MenuWorld.Get<Text>(GameController.Instance, "cloudPromptText").text);
+        MenuWorld.Press(GameController.Instance, "cloudPrompt/Cancel");
+        Assert.False(MenuWorld.Get<GameObject>(GameController.Instance, "cloudPrompt").activeSelf);
+        Press("BackupButton");
         Accept();
         Assert.Equal("Your progress was backed up.", CloudMessage());
 
@@ -49,7 +59,7 @@ public class MenuServerTests : IClassFixture<StandInServers>
             PlayerPrefs.SetInt(key, 0);
         PlayerPrefs.SetString("friendId", "someone-else");
         NetworkManagerWiz.Instance().RemoveFriend("erin");
-        GameController.Instance.OnRestoreUnlockablesPressed();
+        Press("RestoreButton");
         Accept();
         Assert.Equal("Your progress was restored.", CloudMessage());
         Assert.Equal(new[] { 1, 2, 3, 4, 123, 7, 555, 2 }, new[] { "ammoLevel", "armorLevel", "coinMultLevel", "speedLevel", "numCoins", "numGems", "highScore", "trophyUnlocked" }.Select(k => PlayerPrefs.GetInt(k)));
@@ -64,15 +74,15 @@ public class MenuServerTests : IClassFixture<StandInServers>
     {
         MenuWorld.StartReturning(() => SignIn.declines = true);
         Engine.Frames(3);
-        GameController.Instance.OnBackupUnlockablesPressed();
+        Press("BackupButton");
         Assert.Equal("Sign in to Google Play to back up your progress. Sign in now?", MenuWorld.Get<Text>(GameController.Instance, "cloudPromptText").text);
         Accept();
         Assert.Equal("Sign-in failed. Please try again.", CloudMessage());
-        GameController.Instance.OnCloudPromptCancel();
+        MenuWorld.Press(GameController.Instance, "cloudMessage/OK");
         Assert.False(MenuWorld.Get<GameObject>(GameController.Instance, "cloudMessage").activeSelf);
 
         SignIn.declines = false;
-        GameController.Instance.OnRestoreUnlockablesPressed();
+        Press("RestoreButton");
         Accept();
         Accept();
         Assert.Equal("No backup was found for this account.", CloudMessage());

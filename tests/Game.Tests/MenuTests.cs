@@ -75,14 +75,9 @@ public class MenuTests
     }
 
     [Fact]
-    public void SettingsAndTutorialFlagsAreStored()
+    public void TutorialFlagsAndTheShadowDistanceAreStored()
     {
         MenuWorld.StartReturning();
-        Assert.False(GameController.ToggleAimAssist());
-        Assert.Equal(0, PlayerPrefs.GetInt("aimAssist"));
-        Assert.True(GameController.ToggleInvites());
-        Assert.Equal(1, PlayerPrefs.GetInt("gameInvites"));
-
         Assert.False(GameController.HasDoneTutorial());
         GameController.SetDoneTutorial();
         Assert.True(GameController.HasDoneTutorial());

@@ -50,33 +50,6 @@ public class SettingsAndFriendsTests : IClassFixture<StandInServers>
         Assert.Equal((true, false), (GameController.gameInvites, GameController.aimAssist));
     }
 
-    static string Accept(Transform game)
-    {
-        MenuWorld.Press(game, "cloudPrompt/Accept");
-        Engine.RunUntil(() => game.Find("cloudMessage").gameObject.activeSelf, 200);
-        return game.Find("cloudMessage/cloudMessageText").GetComponent<Text>().text;
-    }
-
-    [Fact]
-    public void CloudBackupAndRestoreRoundTripThroughTheServerFromTheSettingsWindow()
-    {
-        MenuWorld.StartReturning(() => PlayerPrefs.SetInt("numCoins", 123));
-        Engine.Frames(3);
-        Transform settings = OpenSettings(), game = GameController.Instance.transform;
-        MenuWorld.Press(settings, "BackupButton");
-        MenuWorld.Press(game, "cloudPrompt/Cancel");
-        Assert.False(game.Find("cloudPrompt").gameObject.activeSelf);
-
-        MenuWorld.Press(settings, "BackupButton");
-        Assert.Equal("Your progress was backed up.", Accept(game));
-        MenuWorld.Press(game, "cloudMessage/OK");
-        Assert.False(game.Find("cloudMessage").gameObject.activeSelf);
-        PlayerPrefs.SetInt("numCoins", 0);
-        MenuWorld.Press(settings, "RestoreButton");
-        Assert.Equal("Your progress was restored.", Accept(game));
-        Assert.Equal((123, 123), (PlayerPrefs.GetInt("numCoins"), GameController.numCoins));
-    }
-
     [Fact]
     public void TheSupportMailAndEachSocialLinkOpenTheirAddresses()
     {
@@ -101,8 +74,7 @@ public class SettingsAndFriendsTests : IClassFixture<StandInServers>
         MenuWorld.StartReturning();
         MenuWorld.Online();
         MenusManager menus = MenusManager.Instance();
-        menus.PrepareFriendsMenuTransition();
-        menus.TransitionFromStartMenu();
+        MenuWorld.Press(MenuStart.Instance, "FriendsButton");
         Transform friends = menus.transform.Find("FriendsMenu");
         Assert.Empty(Entries(friends));
 
