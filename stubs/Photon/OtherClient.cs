@@ -23,10 +23,10 @@ public class OtherClient
         return other;
     }
 
-    /// <summary>Its room in the lobby, which this client can then join.</summary>
-    public static OtherClient CreateRoom(string nickName, string roomName, string lobby)
+    /// <summary>Its room in the lobby, with the options its game gives it (its map, game type, settings), which this client can then join.</summary>
+    public static OtherClient CreateRoom(string nickName, string roomName, string lobby, RoomOptions options = null)
     {
-        var room = new Room(roomName, new RoomOptions(), new TypedLobby(lobby, LobbyType.Default));
+        var room = new Room(roomName, options ?? new RoomOptions(), new TypedLobby(lobby, LobbyType.Default));
         PhotonNetwork.rooms.Add(room);
         return Enter(room, nickName);
     }

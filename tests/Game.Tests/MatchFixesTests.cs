@@ -1,0 +1,36 @@
+using System.Linq;
+using ExitGames.Client.Photon;
+using ExitGames.Client.Photon.Chat;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+using static MatchWorld;
+
+/// <summary>Quick matches after the first, the bots' hits, every match scored, a friend's room, a rider's bite, the HUD's dismount and emote.</summary>
+public class MatchFixesTests
+{
+    /// <summary>A room as another player's game makes it (CreateGame): its map, game type, settings and creator, listed in the lobby.</summary>
+    static RoomOptions GameRoom(Level map, GameType type, string creatorFriendId)
+    {
+        var properties = new Hashtable { { "map", (int)map }, { "gameType", type }, { "settings", JsonUtility.ToJson(ServerSideSettings.settings) },
+            { "creator", creatorFriendId }, { "creatorFriendId", creatorFriendId } };
+        return new RoomOptions { maxPlayers = 4, customRoomProperties = properties, CustomRoomPropertiesForLobby = new[] { "creator", "creatorFriendId", "gameType" } };
+    }
+
+    [Fact]
+    public void JoiningAFriendsRoomFromItsPromptLoadsTheFriendsMap()
+    {
+        MenuWorld.StartReturning();
+        MenuWorld.Online();
+        OtherClient.CreateRoom("Bob", "ROOM42", "", GameRoom(Level.MAP1, GameType.SOLO, "bob"));
+        NetworkManagerWiz.Instance().AddFriend("bob", "Bob");
+        var bob = new Friend("bob");
+        var status = new NetworkManagerWiz.FriendStatus(true, "bob", "Bob", NetworkManagerWiz.Instance().GameVersion(), null, true, "ROOM42");
+        bob.client.SetOnlineStatus(ChatUserStatus.Online, JsonUtility.ToJson(status));
+        Assert.True(Engine.RunUntil(() => MenuWorld.Get<GameObject>(JoinGamePromptController.Instance(), "prompt").activeSelf, 500));
+        JoinGamePromptController.Instance().Join();
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == Level.MAP1.ToString() && Me != null, 200));
+        Assert.Equal("ROOM42", PhotonNetwork.room.Name);
+    }
+}
