@@ -271,6 +271,8 @@ public class MenuMatchOverMP : Menu
 		}
 
 		donePopulate = true;
+		// Later quick matches join random rooms once a first match has been scored.
+		PlayerPrefs.SetInt("hasPlayedFirstGame", 1);
 
 		{
 			// The kill bonus weight is 100 online and offline on MEDIUM. Offline it is 50 on EASY,

@@ -10,12 +10,41 @@ using static MatchWorld;
 /// <summary>Quick matches after the first, the bots' hits, every match scored, a friend's room, a rider's bite, the HUD's dismount and emote.</summary>
 public class MatchFixesTests
 {
+    /// <summary>The other player of a solo match dies, the local player wins, and Continue leaves the results for the main menu.</summary>
+    static void WinAndContinue()
+    {
+        Dies(AddPlayer(Me.transform.position + Vector3.right * 5f), null);
+        Engine.RunFor(3.5f);
+        Assert.Equal(MenuType.MP_MATCH_OVER, MenusManager.Instance().GetCurMenuType());
+        MenuWorld.Press(MenuMatchOverMP.Instance(), "content/dmAnimator/continueButtons/Continue");
+    }
+
+    static void QuickMatch()
+    {
+        MenuWorld.Press(MenusManager.Instance(), "StartMenu/PlayButton");
+        MenuWorld.Press(MenusManager.Instance(), "matchmakingPanelObj/SOLOButton");
+    }
+
     /// <summary>A room as another player's game makes it (CreateGame): its map, game type, settings and creator, listed in the lobby.</summary>
     static RoomOptions GameRoom(Level map, GameType type, string creatorFriendId)
     {
         var properties = new Hashtable { { "map", (int)map }, { "gameType", type }, { "settings", JsonUtility.ToJson(ServerSideSettings.settings) },
             { "creator", creatorFriendId }, { "creatorFriendId", creatorFriendId } };
         return new RoomOptions { maxPlayers = 4, customRoomProperties = properties, CustomRoomPropertiesForLobby = new[] { "creator", "creatorFriendId", "gameType" } };
+    }
+
+    [Fact]
+    public void AQuickMatchAfterTheFirstScoredOneJoinsARandomRoomOfTheEventsGameType()
+    {
+        StartSolo(() => PlayerPrefs.DeleteKey("hasPlayedFirstGame"));
+        Assert.False(MenuWorld.Logged("PHOTON JoinRandomGame"));
+        WinAndContinue();
+        OtherClient.CreateRoom("Stranger", "DUO42", "", GameRoom(Level.BLITZ, GameType.DUO, "stranger"));
+        EventManager.Instance.currentEventInfo = new EventManager.EventInfo { gameType = GameType.DUO };
+        QuickMatch();
+        Assert.True(Engine.RunUntil(() => PhotonNetwork.inRoom, 200));
+        Assert.True(MenuWorld.Logged("PHOTON JoinRandomGame"));
+        Assert.Equal("DUO42", PhotonNetwork.room.Name);
     }
 
     [Fact]
