@@ -57,6 +57,9 @@ public class MatchManager : Photon.PunBehaviour
         startTime = Time.time;
         if (MenusManager.Instance() != null)
             MenusManager.Instance().CloseAllMenus();
+        // Each match is scored, whether the main menu or PlayAgain started it.
+        if (MenuMatchOverMP.Instance() != null)
+            MenuMatchOverMP.Instance().ClearDonePopulate();
         if (ConnectionOverlay.Instance() != null)
             ConnectionOverlay.Instance().Hide();
         if (PhotonNetwork.inRoom)

@@ -48,6 +48,19 @@ public class MatchFixesTests
     }
 
     [Fact]
+    public void AQuickMatchFromTheMainMenuAfterAnotherIsScoredToo()
+    {
+        StartSolo();
+        WinAndContinue();
+        int xp = PlayerPrefs.GetInt("highScore");
+        QuickMatch();
+        Assert.True(Engine.RunUntil(() => Me != null && Me.IsAlive(), 2000));
+        WinAndContinue();
+        Assert.True(PlayerPrefs.GetInt("highScore") > xp);
+        Assert.Equal(2, GameController.playerStats.onlineMatches);
+    }
+
+    [Fact]
     public void JoiningAFriendsRoomFromItsPromptLoadsTheFriendsMap()
     {
         MenuWorld.StartReturning();
