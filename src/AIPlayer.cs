@@ -36,6 +36,8 @@ public class AIPlayer : NetworkedPlayer
         modifiedRunSpeed = runSpeed;
         DontDestroyOnLoad(gameObject);
         controller.enabled = photonView.isMine;
+        // The owner's shots and swings hurt, as NetworkedPlayer.Create gives the player it makes.
+        fireEffect.isAuthority = photonView.isMine;
     }
 
     protected override void Update()

@@ -48,6 +48,17 @@ public class MatchFixesTests
     }
 
     [Fact]
+    public void ABotsShotHurtsThePlayer()
+    {
+        StartWithBots(GameType.SOLO, 1);
+        AIPlayer bot = Match.NetworkedPlayers().OfType<AIPlayer>().Single();
+        bot.transform.position = Me.transform.position + Vector3.right * 4f;
+        bot.SetDestination(bot.transform.position);
+        bot.photonView.RPC("EquipGunWithDescriptor", PhotonTargets.All, PrefabFactory.Instance.GetWeaponDescriptor(Rarity.COUNT, Weapon.Type.LIGHT), false);
+        Assert.True(Engine.RunUntil(() => Me.health < 1f, 400));
+    }
+
+    [Fact]
     public void AQuickMatchFromTheMainMenuAfterAnotherIsScoredToo()
     {
         StartSolo();
