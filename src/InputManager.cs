@@ -17,7 +17,11 @@ public class InputManager : MonoBehaviour
     void Update()
     {
         if (!HoldingAttack())
+        {
+            if (holdStart >= 0f && Time.time - holdStart < tapTime && NetworkedPlayer.myPlayer != null)
+                NetworkedPlayer.myPlayer.FireOneOffAttack();
             holdStart = -1f;
+        }
         else if (holdStart < 0f)
             holdStart = Time.time;
     }

@@ -10,6 +10,8 @@ using static MatchWorld;
 /// <summary>Quick matches after the first, the bots' hits, every match scored, a friend's room, a rider's bite, the HUD's dismount and emote.</summary>
 public class MatchFixesTests
 {
+    static UIManager Hud { get { return UIManager.Instance(); } }
+
     /// <summary>The other player of a solo match dies, the local player wins, and Continue leaves the results for the main menu.</summary>
     static void WinAndContinue()
     {
@@ -31,6 +33,17 @@ public class MatchFixesTests
         var properties = new Hashtable { { "map", (int)map }, { "gameType", type }, { "settings", JsonUtility.ToJson(ServerSideSettings.settings) },
             { "creator", creatorFriendId }, { "creatorFriendId", creatorFriendId } };
         return new RoomOptions { maxPlayers = 4, customRoomProperties = properties, CustomRoomPropertiesForLobby = new[] { "creator", "creatorFriendId", "gameType" } };
+    }
+
+    /// <summary>The local player walks up to the raptor and presses the HUD's prompt to mount it.</summary>
+    static void Ride()
+    {
+        WorldDinosaur dino = Object.FindObjectsOfType<WorldDinosaur>().Single(d => d.dinoType == WorldDinosaur.Type.RAPTOR);
+        Me.transform.position = dino.transform.position + Vector3.left * 2f;
+        Engine.Frames(2);
+        MenuWorld.Press(Hud, "slots/dinoPrompt");
+        Engine.RunFor(1f);
+        Assert.True(Me.IsOnDino());
     }
 
     [Fact]
@@ -85,5 +98,19 @@ public class MatchFixesTests
         JoinGamePromptController.Instance().Join();
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == Level.MAP1.ToString() && Me != null, 200));
         Assert.Equal("ROOM42", PhotonNetwork.room.Name);
+    }
+
+    [Fact]
+    public void ATapOfTheAttackStickWhileRidingBitesAnEnemyInReach()
+    {
+        StartSolo();
+        Ride();
+        NetworkedPlayer prey = AddPlayer(Me.transform.position + Vector3.right * 1.5f, "Prey");
+        Me.GetBody().bodyPivot.rotation = Quaternion.LookRotation(Vector3.right);
+        Attack(Vector2.zero);
+        Engine.Frames(2);
+        Attack(null);
+        Engine.RunFor(1f);
+        Assert.Equal(0.8f, Health(prey), 4);
     }
 }
