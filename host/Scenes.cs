@@ -476,6 +476,7 @@ public static class Scenes
         Button dino = Add<Button>("dinoPrompt", hud);
         dino.onClick.AddListener(ui.DinoPromptPressed);
         dino.gameObject.SetActive(false);
+        DismountAndEmoteButtons(hud);
         Engine.Set(Engine.Set(Engine.Set(ui, "weaponSlots", weaponSlots), "clothingSlots", clothingSlots), "teammateColors", new[] { Color.green, Color.cyan, Color.yellow, Color.red });
         RectTransform canvas = Add<RectTransform>("EdgeMarkers", ui.transform);
         canvas.gameObject.AddComponent<Canvas>();
@@ -485,6 +486,13 @@ public static class Scenes
             marker.gameObject.SetActive(false);
             return marker.gameObject.AddComponent<EdgeMarker>();
         }).ToArray());
+    }
+
+    /// <summary>The HUD's dismount button (the local rider gets off its dino) and emote button (the local player plays its selected emote).</summary>
+    static void DismountAndEmoteButtons(Transform hud)
+    {
+        Add<Button>("dismountButton", hud).onClick.AddListener(() => NetworkedPlayer.myPlayer.DoDinoDismount());
+        Add<Button>("emoteButton", hud).onClick.AddListener(() => NetworkedPlayer.myPlayer.photonView.RPC("DoEmote", PhotonTargets.All, GameController.selectedEmoteType));
     }
 
     static void Player<T>(GameObject go) where T : NetworkedPlayer

@@ -113,4 +113,18 @@ public class MatchFixesTests
         Engine.RunFor(1f);
         Assert.Equal(0.8f, Health(prey), 4);
     }
+
+    [Fact]
+    public void TheHudsDismountButtonDismountsTheRiderAndItsEmoteButtonPlaysTheEmote()
+    {
+        StartSolo();
+        Ride();
+        MenuWorld.Press(Hud, "slots/dismountButton");
+        Engine.RunFor(1f);
+        Assert.False(Me.IsOnDino());
+        MenuWorld.Press(Hud, "slots/emoteButton");
+        Engine.RunFor(0.3f);
+        Assert.True(Me.MovementLocked());
+        Assert.True(Me.GetComponentInChildren<EmoteEffect>().GetComponent<ParticleSystem>().isPlaying);
+    }
 }
