@@ -95,7 +95,7 @@ public class MatchFixesTests
         var status = new NetworkManagerWiz.FriendStatus(true, "bob", "Bob", NetworkManagerWiz.Instance().GameVersion(), null, true, "ROOM42");
         bob.client.SetOnlineStatus(ChatUserStatus.Online, JsonUtility.ToJson(status));
         Assert.True(Engine.RunUntil(() => MenuWorld.Get<GameObject>(JoinGamePromptController.Instance(), "prompt").activeSelf, 500));
-        JoinGamePromptController.Instance().Join();
+        MenuWorld.Press(JoinGamePromptController.Instance(), "prompt/Join");
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == Level.MAP1.ToString() && Me != null, 200));
         Assert.Equal("ROOM42", PhotonNetwork.room.Name);
     }
