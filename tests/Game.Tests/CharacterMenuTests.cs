@@ -110,6 +110,10 @@ public class CharacterMenuTests
         Assert.Equal(10, PlayerPrefs.GetInt("numGems"));
         Assert.True(Active(select, "battleButton"));
         Assert.False(Active(select, "buttons", 0));
+
+        // Battle goes back to the main menu's matchmaking.
+        Press(select.transform, "battleButton");
+        Assert.True(MenuStart.Instance.gameObject.activeSelf && MenusManager.Instance().transform.Find("matchmakingPanelObj").gameObject.activeSelf);
     }
 
     static void WatchVideo(AdController.RewardID reward)

@@ -20,7 +20,8 @@ public class MenuNetworkTests
     {
         MenuWorld.StartReturning();
         MenuWorld.Online();
-        Net.JoinRandomGame();
+        MenuWorld.Press(MenuStart.Instance, "PlayButton");
+        MenuWorld.Press(MenusManager.Instance(), "matchmakingPanelObj/SOLOButton");
         Assert.True(Prompt("connectingPrompt").activeSelf);
         Assert.True(Engine.RunUntil(() => InLevel(Level.BLITZ), 100));
         Assert.Equal((true, true, 18), (PhotonNetwork.room.IsOpen, PhotonNetwork.room.IsVisible, PhotonNetwork.room.MaxPlayers));
@@ -62,7 +63,8 @@ public class MenuNetworkTests
         MenuWorld.StartReturning();
         MenuWorld.Online();
         GameController.SelectedGameType = GameType.SQUAD;
-        Net.CreateGame(true);
+        MenuWorld.Press(MenuStart.Instance, "PlayButton");
+        MenuWorld.Press(MenusManager.Instance(), "matchmakingPanelObj/PrivateGameButton");
         Assert.True(Engine.RunUntil(() => InLevel(Level.BLITZ), 100));
         string name = PhotonNetwork.room.Name;
         Assert.Equal((false, 16), (PhotonNetwork.room.IsVisible, PhotonNetwork.room.MaxPlayers));

@@ -172,7 +172,7 @@ public class MenuServerTests : IClassFixture<StandInServers>
         Engine.RunFor(3f);
         Assert.False(promo == null);
 
-        promo.OnClick();
+        promo.GetComponent<Button>().onClick.Invoke();
         Engine.Frame();
         Assert.True(promo == null);
         Assert.Equal(("https://promo.example/app", 1), (Engine.openedUrls.Last(), PlayerPrefs.GetInt("promoPressed")));

@@ -57,6 +57,13 @@ public class MenuTests
         Engine.KeyUp(KeyCode.Escape);
         Engine.Frame();
         Assert.Equal(MenuType.START, menus.GetCurMenuType());
+        // Over the main menu, the matchmaking panel's back button closes it.
+        MenuWorld.Press(MenuStart.Instance, "PlayButton");
+        GameObject matchmaking = menus.transform.Find("matchmakingPanelObj").gameObject;
+        Assert.True(matchmaking.activeSelf);
+        Engine.KeyUp(KeyCode.Escape);
+        Engine.Frame();
+        Assert.False(matchmaking.activeSelf);
         Assert.False(MenuWorld.Logged("OnReturnButtonClicked"));
         Engine.KeyUp(KeyCode.Escape);
         Engine.Frame();
@@ -266,7 +273,7 @@ public class MenuTests
         Assert.False(share.activeSelf);
 
         GameController.SelectedGameType = GameType.SQUAD;
-        MenusManager.Instance().OpenMatchmakingMenu();
+        MenuWorld.Press(MenuStart.Instance, "PlayButton");
         Assert.Equal(GameType.SOLO, GameController.SelectedGameType);
         Assert.Equal(16, ServerSideSettings.settings.MaxPlayers((int)Level.BLITZ, GameType.SQUAD));
     }
