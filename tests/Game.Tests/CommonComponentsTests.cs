@@ -7,24 +7,26 @@ using Xunit;
 public class CommonComponentsTests
 {
     [Fact]
-    public void HideAfterHidesItsObjectAfterEachEnable()
+    public void TheMenusFailureToJoinHidesAfterThreeSecondsEachTimeItShows()
     {
-        HideAfter hide = null;
-        World.Load(() => hide = Engine.Set(World.Add<HideAfter>("banner"), "after", 1f));
-        Engine.RunFor(0.9f);
-        Assert.True(hide.gameObject.activeSelf);
+        MenuWorld.StartReturning();
+        ConnectionOverlay overlay = ConnectionOverlay.Instance();
+        GameObject prompt = MenuWorld.Get<GameObject>(overlay, "joinFailPrompt");
+        overlay.ShowJoinFailPrompt(-1);
+        Engine.RunFor(2.9f);
+        Assert.True(prompt.activeSelf);
         Engine.RunFor(0.2f);
-        Assert.False(hide.gameObject.activeSelf);
+        Assert.False(prompt.activeSelf);
 
-        // Deactivating stops the pending timer; the next enable starts a new one.
-        hide.gameObject.SetActive(true);
-        Engine.RunFor(0.5f);
-        hide.gameObject.SetActive(false);
-        hide.gameObject.SetActive(true);
-        Engine.RunFor(0.9f);
-        Assert.True(hide.gameObject.activeSelf);
+        // Hiding stops the pending timer; the next showing starts a new one.
+        overlay.ShowJoinFailPrompt(-1);
+        Engine.RunFor(1.5f);
+        overlay.Hide();
+        overlay.ShowJoinFailPrompt(-1);
+        Engine.RunFor(2.9f);
+        Assert.True(prompt.activeSelf);
         Engine.RunFor(0.2f);
-        Assert.False(hide.gameObject.activeSelf);
+        Assert.False(prompt.activeSelf);
     }
 
     [Fact]
