@@ -138,10 +138,10 @@ namespace UnityEngine.StandIn
 
         /// <summary>
         /// Sets each serialized reference of the game's components under the given roots that nothing
-        /// set, as the scene or prefab would have: a child named after the field, a matching component (not on a child named after another field)
-        /// on the object or its children, one in the loaded scenes (game types, scenes only), else a
-        /// blank placeholder child named after the field. Arrays stay empty, and so do the fields
-        /// hidden from the inspector ([HideInInspector]), which no scene sets.
+        /// set, as the scene or prefab would have: a child named after the field, a matching component
+        /// on the object or its children (not on a child named after another field), one in the loaded
+        /// scenes (game types, scenes only), else a blank placeholder child named after the field. Arrays
+        /// stay empty, and so do the fields hidden from the inspector ([HideInInspector]), which no scene sets.
         /// </summary>
         internal static void FillReferences(IEnumerable<GameObject> roots, bool inScene)
         {
