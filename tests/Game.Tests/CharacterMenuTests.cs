@@ -17,8 +17,6 @@ public class CharacterMenuTests
         return MenuCharacter.Instance().transform;
     }
 
-    static void Press(Transform parent, string button) { parent.Find(button).GetComponent<Button>().onClick.Invoke(); }
-
     static CharacterSelectButtons Buttons(Transform menu) { return menu.GetComponentInChildren<CharacterSelectButtons>(); }
 
     static string Shown(CharacterSelectButtons select, string field, int i = -1)
@@ -34,7 +32,7 @@ public class CharacterMenuTests
 
     static CharacterPanelEntry[] OpenCharacterList(Transform menu)
     {
-        Press(menu, "CharactersButton");
+        MenuWorld.Press(menu, "CharactersButton");
         CharacterPanel panel = menu.GetComponentInChildren<CharacterPanel>();
         Assert.True(Engine.RunUntil(() => !Active(panel, "loadingCover"), 100));
         Engine.Frame();
@@ -75,7 +73,7 @@ public class CharacterMenuTests
     public void ClosingTheListWhileItIsBuiltLeavesNoEntriesBehind()
     {
         Transform menu = OpenCharacterMenu("gary_head");
-        Press(menu, "CharactersButton");
+        MenuWorld.Press(menu, "CharactersButton");
         CharacterPanel panel = menu.GetComponentInChildren<CharacterPanel>();
         Engine.Frame();
         panel.gameObject.SetActive(false);
@@ -91,7 +89,7 @@ public class CharacterMenuTests
         Assert.Equal("    Male 1    ", Shown(select, "nameText"));
         Assert.True(Active(select, "battleButton"));
 
-        Press(menu, "Next");
+        MenuWorld.Press(menu, "Next");
         Assert.Equal("    Male 2    ", Shown(select, "nameText"));
         Assert.False(Active(select, "battleButton"));
         Assert.Equal("50", Shown(select, "buttonTexts", 0));
@@ -100,19 +98,19 @@ public class CharacterMenuTests
         Engine.RunFor(1f);
         Assert.Equal(-90f, Mathf.DeltaAngle(0f, CharacterWheel.Instance.transform.localEulerAngles.y), 1);
 
-        Press(select.transform, "button0");
+        MenuWorld.Press(select.transform, "button0");
         Assert.True(MenuWorld.Get<GameObject>(Purchaser.Instance(), "canvas").activeSelf);
         Assert.False(Head.Create("male_head_01").IsUnlocked());
 
         GameController.GetGems(60);
-        Press(select.transform, "button0");
+        MenuWorld.Press(select.transform, "button0");
         Assert.True(Head.Create("male_head_01").IsUnlocked());
         Assert.Equal(10, PlayerPrefs.GetInt("numGems"));
         Assert.True(Active(select, "battleButton"));
         Assert.False(Active(select, "buttons", 0));
 
         // Battle goes back to the main menu's matchmaking.
-        Press(select.transform, "battleButton");
+        MenuWorld.Press(select.transform, "battleButton");
         Assert.True(MenuStart.Instance.gameObject.activeSelf && MenusManager.Instance().transform.Find("matchmakingPanelObj").gameObject.activeSelf);
     }
 
@@ -163,10 +161,10 @@ public class CharacterMenuTests
     {
         Transform menu = OpenCharacterMenu("female_head_03");
         CharacterSelectButtons select = Buttons(menu);
-        Press(select.transform, "button0");
+        MenuWorld.Press(select.transform, "button0");
         GameObject window = MenuWorld.Get<GameObject>(select, "instaSubWindow");
         Assert.True(window.activeSelf);
-        Press(window.transform, "Follow");
+        MenuWorld.Press(window.transform, "Follow");
         Assert.Equal("https://www.instagram.com/example_studio/", Engine.openedUrls.Last());
         Assert.False(Head.Create("female_head_03").IsUnlocked());
 
@@ -183,7 +181,7 @@ public class CharacterMenuTests
         Transform menu = OpenCharacterMenu("vincent_head");
         CharacterSelectButtons select = Buttons(menu);
         Assert.Equal("GET PACK", Shown(select, "buttonTexts", 0));
-        Press(select.transform, "button0");
+        MenuWorld.Press(select.transform, "button0");
         Assert.True(MenuWorld.Get<GameObject>(Purchaser.Instance(), "coinGroup").activeSelf);
 
         PlayerPrefs.SetString("selectedHead", "gary_head");
@@ -206,7 +204,7 @@ public class CharacterMenuTests
         MenuWorld.StartReturning(() => PlayerPrefs.SetInt("clothing_pants_00", 0));
         MenusManager.Instance().OpenMenu(MenuType.CHARACTER);
         Transform menu = MenuCharacter.Instance().transform;
-        Press(menu, "ClothingButton");
+        MenuWorld.Press(menu, "ClothingButton");
         ClothingPanelEntry[] entries = menu.GetComponentsInChildren<ClothingPanelEntry>();
         Assert.Equal(20, entries.Length);
         Color[] colors = MenuWorld.Get<Color[]>(entries[0], "rarityColors");

@@ -15,8 +15,6 @@ public class MatchOverTests
 
     static string Text(string field) { return MenuWorld.Get<Text>(Menu, field).text; }
 
-    static void Press(Component root, string path) { root.transform.Find(path).GetComponent<Button>().onClick.Invoke(); }
-
     /// <summary>
     /// A solo match of two that the local player wins, geared with a rare heavy gun and rare body armour
     /// beside its common melee weapon (gear 60 of 270), the other player killed by nobody (as by the zone);
@@ -58,7 +56,7 @@ public class MatchOverTests
         Assert.Equal(29, GameController.earnableCoins);
 
         int coins = GameController.numCoins;
-        Press(Menu, "content/dmAnimator/continueButtons/Continue");
+        MenuWorld.Press(Menu, "content/dmAnimator/continueButtons/Continue");
         Assert.Equal(MenuType.START, MenusManager.Instance().GetCurMenuType());
         Assert.Equal(coins + 21, GameController.numCoins);
         Assert.Equal(coins + 21, PlayerPrefs.GetInt("numCoins"));
@@ -73,11 +71,11 @@ public class MatchOverTests
     {
         Win();
         int coins = GameController.numCoins;
-        Press(Menu, "content/dmAnimator/rewardedAdButton/WatchAd");
+        MenuWorld.Press(Menu, "content/dmAnimator/rewardedAdButton/WatchAd");
         Engine.Frames(3);
         Assert.True(MenuWorld.Logged("Analytics: WatchedRewardedAd_DM"));
         Assert.Equal("63", Text("coinsValueText"));
-        Press(Menu, "content/dmAnimator/continueButtons/Continue");
+        MenuWorld.Press(Menu, "content/dmAnimator/continueButtons/Continue");
         Assert.Equal(coins + 63, GameController.numCoins);
     }
 
@@ -94,8 +92,8 @@ public class MatchOverTests
         Assert.False(TrophiesManager.Instance().SubmitXP(10));
 
         int coins = GameController.numCoins;
-        Press(Menu, "content/dmAnimator/trophy/TrophyPrize");
-        Press(Menu, "content/dmAnimator/continueButtons/Continue");
+        MenuWorld.Press(Menu, "content/dmAnimator/trophy/TrophyPrize");
+        MenuWorld.Press(Menu, "content/dmAnimator/continueButtons/Continue");
         Assert.Equal(coins + 21 + 50, GameController.numCoins);
     }
 
@@ -113,7 +111,7 @@ public class MatchOverTests
         MatchManager match = MatchWorld.Match;
         GameObject ragdoll = match.transform.Find("Ragdoll").gameObject;
 
-        Press(Menu, "content/dmAnimator/continueButtons/PlayAgain");
+        MenuWorld.Press(Menu, "content/dmAnimator/continueButtons/PlayAgain");
         Engine.Frame();
         Assert.Same(match, MatchWorld.Match);
         Assert.True(ragdoll == null);
@@ -144,7 +142,7 @@ public class MatchOverTests
         Assert.Equal(LayerMask.NameToLayer("HighScoreSnapshot"), body.gameObject.layer);
         Assert.Equal(Weapon.Type.HEAVY, body.GetComponentsInChildren<Weapon>(true).Single().descriptor.type);
 
-        Press(picture, "Share");
+        MenuWorld.Press(picture, "Share");
         Assert.Contains(" 1st ", NPBinding.Sharing.lastShown.Text);
         Assert.NotNull(NPBinding.Sharing.lastShown.image);
         Engine.Frames(2);
@@ -162,7 +160,7 @@ public class MatchOverTests
         for (int i = 1; i <= 5; i++)
         {
             Assert.Equal(0, PlayerPrefs.GetInt("female_head_02"));
-            Press(MenusManager.Instance(), "StartMenu/ShareButton");
+            MenuWorld.Press(MenusManager.Instance(), "StartMenu/ShareButton");
             Assert.StartsWith("Check out my character!  https://play.google.com/store/apps/details?id=", NPBinding.Sharing.lastShown.Text);
             Engine.Frames(2);
             Assert.Equal(i.ToString(), window.GetComponentInChildren<SharesCount>(true).GetComponentInChildren<Text>(true).text);
