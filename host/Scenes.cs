@@ -299,6 +299,7 @@ public static class Scenes
         Add<Button>("battleButton", select.transform).onClick.AddListener(() => { MenusManager.Instance().OpenMenu(MenuType.START); MenusManager.Instance().OpenMatchmakingMenu(); });
         Add<Button>("Previous", m).onClick.AddListener(() => CharacterWheel.Instance.Turn(-1));
         Add<Button>("Next", m).onClick.AddListener(() => CharacterWheel.Instance.Turn(1));
+        Add<Button>("videoButton", m).onClick.AddListener(() => AdController.Instance().ShowRewardedVideoAd(AdController.RewardID.COINS_20));
         SocialPrize social = Engine.Set(Add<SocialPrize>("SocialPrize", m), "instaWindow", insta);
         Add<Button>("Follow", insta.transform).onClick.AddListener(social.OpenInstagramForPrize);
 

@@ -139,7 +139,9 @@ public class CharacterMenuTests
         Assert.True(Active(select, "battleButton"));
 
         int coins = GameController.numCoins;
-        WatchVideo(AdController.RewardID.COINS_20);
+        Assert.True(Engine.RunUntil(() => Advertisement.IsReady("rewardedVideo"), 10));
+        MenuWorld.Press(menu, "videoButton");
+        Engine.Frames(2);
         Assert.Equal(coins + 20, PlayerPrefs.GetInt("numCoins"));
         Assert.Equal((coins + 20).ToString(), MenuWorld.Get<Text>(CurrencyUI.Instance(), "coinsText").text);
         Assert.Empty(Engine.exceptions);
