@@ -166,6 +166,10 @@ public static class Scenes
         // In a match, sounds fade from full within 10 m of the followed player to nothing past 40 m.
         Engine.Set(Engine.Set(sound, "attenuationFalloffStart", 10f), "attenuationFalloffEnd", 40f);
         Engine.Set(sound, "attenuationFalloffCurve", new AnimationCurve { keys = new[] { new Keyframe { value = 1f, outTangent = -1f }, new Keyframe { time = 1f, inTangent = -1f } } });
+        // The menus' music and the match's wind loop play, at 0.30, through one source.
+        AudioSource music = Add<AudioSource>("menuMusic", sound.transform);
+        (music.loop, music.volume) = (true, 0.30f);
+        Engine.Set(Engine.Set(sound, "music", new AudioClip { name = "music" }), "wind", new AudioClip { name = "wind" });
         Add<EventManager>("EventManager");
 
         // The menus and the windows over them live under MenusManager, which is kept too.

@@ -217,6 +217,7 @@ public class MatchManager : Photon.PunBehaviour
         if (matchStarted)
             return;
         matchStarted = true;
+        SoundManager.PlayWindLoop();
         if (ZoneController.Instance() != null)
             ZoneController.Instance().StartZone();
     }

@@ -115,11 +115,12 @@ public class MenusManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The camera is turned back on even if the menu is already current. lastMenu changes only on a
-	/// real switch.
+	/// The camera and the menu music are turned back on even if the menu is already current. lastMenu
+	/// changes only on a real switch.
 	/// </summary>
 	public void OpenMenu(MenuType menuType)
 	{
+		SoundManager.PlayMenuMusic();
 		if(!menuCamera.enabled)
 		{
 			menuCamera.enabled = true;
@@ -166,6 +167,7 @@ public class MenusManager : MonoBehaviour
 		curMenu = MenuType.COUNT;
 
 		menuLight.SetActive(false);
+		SoundManager.StopMenuMusic();
 
 		MenuArena.Instance().Hide();
 	}

@@ -7,7 +7,7 @@ using UnityEngine.StandIn;
 using Xunit;
 using static MatchWorld;
 
-/// <summary>Quick matches after the first, the bots' hits, every match scored, a friend's room, a rider's bite, the HUD's dismount and emote.</summary>
+/// <summary>Quick matches after the first, the bots' hits, every match scored, a friend's room, a rider's bite, the HUD's dismount and emote, the menu music.</summary>
 public class MatchFixesTests
 {
     static UIManager Hud { get { return UIManager.Instance(); } }
@@ -58,6 +58,24 @@ public class MatchFixesTests
         Assert.True(Engine.RunUntil(() => PhotonNetwork.inRoom, 200));
         Assert.True(MenuWorld.Logged("PHOTON JoinRandomGame"));
         Assert.Equal("DUO42", PhotonNetwork.room.Name);
+    }
+
+    [Fact]
+    public void TheMenuMusicFadesForAMatchGivesWayToTheWindOnceItIsUnderWayAndIsBackAfter()
+    {
+        MenuWorld.StartReturning(() => ServerSideSettings.settings.maxPlayersPerMap = new[] { 2, 1, 2, 2 });
+        AudioSource music = GameObject.Find("SoundManager").transform.Find("menuMusic").GetComponent<AudioSource>();
+        Assert.Equal(("music", true), (music.clip.name, music.isPlaying));
+        MenuWorld.Online();
+        QuickMatch();
+        Assert.True(Engine.RunUntil(MatchManager.InGame, 500));
+        Engine.RunFor(7f);
+        Assert.False(music.isPlaying);
+        Assert.True(Engine.RunUntil(() => Me != null && Me.IsAlive(), 2000));
+        Assert.Equal(("wind", true), (music.clip.name, music.isPlaying));
+        Dies(Me, null);
+        Assert.True(Engine.RunUntil(() => MenusManager.Instance().GetCurMenuType() == MenuType.MP_MATCH_OVER, 500));
+        Assert.Equal(("music", true), (music.clip.name, music.isPlaying));
     }
 
     [Fact]

@@ -176,7 +176,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void SoundsPlayOnceOrLoopAndTheMenuMusicFadesOut()
+    public void SoundsPlayOnceOrLoop()
     {
         MenuWorld.StartReturning();
         AudioSource source2D = MenuWorld.Get<AudioSource>(FindSound(), "audioSource2D");
@@ -190,15 +190,6 @@ public class MenuTests
         Assert.True(source2D.isPlaying);
         SoundManager.StopSound2D();
         Assert.False(source2D.isPlaying);
-
-        AudioSource music = MenuWorld.Get<AudioSource>(FindSound(), "menuMusic");
-        SoundManager.PlayMenuMusic();
-        Assert.True(music.isPlaying && music.loop == false);
-        music.loop = true;
-        SoundManager.StopMenuMusic();
-        Engine.RunFor(21f);
-        Assert.False(music.isPlaying);
-        Assert.Equal(0.3f, music.volume);
     }
 
     static SoundManager FindSound() { return GameObject.Find("SoundManager").GetComponent<SoundManager>(); }
