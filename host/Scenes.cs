@@ -196,7 +196,10 @@ public static class Scenes
             Engine.Set(overlay.Find(failure).gameObject.AddComponent<HideAfter>(), "after", 3f);
         Panel("prompt", Add<JoinGamePromptController>("JoinGamePrompt", ui).transform, "friendNameText");
         Engine.Set(Engine.Set(Add<Emailer>("Emailer", ui), "subject", "Support request"), "body", "Please describe the problem:");
-        Child("prompt", Engine.Set(Add<RateUsPrompt>("RateUsPrompt", ui), "appStoreLinkAnd", GameController.GAME_URL).transform, false);
+        RateUsPrompt rate = Engine.Set(Add<RateUsPrompt>("RateUsPrompt", ui), "appStoreLinkAnd", GameController.GAME_URL);
+        Transform ratePrompt = Child("prompt", rate.transform, false).transform;
+        Add<Button>("Yes", ratePrompt).onClick.AddListener(rate.PressedYes);
+        Add<Button>("No", ratePrompt).onClick.AddListener(rate.PressedNo);
         MenuStart start = Add<MenuStart>("StartMenu", ui);
         Add<Button>("PlayButton", start.transform).onClick.AddListener(menus.OpenMatchmakingMenu);
         Add<Button>("CharactersButton", start.transform).onClick.AddListener(() => { menus.PrepareCharacterMenuTransition(); menus.TransitionFromStartMenu(); });

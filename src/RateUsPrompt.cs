@@ -19,6 +19,16 @@ public class RateUsPrompt : MonoBehaviour
 
     private int gameLaunchesRateUs = 1;
 
+    /// <summary>
+    /// The prompt shows once the game has been opened gameLaunchesRateUs times before this open and
+    /// the player has not rated it; Awake reads the count before MenusManager.Start adds this open.
+    /// </summary>
+    void Awake()
+    {
+        if (PlayerPrefs.GetInt("numOpens", 0) >= gameLaunchesRateUs && PlayerPrefs.GetInt("DidRateUs", 0) == 0)
+            prompt.SetActive(true);
+    }
+
     // Start is called before the first frame update
     void Start()
     {

@@ -192,6 +192,26 @@ public class MenuTests
         Assert.False(source2D.isPlaying);
     }
 
+    [Fact]
+    public void TheRateUsPromptShowsFromTheSecondOpenUntilThePlayerRatesTheGame()
+    {
+        MenuWorld.StartReturning();
+        GameObject prompt = MenuWorld.Get<GameObject>(Object.FindObjectOfType<RateUsPrompt>(), "prompt");
+        Assert.False(prompt.activeSelf);
+        foreach (string press in new[] { "No", "Yes" })
+        {
+            MenuWorld.Start(data: Application.persistentDataPath);
+            prompt = MenuWorld.Get<GameObject>(Object.FindObjectOfType<RateUsPrompt>(), "prompt");
+            Assert.True(prompt.activeSelf);
+            MenuWorld.Press(prompt.transform, press);
+            Assert.False(prompt.activeSelf);
+        }
+        Assert.Equal(GameController.GAME_URL, Engine.openedUrls.Single());
+        Assert.True(MenuWorld.Logged("Analytics: RateUsResponse_Yes"));
+        MenuWorld.Start(data: Application.persistentDataPath);
+        Assert.False(MenuWorld.Get<GameObject>(Object.FindObjectOfType<RateUsPrompt>(), "prompt").activeSelf);
+    }
+
     static SoundManager FindSound() { return GameObject.Find("SoundManager").GetComponent<SoundManager>(); }
 
     [Fact]

@@ -13,10 +13,10 @@ using UnityEngine.StandIn;
 /// <summary>The menu scene as the host builds it, started on a fresh device.</summary>
 static class MenuWorld
 {
-    /// <summary>before runs on the fresh device, ahead of the scene: the saved data it sets is what the game finds.</summary>
-    public static void Start(Action before = null)
+    /// <summary>before runs on the fresh device (or, given its data folder, the device the game ran on before), ahead of the scene: the saved data it sets is what the game finds.</summary>
+    public static void Start(Action before = null, string data = null)
     {
-        string data = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        data ??= Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(data);
         Engine.Reset(data);
         Engine.echo = false;
