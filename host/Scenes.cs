@@ -168,7 +168,8 @@ public static class Scenes
         Engine.Set(sound, "attenuationFalloffCurve", new AnimationCurve { keys = new[] { new Keyframe { value = 1f, outTangent = -1f }, new Keyframe { time = 1f, inTangent = -1f } } });
         // The menus' music and the match's wind loop play, at 0.30, through one source.
         AudioSource music = Add<AudioSource>("menuMusic", sound.transform);
-        (music.loop, music.volume) = (true, 0.30f);
+        music.loop = true;
+        music.volume = 0.30f;
         Engine.Set(Engine.Set(sound, "music", new AudioClip { name = "music" }), "wind", new AudioClip { name = "wind" });
         Add<EventManager>("EventManager");
 
