@@ -69,12 +69,13 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                 Vector3 oldPos = this.baseDinoObj.transform.position;
                 Quaternion oldRot = this.baseDinoObj.transform.rotation;
 
-                // A dead dino is ragdolled and pooled immediately; baseDinoObj may be invalid
-                // after this, which is why it is null-checked below.
+                // A dead dino is ragdolled and pooled immediately; baseDinoObj is cleared after
+                // this, which is why it is null-checked below.
                 if (dinoHealth <= 0)
                 {
                     this.baseDinoObj.DropRagdoll(Vector3.zero, this.transform.position, this.transform.rotation);
                     ObjectPoolManager.DestroyPooled(this.baseDinoObj.gameObject);
+                    this.baseDinoObj = null;
                 }
 
                 while (Time.time < t1)
@@ -148,6 +149,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                 this.AnimTransition(AnimationState.IDLE);
             }
         }
+        // Without a local dino copy there is nothing to ease off, and the guard is released.
+        this._mounting = false;
     }
 
     /// <summary>
@@ -165,9 +168,10 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 
         yield return Util.WaitForSeconds(0.1f);
 
-        // Rechecked after the wait; note _mounting stays set if this exit is taken.
+        // Rechecked after the wait; _mounting is cleared if this exit is taken.
         if (this.body == null || this.body.bodyPivot == null)
         {
+            this._mounting = false;
             yield break;
         }
 
