@@ -197,7 +197,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 	protected void TryShowTeamSpawn() {
 		// The local player's markers are refreshed only when a teammate's spawn point moves since
 		// it was last shown.
-		if (this != myPlayer && HasTeam() && teamId == myPlayer.teamId && nextSpawnPosition != shownSpawn) {
+		if (this != myPlayer && IsTeammate(myPlayer) && nextSpawnPosition != shownSpawn) {
 			myPlayer.ShowTeamSpawns();
 			shownSpawn = nextSpawnPosition;
 		}
@@ -572,7 +572,11 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 			col.enabled = true;
 		}
 
-		healthBar.Show();
+		if (healthBar != null) {
+			healthBar.Show();
+		}
+
+		isHidden = false;
   }
 
 	protected bool ShouldBeAiming() {
