@@ -161,14 +161,15 @@ public partial class NetworkedPlayer : Photon.PunBehaviour  {
 	{
 		UIManager.Instance().HideGameplayUI();
 
-		// Lerp toward zero only shrinks timeScale by a fraction per frame; the loop ends once
-		// float rounding reaches exactly 0. Unscaled delta is used because scaled time stops as
-		// the scale falls.
-		while(Time.timeScale != 0f)
+		// Lerp toward zero only shrinks timeScale by a fraction per frame; once it is below a
+		// thousandth it is set to 0. Unscaled delta is used because scaled time stops as the
+		// scale falls.
+		while(Time.timeScale > 0.001f)
 		{
 			Time.timeScale = Mathf.Lerp(Time.timeScale, 0f, 5f * Time.unscaledDeltaTime);
 			yield return null;
 		}
+		Time.timeScale = 0f;
 	}
 
 	IEnumerator WaitThenEndGame(float waitTime, int withError = -1)
@@ -230,10 +231,10 @@ public partial class NetworkedPlayer : Photon.PunBehaviour  {
 		{
 			float goalFov = baseFov * multiplier;
 
-			// Runs until the field of view equals the goal exactly, relying on float convergence;
-			// the arrow indicator is repositioned each frame since screen projection changes with
-			// the field of view.
-			while(c != null && c.fieldOfView != goalFov)
+			// Runs until the field of view is within a hundredth of a degree of the goal; the arrow
+			// indicator is repositioned each frame since screen projection changes with the field
+			// of view.
+			while(c != null && Mathf.Abs(c.fieldOfView - goalFov) > 0.01f)
 			{
 				c.fieldOfView = Mathf.Lerp(c.fieldOfView, goalFov, 3f * Time.deltaTime);
 
@@ -352,7 +353,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour  {
             }
 
 			// Remove any verticality from the lunge direction.
-			lunge_dist.y = 0f;
+			lunge_dist.y = pos.y;
 
 			while(transform.position != lunge_dist)
 			{
@@ -412,8 +413,6 @@ public partial class NetworkedPlayer : Photon.PunBehaviour  {
 
 		animationState = AnimationState.NONE;
 
-		_emoting = false;
-
 		yield return null;
 
 		Util.LogFormat("Resetting EMOTE rotations");
@@ -423,6 +422,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour  {
 
         body.legsPivot.localRotation = oldLocalLegPivotRotation;
         body.bodyPivot.localRotation = oldLocalPivotRotation;
+
+		_emoting = false;
     }
 
 }
