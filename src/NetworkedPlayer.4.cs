@@ -191,8 +191,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                             for(int i = 0; i < numAimAssistTargets; i++) {
                                 NetworkedPlayer enemy;
 
-                                // if we get player from collider and it's not us...
-                                if(cdm.TryGet(aimAssistTargets[i], out enemy) && enemy != myPlayer) {
+                                // if we get a living enemy from collider and it's not us...
+                                if(cdm.TryGet(aimAssistTargets[i], out enemy) && enemy != myPlayer && enemy.IsAlive() && !enemy.IsTeammate(this)) {
                                     
                                     // and if the angle between view direction and direction to player
                                     // is within aim assist parameters, 
