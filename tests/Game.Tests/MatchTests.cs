@@ -189,6 +189,7 @@ public class MatchTests
         MatchWorld.Hit(Me, 2f);
         Engine.RunFor(4f);
         Assert.False(Active(UIManager.Instance(), "coverScreen"));
+        Assert.True(NetworkedPlayer.observerPlayer.IsAlive());
         MatchWorld.Dies(mate, null);
         Engine.Frames(2);
         Assert.True(Active(UIManager.Instance(), "coverScreen"));
