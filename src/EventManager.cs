@@ -120,8 +120,7 @@ public class EventManager : MonoBehaviour
             if (www.error != null)
             {
                 Util.LogFormat("did not get the event json file at {0}", url);
-                // On a network error the callback gets null; when the JSON parses to null it is
-                // never called.
+                // On a network error, as when the JSON parses to null, the callback gets null.
                 callback(null);
             }
             else
@@ -153,6 +152,10 @@ public class EventManager : MonoBehaviour
                         this.currentEventInfo = info;
                         callback(info);
                     }));
+                }
+                else
+                {
+                    callback(null);
                 }
             }
         }

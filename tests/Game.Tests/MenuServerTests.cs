@@ -132,7 +132,7 @@ public class MenuServerTests : IClassFixture<StandInServers>
     }
 
     [Fact]
-    public void AMissingEventFileGivesNoEvent()
+    public void AMissingOrEmptyEventFileGivesNoEvent()
     {
         MenuWorld.StartReturning();
         EventManager.EventInfo got = new EventManager.EventInfo();
@@ -141,6 +141,14 @@ public class MenuServerTests : IClassFixture<StandInServers>
         Assert.Null(got);
         Assert.True(MenuWorld.Logged("did not get the event json file at https://events.example/"));
         Assert.Null(EventManager.Instance.currentEventInfo);
+
+        // An empty event file gives no event either.
+        TimeSpan sinceStart = DateTime.UtcNow - new DateTime(2018, 7, 19, 5, 0, 0, DateTimeKind.Utc);
+        servers.Serve(EventUrl((int)(sinceStart.TotalHours / 6)), new byte[0]);
+        got = new EventManager.EventInfo();
+        EventManager.Instance.FetchCurrentEventInfo(info => got = info);
+        Engine.Frames(3);
+        Assert.Null(got);
     }
 
     [Fact]
