@@ -44,9 +44,6 @@ public class MenusManager : MonoBehaviour
 		AnalyticsManager.CustomEvent ("OpenedApplication", attributes);
 
 		PlayerPrefs.SetInt ("numOpens", PlayerPrefs.GetInt ("numOpens", 0) + 1);
-		// agreedToTOS is set before the check below, so HasKey is always true here, the dialog
-		// never shows at startup, and AgreedToTos runs directly.
-		PlayerPrefs.SetInt ("agreedToTOS", 1);
 		PlayerPrefs.Save ();
 
 		if (!PlayerPrefs.HasKey ("agreedToTOS")) {

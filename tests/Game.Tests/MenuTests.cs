@@ -13,6 +13,12 @@ public class MenuTests
     public void FirstStartCreatesTheProfileShowsTheTutorialPanelsAndConnects()
     {
         MenuWorld.Start(() => { PlayerPrefs.SetInt("speedLevel", 9); PlayerPrefs.SetInt("armorLevel", -3); });
+        // The terms come first; agreeing to them shows the tutorial panels.
+        Assert.False(PlayerPrefs.HasKey("agreedToTOS"));
+        Assert.True(Engine.RunUntil(() => MenuWorld.Logged("Alert: Welcome!: Please read our Terms of Service"), 50));
+        Assert.False(MenuWorld.Get<GameObject>(TutorialPanels.Instance(), "panels").activeSelf);
+        Engine.Frame();
+        Assert.Equal(1, PlayerPrefs.GetInt("agreedToTOS"));
         MenuWorld.Online();
 
         Assert.Matches("^[0-9a-f]{32}$", PlayerPrefs.GetString("friendId"));

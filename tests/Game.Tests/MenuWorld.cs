@@ -34,10 +34,10 @@ static class MenuWorld
         Engine.Frame();
     }
 
-    /// <summary>A returning player: the main menu opens at once.</summary>
+    /// <summary>A returning player, who agreed to the terms: the main menu opens at once.</summary>
     public static void StartReturning(Action before = null)
     {
-        Start(() => { PlayerPrefs.SetInt("SawTutorialPanels", 1); PlayerPrefs.SetInt("hasPlayedFirstGame", 1); before?.Invoke(); });
+        Start(() => { PlayerPrefs.SetInt("agreedToTOS", 1); PlayerPrefs.SetInt("SawTutorialPanels", 1); PlayerPrefs.SetInt("hasPlayedFirstGame", 1); before?.Invoke(); });
     }
 
     public static void Online()
