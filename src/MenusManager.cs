@@ -92,8 +92,8 @@ public class MenusManager : MonoBehaviour
 	/// Unity's argument is true when focus is gained, so the dialog shows on regaining focus until
 	/// consent is stored.
 	/// </summary>
-	private void OnApplicationFocus(bool paused) {
-		if (!paused && !PlayerPrefs.HasKey ("agreedToTOS")) {
+	private void OnApplicationFocus(bool hasFocus) {
+		if (hasFocus && !PlayerPrefs.HasKey ("agreedToTOS")) {
 			StartCoroutine (ShowTOS (0.5f));
 		}
 	}
