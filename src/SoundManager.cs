@@ -160,6 +160,7 @@ public class SoundManager : MonoBehaviour
 
 	public static void PlayMenuMusic()
 	{
+		soundManager.fading = false;
 		soundManager.menuMusic.clip = soundManager.music;
 
 		if(!soundManager.menuMusic.isPlaying)

@@ -182,7 +182,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void SoundsPlayOnceOrLoop()
+    public void SoundsPlayOnceOrLoopAndMenusReopenedMidFadeKeepTheirMusic()
     {
         MenuWorld.StartReturning();
         AudioSource source2D = MenuWorld.Get<AudioSource>(FindSound(), "audioSource2D");
@@ -196,6 +196,14 @@ public class MenuTests
         Assert.True(source2D.isPlaying);
         SoundManager.StopSound2D();
         Assert.False(source2D.isPlaying);
+
+        // The menus, opened again while their music fades, keep it playing.
+        AudioSource music = MenuWorld.Get<AudioSource>(FindSound(), "menuMusic");
+        MenusManager.Instance().CloseAllMenus();
+        Engine.RunFor(2f);
+        MenusManager.Instance().OpenMenu(MenuType.START);
+        Engine.RunFor(7f);
+        Assert.True(music.isPlaying);
     }
 
     [Fact]
