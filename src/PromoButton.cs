@@ -57,8 +57,7 @@ public class PromoButton : MonoBehaviour {
 	}
 
 	private IEnumerator FetchInfo() {
-		// Always uses the Android link file, whatever the platform.
-		string destUrl = destinationQueryUrl_and;
+		string destUrl = Application.platform == RuntimePlatform.IPhonePlayer ? destinationQueryUrl_ios : destinationQueryUrl_and;
 		WWW wwwTexture = new WWW(textureQueryUrl);
 		yield return Util.WWWTimeout(wwwTexture, () => {
 			if (wwwTexture.texture != null) {
