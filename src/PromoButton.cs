@@ -60,8 +60,9 @@ public class PromoButton : MonoBehaviour {
 		string destUrl = Application.platform == RuntimePlatform.IPhonePlayer ? destinationQueryUrl_ios : destinationQueryUrl_and;
 		WWW wwwTexture = new WWW(textureQueryUrl);
 		yield return Util.WWWTimeout(wwwTexture, () => {
-			if (wwwTexture.texture != null) {
-				objectToTexture.GetComponent<Renderer>().material.mainTexture = wwwTexture.texture;
+			Texture2D texture = wwwTexture.texture;
+			if (texture != null) {
+				objectToTexture.GetComponent<Renderer>().material.mainTexture = texture;
 
 				incomplete = false;
 
