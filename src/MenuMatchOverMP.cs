@@ -265,9 +265,8 @@ public class MenuMatchOverMP : Menu
 		else
 		{
 			killCountValueText.text = string.Format ("{0}", kills.ToString ());
-			// With no descriptors pointsPossible is 0, and the float division gives NaN, which
-			// CeilToInt does not turn into a valid percentage.
-			gearValueText.text = string.Format ("{0}%", Mathf.CeilToInt ((float)pointsGotten / (float)pointsPossible * 100f));
+			// With no descriptors pointsPossible is 0, and the gear shows 0%.
+			gearValueText.text = string.Format ("{0}%", pointsPossible > 0 ? Mathf.CeilToInt ((float)pointsGotten / (float)pointsPossible * 100f) : 0);
 		}
 
 		donePopulate = true;
