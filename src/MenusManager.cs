@@ -44,9 +44,6 @@ public class MenusManager : MonoBehaviour
 		AnalyticsManager.CustomEvent ("OpenedApplication", attributes);
 
 		PlayerPrefs.SetInt ("numOpens", PlayerPrefs.GetInt ("numOpens", 0) + 1);
-		// agreedToTOS is set before the check below, so HasKey is always true here, the dialog
-		// never shows at startup, and AgreedToTos runs directly.
-		PlayerPrefs.SetInt ("agreedToTOS", 1);
 		PlayerPrefs.Save ();
 
 		if (!PlayerPrefs.HasKey ("agreedToTOS")) {
@@ -95,8 +92,8 @@ public class MenusManager : MonoBehaviour
 	/// Unity's argument is true when focus is gained, so the dialog shows on regaining focus until
 	/// consent is stored.
 	/// </summary>
-	private void OnApplicationFocus(bool paused) {
-		if (!paused && !PlayerPrefs.HasKey ("agreedToTOS")) {
+	private void OnApplicationFocus(bool hasFocus) {
+		if (hasFocus && !PlayerPrefs.HasKey ("agreedToTOS")) {
 			StartCoroutine (ShowTOS (0.5f));
 		}
 	}

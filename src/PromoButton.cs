@@ -57,12 +57,12 @@ public class PromoButton : MonoBehaviour {
 	}
 
 	private IEnumerator FetchInfo() {
-		// Always uses the Android link file, whatever the platform.
-		string destUrl = destinationQueryUrl_and;
+		string destUrl = Application.platform == RuntimePlatform.IPhonePlayer ? destinationQueryUrl_ios : destinationQueryUrl_and;
 		WWW wwwTexture = new WWW(textureQueryUrl);
 		yield return Util.WWWTimeout(wwwTexture, () => {
-			if (wwwTexture.texture != null) {
-				objectToTexture.GetComponent<Renderer>().material.mainTexture = wwwTexture.texture;
+			Texture2D texture = wwwTexture.texture;
+			if (texture != null) {
+				objectToTexture.GetComponent<Renderer>().material.mainTexture = texture;
 
 				incomplete = false;
 

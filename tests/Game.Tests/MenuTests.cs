@@ -13,6 +13,12 @@ public class MenuTests
     public void FirstStartCreatesTheProfileShowsTheTutorialPanelsAndConnects()
     {
         MenuWorld.Start(() => { PlayerPrefs.SetInt("speedLevel", 9); PlayerPrefs.SetInt("armorLevel", -3); });
+        // The terms come first; agreeing to them shows the tutorial panels.
+        Assert.False(PlayerPrefs.HasKey("agreedToTOS"));
+        Assert.True(Engine.RunUntil(() => MenuWorld.Logged("Alert: Welcome!: Please read our Terms of Service"), 50));
+        Assert.False(MenuWorld.Get<GameObject>(TutorialPanels.Instance(), "panels").activeSelf);
+        Engine.Frame();
+        Assert.Equal(1, PlayerPrefs.GetInt("agreedToTOS"));
         MenuWorld.Online();
 
         Assert.Matches("^[0-9a-f]{32}$", PlayerPrefs.GetString("friendId"));
@@ -176,7 +182,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void SoundsPlayOnceOrLoop()
+    public void SoundsPlayOnceOrLoopAndMenusReopenedMidFadeKeepTheirMusic()
     {
         MenuWorld.StartReturning();
         AudioSource source2D = MenuWorld.Get<AudioSource>(FindSound(), "audioSource2D");
@@ -190,6 +196,14 @@ public class MenuTests
         Assert.True(source2D.isPlaying);
         SoundManager.StopSound2D();
         Assert.False(source2D.isPlaying);
+
+        // The menus, opened again while their music fades, keep it playing.
+        AudioSource music = MenuWorld.Get<AudioSource>(FindSound(), "menuMusic");
+        MenusManager.Instance().CloseAllMenus();
+        Engine.RunFor(2f);
+        MenusManager.Instance().OpenMenu(MenuType.START);
+        Engine.RunFor(7f);
+        Assert.True(music.isPlaying);
     }
 
     [Fact]
