@@ -47,6 +47,15 @@ public class EdgeMarker : MonoBehaviour
         {
             viewportPt = Camera.main.WorldToViewportPoint(player.transform.position);
         }
+        // Behind the camera the projection comes out mirrored through the centre and may fall on
+        // screen: it is turned back and pushed out along the same line to the edge.
+        if (viewportPt.z < 0)
+        {
+            Vector2 away = new Vector2(0.5f - viewportPt.x, 0.5f - viewportPt.y);
+            away *= 0.5f / Mathf.Max(Mathf.Max(Mathf.Abs(away.x), Mathf.Abs(away.y)), 0.001f);
+            viewportPt = new Vector3(0.5f + away.x, 0.5f + away.y, viewportPt.z);
+            outside = true;
+        }
 
         // Each axis is clamped on its own, so a corner target lands in the matching corner.
         if (viewportPt.x < 0 || viewportPt.x > 1)

@@ -187,6 +187,10 @@ public class PickupsTests
         EdgeMarker marker = EdgeMarkerController.Instance.GetComponentsInChildren<EdgeMarker>().Single();
         Assert.Equal(Color.cyan, marker.GetComponent<Image>().color);
         Assert.Equal(((RectTransform)EdgeMarkerController.Instance.transform).rect.xMax, marker.transform.localPosition.x, 3);
+        // High above, behind the camera and to its left: the marker is on the left edge.
+        mate.photonView.RPC("SpawnRPC", PhotonTargets.All, Me.transform.position + new Vector3(-10f, 30f, -17f), Quaternion.identity);
+        Engine.Frames(3);
+        Assert.Equal(((RectTransform)EdgeMarkerController.Instance.transform).rect.xMin, marker.transform.localPosition.x, 3);
         // Its client moves it next to the local player.
         mate.transform.position = Me.transform.position + Vector3.right;
         mate.photonView.RPC("SpawnRPC", PhotonTargets.All, mate.transform.position, Quaternion.identity);
