@@ -34,16 +34,20 @@ public class AmmoPickupTrigger : WorldPickupTrigger
     }
 
     /// <summary>
-    /// Removes the whole entry on the first exit, so the next entry can request ammo again.
+    /// Removes the entry when the player's last collider leaves, so the next entry can request ammo again.
     /// </summary>
     protected override void OnTriggerExit(Collider other)
     {
         NetworkedPlayer player;
         if (ColliderDictionaryManager.Instance.TryGet<NetworkedPlayer>(other, out player))
         {
-            if (player != null && player.photonView.isMine)
+            if (player != null && player.photonView.isMine && playerContacts.ContainsKey(player))
             {
-                playerContacts.Remove(player);
+                playerContacts[player] = playerContacts[player] - 1;
+                if (playerContacts[player] == 0)
+                {
+                    playerContacts.Remove(player);
+                }
             }
         }
     }
