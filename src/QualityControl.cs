@@ -106,7 +106,7 @@ public class QualityControl : MonoBehaviour
                 badPerfCount = goodPerfCount = 0;
             }
 
-            nextPerfCheckTime = Time.time + perfCheckPeriod;
+            nextPerfCheckTime = Mathf.Max(nextPerfCheckTime, Time.time + perfCheckPeriod);
         }
     }
 
