@@ -137,7 +137,8 @@ public class AIController : SimpleFSM
         if (!(state == fleeState || state == healState || state == pushState || state == lootGunState)) {
 
             // Not forced, so the hitter becomes the target only if the 3 second switch window
-            // allows it; the hit is not reported to the host. A hit from nobody it knows keeps the target.
+            // allows it; the hit is not reported to the host. A hit from nobody it knows keeps the
+            // target.
             if (hitter != null) SetTarget(hitter, false, false);
 
             //retreat when hurt
