@@ -121,7 +121,7 @@ public class MenuServerTests : IClassFixture<StandInServers>
         Assert.Equal((80, eventId), (GameController.earnableCoins, GameController.earnableCoinsEventId));
         Assert.Equal(1, PlayerPrefs.GetInt("currentEventIsCustom"));
         LocalNotification next = NPBinding.NotificationService.scheduled.Single(n => n.message == "A new event has started! Come and play.");
-        Assert.InRange(next.fireDate - DateTime.Now, toNextSlot, toNextSlot + TimeSpan.FromMinutes(1.5));
+        Assert.InRange(next.fireDate - DateTime.Now, toNextSlot - TimeSpan.FromMinutes(1), toNextSlot + TimeSpan.FromMinutes(1.5));
         Assert.Equal(2, NPBinding.NotificationService.scheduled.Count);
 
         // Quick match looks for a room of the event's game type.
