@@ -527,7 +527,7 @@ public class NetworkManagerWiz : PunBehaviour, IChatClientListener
             FriendStatus friendStatus = JsonUtility.FromJson<FriendStatus>((string)message);
             if (friendStatus != null)
             {
-                if (status == (int)(ChatUserStatus.Offline))
+                if (status == ChatUserStatus.Offline)
                     friendStatus.isOnline = false;
                 friendStatuses[user] = friendStatus;
                 string key = string.Format("friendStatus:{0}", user);
@@ -548,7 +548,7 @@ public class NetworkManagerWiz : PunBehaviour, IChatClientListener
                 OnFriendStatusesChanged();
             }
         }
-        else if (status == (int)(ChatUserStatus.Offline) && friendStatuses.ContainsKey(user))
+        else if (status == ChatUserStatus.Offline && friendStatuses.ContainsKey(user))
         {
             FriendStatus friendStatus = friendStatuses[user];
             friendStatus.isOnline = false;
