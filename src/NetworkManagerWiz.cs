@@ -1228,8 +1228,7 @@ public class NetworkManagerWiz : PunBehaviour, IChatClientListener
         {
             if (string.IsNullOrEmpty(gameVersion))
                 return true;
-            bool match = string.Equals(gameVersion, NetworkManagerWiz.Instance().GameVersion());
-            return match;
+            return string.Equals(gameVersion, NetworkManagerWiz.Instance().GameVersion());
         }
     }
 
