@@ -398,8 +398,8 @@ public class GameController : MonoBehaviour {
 
     [Serializable]
     public class DBRestoreResponse {
-        public i Item;
-        [Serializable] public class i {
+        public ItemAttributes Item;
+        [Serializable] public class ItemAttributes {
             [Serializable] public class String {
                 public string S;
             }
