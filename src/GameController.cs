@@ -524,7 +524,7 @@ public class GameController : MonoBehaviour {
         int currLvl = XpToLevel(xp);
         int currXp = LevelToXp(currLvl);
         int nextXp = LevelToXp(currLvl + 1);
-        return Mathf.InverseLerp((float)currXp, (float)nextXp, (float)xp);
+        return Mathf.InverseLerp(currXp, nextXp, xp);
     }
 
     #region Application Life-cycle
