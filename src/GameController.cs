@@ -879,13 +879,11 @@ public class GameController : MonoBehaviour {
     public static string RandomName(bool bot = false) {
         if (bot) {
             string firstName, lastName;
-            string name = NameGenerator.RandomName(out firstName, out lastName);
-            return name;
+            return NameGenerator.RandomName(out firstName, out lastName);
         } else {
             // A player name is the localized prefix plus a zero-padded 3-digit number from 000 to
             // 999.
-            string name = string.Format("{0} {1}", Localizer.String("gr_138", false), UnityEngine.Random.Range(0, 1000).ToString("D3"));
-            return name;
+            return string.Format("{0} {1}", Localizer.String("gr_138", false), UnityEngine.Random.Range(0, 1000).ToString("D3"));
         }
     }
 
