@@ -89,7 +89,7 @@ public class HighScoreSnapshot : Snapshot
                 if (info != null)
                 {
                     highestRank = info.rank;
-                    makeSnapshot(info.headId, (Clothing.ClothingComboDescriptor[])info.armor, (Weapon.WeaponDescriptor[])info.guns, info.rank);
+                    makeSnapshot(info.headId, info.armor, info.guns, info.rank);
                     return;
                 }
 
@@ -110,7 +110,7 @@ public class HighScoreSnapshot : Snapshot
             PlayerPrefs.SetString("highScoreInfo", json);
         }
 
-        MakeSnapshot(info.headId, (Clothing.ClothingComboDescriptor[])info.armor, (Weapon.WeaponDescriptor[])info.guns, info.rank);
+        MakeSnapshot(info.headId, info.armor, info.guns, info.rank);
     }
 
 
