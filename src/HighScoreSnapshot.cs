@@ -295,7 +295,7 @@ public class HighScoreSnapshot : Snapshot
         mmo.ShowPictureButton();
     }
 
-    public void Share(ClothingPanelEntry e = null)
+    public void Share(ClothingPanelEntry entry = null)
     {
         if (snapshotTexture == null)
         {
@@ -318,7 +318,7 @@ public class HighScoreSnapshot : Snapshot
         NPBinding.UI.SetPopoverPointAtLastTouchPosition();
         NPBinding.Sharing.ShowView(share, FinishedSharing);
 
-        prizeEntry = e;
+        prizeEntry = entry;
     }
 
     private void FinishedSharing(eShareResult _result)
