@@ -80,7 +80,7 @@ public class CharacterPanel : MonoBehaviour
 			}
 			// With 5 heads the bar reads 0, 0.25, 0.5, 0.75, 1. With a single head the divisor is
 			// zero.
-			this.loadingBar.fillAmount = (float)i / ((float)allHeadEntries.Length - 1f);
+			this.loadingBar.fillAmount = i / (allHeadEntries.Length - 1f);
 			// Yields every second entry to spread instantiation over frames.
 			if (i % 2 == 0)
 			{
@@ -111,7 +111,7 @@ public class CharacterPanel : MonoBehaviour
 		}
 		else
 		{
-			this.scrollRect.horizontalNormalizedPosition = Mathf.Lerp(0f, 1f, Mathf.InverseLerp(2f, (float)(this.totalIndices - 3), (float)index));
+			this.scrollRect.horizontalNormalizedPosition = Mathf.Lerp(0f, 1f, Mathf.InverseLerp(2f, this.totalIndices - 3, index));
 		}
 		// Clears leftover drag momentum so the list stays at the set position.
 		this.scrollRect.velocity = Vector2.zero;
