@@ -127,13 +127,12 @@ public class CharacterPanel : MonoBehaviour
 				this.populateJob.Kill();
 			}
 			this.populateJob = null;
-			foreach (object obj in this.entryParent)
+			foreach (Transform child in this.entryParent)
 			{
-				Transform transform = (Transform)obj;
 				// Keeps the hidden prototype out of the destruction.
-				if (transform != this.entryProto.transform && transform != this.entryParent)
+				if (child != this.entryProto.transform && child != this.entryParent)
 				{
-					UnityEngine.Object.Destroy(transform.gameObject);
+					UnityEngine.Object.Destroy(child.gameObject);
 				}
 			}
 			this.populated = false;
