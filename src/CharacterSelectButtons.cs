@@ -74,34 +74,34 @@ public class CharacterSelectButtons : MonoBehaviour
 		}
 		else
 		{
-			int num = 0;
+			int slot = 0;
 			Head.UnlockDefinition[] unlockDefinitions = this.curCharacterEntry.GetUnlockDefinitions();
 			for (int i = 0; i < unlockDefinitions.Length; i++)
 			{
 				Head.UnlockDefinition unlockDefinition = unlockDefinitions[i];
 				// Only two button slots exist. Definitions past the second are neither shown nor
 				// reachable.
-				if (num > 1)
+				if (slot > 1)
 				{
 					break;
 				}
-				this.buttons[num].SetActive(true);
+				this.buttons[slot].SetActive(true);
 				switch (unlockDefinition.unlockType)
 				{
 				case Head.UnlockType.IAP_SINGLE:
-					this.buttonImages[num].sprite = this.moneySprite;
-					this.buttonTexts[num].text = Purchaser.Instance().GetPrice(unlockDefinition.identifier);
+					this.buttonImages[slot].sprite = this.moneySprite;
+					this.buttonTexts[slot].text = Purchaser.Instance().GetPrice(unlockDefinition.identifier);
 					break;
 				case Head.UnlockType.VIP:
 					// VIP uses the separate diamond button, so its slot is left empty but still
 					// counts.
 					this.diamondButton.SetActive(true);
-					this.buttons[num].SetActive(false);
+					this.buttons[slot].SetActive(false);
 					break;
 				case Head.UnlockType.GEMS:
-					this.buttonImages[num].sprite = this.gemSprite;
-					this.buttonTexts[num].text = unlockDefinition.count.ToString();
-					this.gemImages[num].SetActive(true);
+					this.buttonImages[slot].sprite = this.gemSprite;
+					this.buttonTexts[slot].text = unlockDefinition.count.ToString();
+					this.gemImages[slot].SetActive(true);
 					break;
 				case Head.UnlockType.VIDEOS_WATCHED:
 					// Once enough videos are counted the character unlocks here, even with no new
@@ -114,30 +114,30 @@ public class CharacterSelectButtons : MonoBehaviour
 					}
 					else
 					{
-						this.buttonImages[num].sprite = this.gemSprite;
-						this.buttonTexts[num].text = PlayerPrefs.GetInt("vidUnlock", 0).ToString() + "/" + unlockDefinition.count.ToString();
-						this.vidImages[num].SetActive(true);
+						this.buttonImages[slot].sprite = this.gemSprite;
+						this.buttonTexts[slot].text = PlayerPrefs.GetInt("vidUnlock", 0).ToString() + "/" + unlockDefinition.count.ToString();
+						this.vidImages[slot].SetActive(true);
 					}
 					break;
 				case Head.UnlockType.SHARES:
 				case Head.UnlockType.FOLLOW_INSTA:
 				case Head.UnlockType.FOLLOW_FACEBOOK:
 				case Head.UnlockType.SUBSCRIBE_YOUTUBE:
-					this.buttonImages[num].sprite = this.moneySprite;
-					this.buttonTexts[num].text = Localizer.String("gr_11", true, new string[0]);
+					this.buttonImages[slot].sprite = this.moneySprite;
+					this.buttonTexts[slot].text = Localizer.String("gr_11", true, new string[0]);
 					if (!ServerSideSettings.CurrentSettings().AllowSharing())
 					{
-						this.buttons[num].SetActive(false);
+						this.buttons[slot].SetActive(false);
 					}
 					break;
 				case Head.UnlockType.IAP_PACK:
-					this.buttonImages[num].sprite = this.moneySprite;
-					this.buttonTexts[num].text = Localizer.String("gr_4", true, new string[0]);
+					this.buttonImages[slot].sprite = this.moneySprite;
+					this.buttonTexts[slot].text = Localizer.String("gr_4", true, new string[0]);
 					break;
 				}
 				// The slot index counts every definition, including hidden ones. The slot that
 				// ButtonPressed receives therefore matches the definition index.
-				num++;
+				slot++;
 			}
 			// Runs after the switch and always hides video slots, including the ones just set up.
 			this.NoVideos();
@@ -215,17 +215,17 @@ public class CharacterSelectButtons : MonoBehaviour
 	public void NoVideos()
 	{
 		Head.UnlockDefinition[] unlockDefinitions = this.curCharacterEntry.GetUnlockDefinitions();
-		int num = 0;
+		int slot = 0;
 		for (int i = 0; i < unlockDefinitions.Length; i++)
 		{
 			Head.UnlockDefinition unlockDefinition = unlockDefinitions[i];
-			if (num <= 1)
+			if (slot <= 1)
 			{
 				if (unlockDefinition.unlockType == Head.UnlockType.VIDEOS_WATCHED)
 				{
-					this.buttons[num].SetActive(false);
+					this.buttons[slot].SetActive(false);
 				}
-				num++;
+				slot++;
 				continue;
 			}
 			break;
