@@ -144,16 +144,16 @@ public class CharacterPanelEntry : MonoBehaviour
 
 	private void SwitchHead(bool shooting)
 	{
-		Head componentInChildren = base.GetComponentInChildren<Head>();
-		if (componentInChildren != null)
+		Head head = base.GetComponentInChildren<Head>();
+		if (head != null)
 		{
 			if (shooting)
 			{
-				componentInChildren.ShowShootingHead();
+				head.ShowShootingHead();
 			}
 			else
 			{
-				componentInChildren.ShowNormalHead();
+				head.ShowNormalHead();
 			}
 		}
 	}
@@ -161,16 +161,16 @@ public class CharacterPanelEntry : MonoBehaviour
 	private IEnumerator switchHead(bool shooting)
 	{
 		yield return null;
-		Head componentInChildren = base.GetComponentInChildren<Head>();
-		if (componentInChildren != null)
+		Head head = base.GetComponentInChildren<Head>();
+		if (head != null)
 		{
 			if (shooting)
 			{
-				componentInChildren.ShowShootingHead();
+				head.ShowShootingHead();
 			}
 			else
 			{
-				componentInChildren.ShowNormalHead();
+				head.ShowNormalHead();
 			}
 		}
 		yield break;
