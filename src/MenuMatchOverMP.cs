@@ -276,31 +276,31 @@ public class MenuMatchOverMP : Menu
 		{
 			// The kill bonus weight is 100 online and offline on MEDIUM. Offline it is 50 on EASY,
 			// 150 on HARD and 200 on PRO.
-			float rankBonus = 100f;
+			float killBonus = 100f;
 
 			if (NetworkManagerWiz.IsInOfflineMode ()) {
 				switch (GameController.difficulty) {
 				case (Difficulty.EASY):
-					rankBonus = 50f;
+					killBonus = 50f;
 					break;
 				case (Difficulty.HARD):
-					rankBonus = 150f;
+					killBonus = 150f;
 					break;
 				case (Difficulty.PRO):
-					rankBonus = 200f;
+					killBonus = 200f;
 					break;
 				}
 			}
 
 			if (gameEndedOnPlayerDeath)
 			{
-				rankBonus = 0;
+				killBonus = 0;
 			}
 
 			// InverseLerp clamps to 0..1. Example: rank 2 of 10, 3 kills, gear 60/90, weight 100
 			// gives 100*8/9 + 100*3/9 + 50*2/3 ≈ 145.6, rounded to 146.
 			int score = Mathf.RoundToInt (
-				100f * Mathf.InverseLerp (outOf, 1, rank) + rankBonus * Mathf.InverseLerp (0, outOf - 1, kills) + 50f * Mathf.InverseLerp (0, pointsPossible, pointsGotten)
+				100f * Mathf.InverseLerp (outOf, 1, rank) + killBonus * Mathf.InverseLerp (0, outOf - 1, kills) + 50f * Mathf.InverseLerp (0, pointsPossible, pointsGotten)
 			);
 
 			// Offline scores are halved before clamping, so the 5..250 range applies to the halved
