@@ -261,21 +261,21 @@ public class ShareSnapshot : Snapshot
 			return;
 
 		string link = "https://play.google.com/store/apps/details?id=com.example.battleroyale";
-		ShareSheet businessCard = new ShareSheet();
+		ShareSheet shareSheet = new ShareSheet();
 
 		if(MenusManager.Instance().GetCurMenuType() == MenuType.MP_MATCH_OVER)
 		{
-			businessCard.Text = Localizer.String("gr_426") + "  " + link;
+			shareSheet.Text = Localizer.String("gr_426") + "  " + link;
 		}
 		else
 		{			
-			businessCard.Text = Localizer.String("gr_425") + "  " + link;
+			shareSheet.Text = Localizer.String("gr_425") + "  " + link;
 		}
 
-		businessCard.AttachImage(snapshotTexture);
+		shareSheet.AttachImage(snapshotTexture);
 
 		NPBinding.UI.SetPopoverPointAtLastTouchPosition();
-        NPBinding.Sharing.ShowView(businessCard, FinishedSharing);                     
+        NPBinding.Sharing.ShowView(shareSheet, FinishedSharing);                     
 	}
 
 	/// <summary>
