@@ -13,9 +13,9 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
 	{
 		get
 		{
-			if(Singleton<T>._instance == null)
-				Singleton<T>._instance = Object.FindObjectOfType<T>();
-			return Singleton<T>._instance;
+			if(_instance == null)
+				_instance = Object.FindObjectOfType<T>();
+			return _instance;
 		}
 	}
 
