@@ -89,7 +89,7 @@ public class HighScoreSnapshot : Snapshot
                 if (info != null)
                 {
                     highestRank = info.rank;
-                    makeSnapshot(info.headId, (Clothing.ClothingComboDescriptor[])info.armor, (Weapon.WeaponDescriptor[])info.guns, info.rank);
+                    makeSnapshot(info.headId, info.armor, info.guns, info.rank);
                     return;
                 }
 
@@ -110,7 +110,7 @@ public class HighScoreSnapshot : Snapshot
             PlayerPrefs.SetString("highScoreInfo", json);
         }
 
-        MakeSnapshot(info.headId, (Clothing.ClothingComboDescriptor[])info.armor, (Weapon.WeaponDescriptor[])info.guns, info.rank);
+        MakeSnapshot(info.headId, info.armor, info.guns, info.rank);
     }
 
 
@@ -295,7 +295,7 @@ public class HighScoreSnapshot : Snapshot
         mmo.ShowPictureButton();
     }
 
-    public void Share(ClothingPanelEntry e = null)
+    public void Share(ClothingPanelEntry entry = null)
     {
         if (snapshotTexture == null)
         {
@@ -318,7 +318,7 @@ public class HighScoreSnapshot : Snapshot
         NPBinding.UI.SetPopoverPointAtLastTouchPosition();
         NPBinding.Sharing.ShowView(share, FinishedSharing);
 
-        prizeEntry = e;
+        prizeEntry = entry;
     }
 
     private void FinishedSharing(eShareResult _result)
