@@ -288,7 +288,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                                 }
                             }
 
-                            nextAimAssist = Time.time + 0.1f;
+                            nextAimAssist = Time.time + aimAssistPeriod;
 
                             if(aimAssistTarget != prevAimAssistTarget) {
                                 aimSpeed = 0f;
@@ -408,8 +408,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             return Vector3.zero;
         }
 
-        return moveOffset == Vector3.zero ? (attackOffset * 3f) : 
-                (attackOffset == Vector3.zero ? (moveOffset * 3f * 0.5f) : Vector3.Lerp(moveOffset * 3f * 0.5f, attackOffset * 3f, 0.85f));
+        return moveOffset == Vector3.zero ? (attackOffset * maxCameraOffset) : 
+                (attackOffset == Vector3.zero ? (moveOffset * maxCameraOffset * 0.5f) : Vector3.Lerp(moveOffset * maxCameraOffset * 0.5f, attackOffset * maxCameraOffset, 0.85f));
     }
 
     public Vector3 AttackOffset() {

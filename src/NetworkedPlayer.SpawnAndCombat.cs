@@ -441,7 +441,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
     [PunRPC]
     protected virtual void HitCheck(float damage, Vector3 hitPosition, Vector3 hitDirection, int shooterId, int shooterAiPhotonViewId, Weapon.Effect weaponEffect) {
         if (ArMatchManager.inArMode) {
-            damage = damage * 1;
+            damage = damage * arDamageMultiplier;
         }
 
         if (isDead)
@@ -513,7 +513,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
     [PunRPC]
     protected virtual void MeleeHitCheck(float damage, Vector3 hitPosition, Vector3 hitDirection, int shooterId, int shooterAiPhotonViewId, int effectType, Weapon.Effect weaponEffect) {
         if(ArMatchManager.inArMode) {
-            damage = damage * 1;
+            damage = damage * arDamageMultiplier;
         }
 
         if (isDead)

@@ -289,7 +289,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 			if (isVisible) {
 				return footstepPeriod;
 			} else {
-				return 2.0f;
+				return footstepPeriod_offScreen;
 			}
 		}
 	}
@@ -430,9 +430,9 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 
 		if (photonView.isMine && AiPhotonViewId() < 0) {
 			// The local human is checked every 0.5 s, others every 1 s.
-			zoneDamageCheckPeriod = 0.5f;
+			zoneDamageCheckPeriod = zoneDamageCheckPeriod_me;
 		} else {
-			zoneDamageCheckPeriod = 1.0f;
+			zoneDamageCheckPeriod = zoneDamageCheckPeriod_them;
 		}
 
 		if (Time.time >= nextPlayAreaProcess) {
@@ -959,7 +959,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 		case Weapon.Effect.STUN:
 			// A stun holds the slowed speed for 1 second before UpdateRunSpeed starts recovering
 			// it.
-			stunEndTime = Time.time + 1f;
+			stunEndTime = Time.time + stunTime;
 			break;
 		}
 	}

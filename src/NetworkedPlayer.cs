@@ -538,8 +538,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
                 // The far edges are rotated by the spread angle and 6 m long (shootAimLength),
                 // with the 0.2 m half width doubled; for example an angle of 10 gives a far edge
                 // about 1.04 m off centre plus 0.4 m.
-                Vector3 far0 = offset + Quaternion.Euler(0, -currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * 6 - Vector3.right * shootAimWidth * 2;
-                Vector3 far1 = offset + Quaternion.Euler(0, currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * 6 + Vector3.right * shootAimWidth * 2;
+                Vector3 far0 = offset + Quaternion.Euler(0, -currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * shootAimLength - Vector3.right * shootAimWidth * 2;
+                Vector3 far1 = offset + Quaternion.Euler(0, currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * shootAimLength + Vector3.right * shootAimWidth * 2;
 
                 aimVisualMeshFilter.sharedMesh.vertices = new Vector3[] {
                     close0,
@@ -551,8 +551,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
 
                 Vector3 close0 = offset - Vector3.right * shootAimWidth;
                 Vector3 close1 = offset + Vector3.right * shootAimWidth;
-                Vector3 far0 = offset + Vector3.forward * 6 - Vector3.right * shootAimWidth;
-                Vector3 far1 = offset + Vector3.forward * 6 + Vector3.right * shootAimWidth;
+                Vector3 far0 = offset + Vector3.forward * shootAimLength - Vector3.right * shootAimWidth;
+                Vector3 far1 = offset + Vector3.forward * shootAimLength + Vector3.right * shootAimWidth;
 
                 aimVisualMeshFilter.sharedMesh.vertices = new Vector3[] {
                     close0,
