@@ -10,7 +10,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 
     /// <summary>
     /// Dismount coroutine: eases the player from the saddle pose to the dismount pose over
-    /// shootAimWidth seconds, then detaches the dino. Only one mount or dismount runs at a time,
+    /// 0.2 seconds, then detaches the dino. Only one mount or dismount runs at a time,
     /// guarded by _mounting.
     /// </summary>
     IEnumerator MountingRoutine(Vector3 playerPosition, Quaternion playerRotation, Vector3 dismountPosition, Quaternion dismountRotation, float dinoHealth)
@@ -60,9 +60,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             if (this.baseDinoObj != null)
             {
                 float t0 = Time.time;
-                // The transition reuses shootAimWidth as its duration, so changing that value also
-                // changes how long mounting and dismounting take.
-                float t1 = t0 + shootAimWidth;
+                // The transition lasts 0.2 s, as the mount's does.
+                float t1 = t0 + 0.2f;
 
                 // The dino is parented to the player, so moving the player drags it along; its
                 // world pose is captured here and restored every frame.
@@ -209,7 +208,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         }
 
         float t0 = Time.time;
-        float t1 = t0 + shootAimWidth;
+        float t1 = t0 + 0.2f;
 
         Vector3 pStart = this.transform.position;
         Vector3 pEnd = dino.transform.position;

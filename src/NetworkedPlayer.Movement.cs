@@ -369,7 +369,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             syncDisparity = Vector3.Distance(transform.position, syncedPosition);
                 
             // no lerp speed if very close
-            if(syncDisparity < shootAimWidth) {
+            if(syncDisparity < 0.2f) {
                 syncMovementSpeed = runSpeed;
             }
 

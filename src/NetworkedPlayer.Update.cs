@@ -480,7 +480,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 				if (photonView.isMine && AiPhotonViewId() < 0) {
 					//The more damage, the louder the sound on a scale from initialVolume to 1.0.
 					//0 damage = initial volume; 0.4 damage per second = 1.0 volume
-					zoneDamageVolumeTarget = Mathf.Lerp(shootAimWidth, 1f, Mathf.InverseLerp(0f, 0.4f, damage));
+					zoneDamageVolumeTarget = Mathf.Lerp(0.2f, 1f, Mathf.InverseLerp(0f, 0.4f, damage));
 				}
 			} else {
 				isOutOfZone = false;
@@ -492,8 +492,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 			// The effect RPC is sent only when the in/out state flips, not on every check.
 			if (isOutOfZone != wasOutOfZone && photonView.isMine) {
 				if (isOutOfZone) {
-					float inv = Mathf.InverseLerp(0f, shootAimWidth * zoneDamageCheckPeriod, damage);
-					// Severity comes from damage relative to shootAimWidth times the period: above
+					float inv = Mathf.InverseLerp(0f, 0.2f * zoneDamageCheckPeriod, damage);
+					// Severity comes from damage relative to 0.2 times the period: above
 					// 0.66 gives 2, above 0.33 gives 1, else 0.
 					int sev = inv > 0.66f ? 2 : inv > 0.33f ? 1 : 0;
 					photonView.RPC("PlayOutOfZoneEffect", PhotonTargets.All, sev);
@@ -609,7 +609,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 				moveVec = Vector3.zero;
 			}
 			
-			moveDirection = Vector3.Lerp(moveDirection, moveVec, shootAimWidth);
+			moveDirection = Vector3.Lerp(moveDirection, moveVec, 0.2f);
 
 			if (_mounting) {
 				AnimTransition(AnimationState.IDLE);
@@ -768,7 +768,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 		Vector3 start = transform.position;
 		// The end point comes from the aim direction; distance and speed only set the duration,
 		// e.g. 3 / 6 = 0.5 s.
-		Vector3 end = start + (shootAimWidth * meleeRange * shootAim);
+		Vector3 end = start + (0.2f * meleeRange * shootAim);
 		
 		float timeToLunge = distance / speed;
 		
