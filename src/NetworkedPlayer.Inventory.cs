@@ -731,10 +731,10 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 				return (int)weaponPickup.gunDescriptor.rarity > (int)currentRarity;
 			}
 			// Below the 0.7 threshold a pickup must be at least two rarity steps above the
-			// equipped one and desperation must exceed footstepDivisor. With rarity 1 equipped, a
+			// equipped one and desperation must exceed 0.3. With rarity 1 equipped, a
 			// rarity 2 pickup counts only above 0.7, while a rarity 3 pickup also counts above
-			// footstepDivisor.
-			return desperation > footstepDivisor && (int)weaponPickup.gunDescriptor.rarity > (int)currentRarity + 1;
+			// 0.3.
+			return desperation > 0.3f && (int)weaponPickup.gunDescriptor.rarity > (int)currentRarity + 1;
 		} else if (pickup is ClothingPickup) {
 			ClothingPickup clothingPickup = (ClothingPickup)pickup;
 			Rarity currentRarity = Rarity.COUNT;
@@ -779,7 +779,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 			if (desperation > 0.7f) {
 				return (int)clothingPickup.descriptor.rarity > (int)currentRarity;
 			}
-			return desperation > footstepDivisor && (int)clothingPickup.descriptor.rarity > (int)currentRarity + 1;
+			return desperation > 0.3f && (int)clothingPickup.descriptor.rarity > (int)currentRarity + 1;
 		} else if (pickup is AmmoPickup) {
 			// Ammo counts only while the matching reserve is below capacity plus bonus. Any other
 			// ammo type falls through to false.
