@@ -13,7 +13,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
     /// 0.2 seconds, then detaches the dino. Only one mount or dismount runs at a time,
     /// guarded by _mounting.
     /// </summary>
-    IEnumerator MountingRoutine(Vector3 playerPosition, Quaternion playerRotation, Vector3 dismountPosition, Quaternion dismountRotation, float dinoHealth)
+    IEnumerator DismountRoutine(Vector3 playerPosition, Quaternion playerRotation, Vector3 dismountPosition, Quaternion dismountRotation, float dinoHealth)
     {
         if (this._mounting || this.body == null || this.body.bodyPivot == null)
         {
@@ -156,7 +156,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
     /// Mount coroutine: spawns a local copy of the world dino under the player, then eases the
     /// player onto its saddle.
     /// </summary>
-    IEnumerator RidingRoutine(WorldDinosaur dino, Vector3 playerPosition, Quaternion playerRotation, Vector3 dinoPosition, Quaternion dinoRotation)
+    IEnumerator MountRoutine(WorldDinosaur dino, Vector3 playerPosition, Quaternion playerRotation, Vector3 dinoPosition, Quaternion dinoRotation)
     {
         if (this._mounting || this.body == null || this.body.bodyPivot == null)
         {

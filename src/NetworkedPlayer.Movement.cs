@@ -552,13 +552,13 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                             Vector3 dismountPosition, Quaternion dismountRotation,
                             float dinoHealth) {
         if(IsOnDino() && !_mounting && IsAlive() && !isDead && photonView != null) {
-            StartCoroutine(MountingRoutine(playerPosition, playerRotation, dismountPosition, dismountRotation, dinoHealth));
+            StartCoroutine(DismountRoutine(playerPosition, playerRotation, dismountPosition, dismountRotation, dinoHealth));
         }
     }
 
     void MountOverTime(WorldDinosaur dino) {
         if(!IsOnDino() && !_mounting && IsAlive() && !isDead && photonView != null) {
-            StartCoroutine(RidingRoutine(dino, transform.position, transform.rotation, dino.transform.position, dino.transform.rotation));
+            StartCoroutine(MountRoutine(dino, transform.position, transform.rotation, dino.transform.position, dino.transform.rotation));
             // As a dismount does, the owner tells the master that the world dino is now ridden.
             if(photonView.isMine) {
                 Arena.Current().photonView.RPC("MountDino", PhotonTargets.MasterClient, photonView.viewID, dino.photonView.viewID);
