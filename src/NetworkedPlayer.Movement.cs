@@ -653,11 +653,11 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             return;
         }
 
-        WorldDinosaur closestDino = null;
-        WorldDinosaur prevDino = null;
+        WorldDinosaur oldBest = null;
+        WorldDinosaur newBest = null;
 
         if(proximalDinos.Count > 0) {
-            closestDino = proximalDinos[0];
+            oldBest = proximalDinos[0];
         }
 
         // since we never keep track of distance to target, re-sorting
@@ -673,12 +673,12 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         }));
 
         if(proximalDinos.Count > 0) {
-            prevDino = proximalDinos[0];
+            newBest = proximalDinos[0];
         }
 
         // update ui if the newly sorted dino is not the same as the previously first dino
-        if(!IsOnDino() && closestDino != prevDino && prevDino != null) {
-            UIManager.Instance().SetDinoPrompt(prevDino);
+        if(!IsOnDino() && oldBest != newBest && newBest != null) {
+            UIManager.Instance().SetDinoPrompt(newBest);
         }
     }
 
@@ -691,11 +691,11 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             return;
         }
 
-        WorldDinosaur closestDino = null;
-        WorldDinosaur prevDino = null;
+        WorldDinosaur oldBest = null;
+        WorldDinosaur newBest = null;
 
         if(proximalDinos.Count > 0) {
-            closestDino = proximalDinos[0];
+            oldBest = proximalDinos[0];
         }
 
         // since we never keep track of distance to target, re-sorting
@@ -711,12 +711,12 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         }));
 
         if(proximalDinos.Count > 0) {
-            prevDino = proximalDinos[0];
+            newBest = proximalDinos[0];
         }
 
         // update ui if the newly sorted dino is not the same as the previously first dino
-        if(!IsOnDino() && closestDino != prevDino) {
-            UIManager.Instance().SetDinoPrompt(prevDino);
+        if(!IsOnDino() && oldBest != newBest) {
+            UIManager.Instance().SetDinoPrompt(newBest);
         }
     }
 
@@ -735,11 +735,11 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 
         List<ClothingPickup> pickups = proximalClothingPickups[clothingPickup.descriptor.type];
 
-        ClothingPickup comparedPickup = null;
-        ClothingPickup prevComparedPickup = null;
+        ClothingPickup oldBest = null;
+        ClothingPickup newBest = null;
 
         if(pickups.Count > 0) {
-            comparedPickup = pickups[0];
+            oldBest = pickups[0];
         }
 
         // since we never keep track of distance to target, re-sorting
@@ -755,13 +755,13 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         }));
 
         if(pickups.Count > 0) {
-            prevComparedPickup = pickups[0];
+            newBest = pickups[0];
         }
 
         // update ui if the newly sorted pickup is not the same as the previously first pickup
-        if(comparedPickup != prevComparedPickup && prevComparedPickup != null) {
+        if(oldBest != newBest && newBest != null) {
             UIManager.Instance().SetClothingComparison(clothingPickup.descriptor.type, IsOnDino() ? 
-                                                            null : prevComparedPickup);
+                                                            null : newBest);
         }
     }
 }
