@@ -340,22 +340,22 @@ public partial class NetworkedPlayer : Photon.PunBehaviour  {
 			// Raycast the player to see if there is an obstruction,
 			// and whether to use the raycast hit or the max distance down.
 			NavMeshHit hit;
-			Vector3 lunge_dist = transform.position + (body.bodyPivot.forward * distance);
+			Vector3 lungeEnd = transform.position + (body.bodyPivot.forward * distance);
 			if(NavMesh.Raycast(
 					pos,
-					lunge_dist,
+					lungeEnd,
 					out hit,
 					NavMeshHandler.AreaMask(navGroup)
 				)
 			)
             {
-				lunge_dist = hit.position;
+				lungeEnd = hit.position;
             }
 
 			// Remove any verticality from the lunge direction.
-			lunge_dist.y = pos.y;
+			lungeEnd.y = pos.y;
 
-			while(transform.position != lunge_dist)
+			while(transform.position != lungeEnd)
 			{
 				if(!IsAlive())
 				{
@@ -365,7 +365,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour  {
 					break;
 				}
 
-				transform.position = Vector3.MoveTowards(transform.position, lunge_dist, speed * Time.deltaTime);
+				transform.position = Vector3.MoveTowards(transform.position, lungeEnd, speed * Time.deltaTime);
 
 
 				yield return null;

@@ -619,14 +619,14 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             return;
         }
 
-        int num = Physics.OverlapSphereNonAlloc(transform.position, 2f, ammoColliders, 1 << LayerMask.NameToLayer("Pickups"));
-        if(num > ammoColliders.Length) {
-            num = ammoColliders.Length;
+        int numAmmoColliders = Physics.OverlapSphereNonAlloc(transform.position, 2f, ammoColliders, 1 << LayerMask.NameToLayer("Pickups"));
+        if(numAmmoColliders > ammoColliders.Length) {
+            numAmmoColliders = ammoColliders.Length;
         }
 
         grabbedAmmoPickups.Clear();
 
-        for(int i = 0; i < num; i++) {
+        for(int i = 0; i < numAmmoColliders; i++) {
             AmmoPickup p;
             if(Arena.TryGetAmmoPickupFromCollider(ammoColliders[i], out p) && p != null) {
                 if(!grabbedAmmoPickups.Contains(p)) {

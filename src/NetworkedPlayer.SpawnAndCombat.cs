@@ -262,11 +262,11 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         }
 
         if (body != null) {
-            var engines = body.GetComponentsInChildren<Weapon>();
-            for (int i = 0; i < engines.Length; i++)  {
-                var etmp = engines[i];
-                if (etmp.descriptor == null || etmp.descriptor.worldCounterpartId >= 0) {
-                    etmp.Recycle();
+            var weapons = body.GetComponentsInChildren<Weapon>();
+            for (int i = 0; i < weapons.Length; i++)  {
+                var w = weapons[i];
+                if (w.descriptor == null || w.descriptor.worldCounterpartId >= 0) {
+                    w.Recycle();
                 }
             }
         }
@@ -295,10 +295,10 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             }
             DropRagdoll(direction.normalized * Mathf.Lerp(0.5f, 10f, Mathf.Clamp(Mathf.InverseLerp(0f, 1f / 1.25f, damage), 0.1f, 1f)));
 
-            var engines = GetComponentsInChildren<Weapon>();
-            for (int i = 0; i < engines.Length; i++) {
-                var etmp = engines[i];
-                etmp.Recycle();
+            var weapons = GetComponentsInChildren<Weapon>();
+            for (int i = 0; i < weapons.Length; i++) {
+                var w = weapons[i];
+                w.Recycle();
             }
 
 
@@ -317,7 +317,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             if (photonView.isMine && hasSpawned) {
                 CratePickup cp = Crate();
                 if(cp != null) {
-                    bool hphealthpack = false;
+                    bool droppedHealthPack = false;
                     if(meleeDescriptor != null && meleeDescriptor != Weapon.defaultDescriptor)
                         cp.photonView.RPC("AddPickup", PhotonTargets.All, meleeDescriptor.worldCounterpartId);
                     if(lightDescriptor != null)
@@ -347,7 +347,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                         cp.photonView.RPC("AddPickup", PhotonTargets.All, hpId);
                         healthPacks--;
                         healthPickupIds.Remove(hpId);
-                        hphealthpack = true;
+                        droppedHealthPack = true;
                     }
                     while(grenades > 0 && grenadePickupIds.Count > 0) {
                         int gnId = grenadePickupIds[0];
@@ -356,7 +356,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                         grenadePickupIds.Remove(gnId);
                     }
 
-                    if(!hphealthpack && healthDropId != -1) {
+                    if(!droppedHealthPack && healthDropId != -1) {
                         Util.LogFormat("Player {0} dropping health in crate", name);
                         cp.photonView.RPC("AddPickup", PhotonTargets.All, healthDropId);
                     }

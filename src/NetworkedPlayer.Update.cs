@@ -284,7 +284,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 		AimUpOrDown();
 	}
 	
-	private float NextFootstepTime {
+	private float CurrentFootstepPeriod {
 		get {
 			if (isVisible) {
 				return footstepPeriod;
@@ -319,7 +319,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 			oldZ = newZ;
 		}
 		
-		nextFootstepTime = Time.time + NextFootstepTime;
+		nextFootstepTime = Time.time + CurrentFootstepPeriod;
 	}
 
 	protected void LateUpdate() {

@@ -824,14 +824,14 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
         Camera c = Camera.main;
         // The master client gets a higher camera child target than other clients (20 against 10).
         float targetY = PhotonNetwork.isMasterClient ? 20 : 10;
-        float orthoTransaction = multiplier * 20;
+        float fovVelocity = multiplier * 20;
         float targetFov = baseFov * multiplier;
-        float travel = Util.Travel(now: c.fieldOfView, target: targetFov, ref orthoTransaction, tau: 20f, tauCutoff: 0.2f);
+        float travel = Util.Travel(now: c.fieldOfView, target: targetFov, ref fovVelocity, tau: 20f, tauCutoff: 0.2f);
         while(travel > 0.1f) {
             c.fieldOfView = Util.SimpleediTargeting(
                 now: c.fieldOfView,
                 target: targetFov,
-                ref orthoTransaction,
+                ref fovVelocity,
                 sharpness: 0.5f,
                 maxSpeed: 20);
             // The orthographic size copies the FOV number so that both projection modes zoom
@@ -843,7 +843,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
             float tweenMult = 10f;
             c.transform.GetChild(0).localPosition = Vector3.Lerp(a, b, tweenMult * Time.deltaTime);
             yield return null;
-            travel = Util.Travel(now: c.fieldOfView, target: targetFov, ref orthoTransaction, tau: 20f, tauCutoff: 0.2f);
+            travel = Util.Travel(now: c.fieldOfView, target: targetFov, ref fovVelocity, tau: 20f, tauCutoff: 0.2f);
         }
     }
 
