@@ -651,27 +651,25 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 	/// not included.
 	/// </summary>
 	public Clothing.ClothingComboDescriptor[] ClothingDescriptors () {
-		Clothing.ClothingComboDescriptor[] results = new Clothing.ClothingComboDescriptor[] {
+		return new Clothing.ClothingComboDescriptor[] {
 			headDescriptor,
 			faceDescriptor,
 			bodyDescriptor,
 			legsDescriptor,
 			feetDescriptor
 		};
-		return results;
 	}
 
 	/// <summary>
 	/// The order is fixed as melee, light, medium, heavy, and entries may be null.
 	/// </summary>
 	public Weapon.WeaponDescriptor[] GunDescriptors () {
-		Weapon.WeaponDescriptor[] results = new Weapon.WeaponDescriptor[] {
+		return new Weapon.WeaponDescriptor[] {
 			meleeDescriptor,
 			lightDescriptor,
 			mediumDescriptor,
 			heavyDescriptor
 		};
-		return results;
 	}
 
 	public bool HasHealthPackSpace () {
@@ -703,22 +701,22 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 			switch (weaponPickup.gunDescriptor.type) {
 			case Weapon.Type.MELEE:
 				if (meleeDescriptor != null) {
-					currentRarity = (Rarity)meleeDescriptor.rarity;
+					currentRarity = meleeDescriptor.rarity;
 				}
 				break;
 			case Weapon.Type.LIGHT:
 				if (lightDescriptor != null) {
-					currentRarity = (Rarity)lightDescriptor.rarity;
+					currentRarity = lightDescriptor.rarity;
 				}
 				break;
 			case Weapon.Type.MEDIUM:
 				if (mediumDescriptor != null) {
-					currentRarity = (Rarity)mediumDescriptor.rarity;
+					currentRarity = mediumDescriptor.rarity;
 				}
 				break;
 			case Weapon.Type.HEAVY:
 				if (heavyDescriptor != null) {
-					currentRarity = (Rarity)heavyDescriptor.rarity;
+					currentRarity = heavyDescriptor.rarity;
 				}
 				break;
 			}
@@ -744,32 +742,32 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 			switch (clothingPickup.descriptor.type) {
 			case Clothing.Type.HEAD_ARMOR:
 				if (headDescriptor != null) {
-					currentRarity = (Rarity)headDescriptor.rarity;
+					currentRarity = headDescriptor.rarity;
 				}
 				break;
 			case Clothing.Type.MASK:
 				if (faceDescriptor != null) {
-					currentRarity = (Rarity)faceDescriptor.rarity;
+					currentRarity = faceDescriptor.rarity;
 				}
 				break;
 			case Clothing.Type.BODY_ARMOR:
 				if (bodyDescriptor != null) {
-					currentRarity = (Rarity)bodyDescriptor.rarity;
+					currentRarity = bodyDescriptor.rarity;
 				}
 				break;
 			case Clothing.Type.LEG_ARMOR:
 				if (legsDescriptor != null) {
-					currentRarity = (Rarity)legsDescriptor.rarity;
+					currentRarity = legsDescriptor.rarity;
 				}
 				break;
 			case Clothing.Type.SHOES:
 				if (feetDescriptor != null) {
-					currentRarity = (Rarity)feetDescriptor.rarity;
+					currentRarity = feetDescriptor.rarity;
 				}
 				break;
 			case Clothing.Type.BACKPACK:
 				if (backpackDescriptor != null) {
-					currentRarity = (Rarity)backpackDescriptor.rarity;
+					currentRarity = backpackDescriptor.rarity;
 				}
 				break;
 			}

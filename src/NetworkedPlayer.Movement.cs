@@ -417,9 +417,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
     }
 
     protected virtual void OnDestroy() {
-        MatchManager matchMgr = MatchManager.Instance();
-
-        matchMgr.RemoveNetworkedPlayer(this);
+        MatchManager.Instance().RemoveNetworkedPlayer(this);
 
         photonViewDictionary.Remove(photonView);
         DeregisterColliders();

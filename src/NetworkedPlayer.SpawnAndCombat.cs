@@ -297,8 +297,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 
             var weapons = GetComponentsInChildren<Weapon>();
             for (int i = 0; i < weapons.Length; i++) {
-                var w = weapons[i];
-                w.Recycle();
+                weapons[i].Recycle();
             }
 
 

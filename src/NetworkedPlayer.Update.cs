@@ -139,8 +139,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 					return 1;
 				} else if (p1.photonView == null && p2.photonView == null) {
 					//compare instance ID
-					int instId1 = p1.GetInstanceID();
-					return instId1.CompareTo(p2.GetInstanceID());
+					return p1.GetInstanceID().CompareTo(p2.GetInstanceID());
 				}
 
 				if (!(p1 is AIPlayer) && p2 is AIPlayer) {
