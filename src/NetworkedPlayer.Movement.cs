@@ -119,7 +119,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                     Quaternion.Lerp(
                         accel == Vector3.zero ? body.bodyPivot.rotation : Quaternion.LookRotation(move.normalized, Vector3.up),
                             body.bodyPivot.rotation,
-                            Time.time < lastAim + 0.5f ? 0.9f : (accel == Vector3.zero ? 0.7f : 0.3f)
+                            Time.time < lastAim + aimSmoothTime ? 0.9f : (accel == Vector3.zero ? 0.7f : 0.3f)
                         ) : Quaternion.identity;
 
             if(_mounting) {
