@@ -538,8 +538,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
                 // The far edges are rotated by the spread angle and 6 m long (shootAimLength),
                 // with the 0.2 m half width doubled; for example an angle of 10 gives a far edge
                 // about 1.04 m off centre plus 0.4 m.
-                Vector3 far0 = offset + Quaternion.Euler(0, -currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * 6 - Vector3.right * shootAimWidth * 2;
-                Vector3 far1 = offset + Quaternion.Euler(0, currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * 6 + Vector3.right * shootAimWidth * 2;
+                Vector3 far0 = offset + Quaternion.Euler(0, -currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * shootAimLength - Vector3.right * shootAimWidth * 2;
+                Vector3 far1 = offset + Quaternion.Euler(0, currentWeaponDescriptor._actualAngle, 0) * Vector3.forward * shootAimLength + Vector3.right * shootAimWidth * 2;
 
                 aimVisualMeshFilter.sharedMesh.vertices = new Vector3[] {
                     close0,
@@ -551,8 +551,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
 
                 Vector3 close0 = offset - Vector3.right * shootAimWidth;
                 Vector3 close1 = offset + Vector3.right * shootAimWidth;
-                Vector3 far0 = offset + Vector3.forward * 6 - Vector3.right * shootAimWidth;
-                Vector3 far1 = offset + Vector3.forward * 6 + Vector3.right * shootAimWidth;
+                Vector3 far0 = offset + Vector3.forward * shootAimLength - Vector3.right * shootAimWidth;
+                Vector3 far1 = offset + Vector3.forward * shootAimLength + Vector3.right * shootAimWidth;
 
                 aimVisualMeshFilter.sharedMesh.vertices = new Vector3[] {
                     close0,
@@ -824,14 +824,14 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
         Camera c = Camera.main;
         // The master client gets a higher camera child target than other clients (20 against 10).
         float targetY = PhotonNetwork.isMasterClient ? 20 : 10;
-        float orthoTransaction = multiplier * 20;
+        float fovVelocity = multiplier * 20;
         float targetFov = baseFov * multiplier;
-        float travel = Util.Travel(now: c.fieldOfView, target: targetFov, ref orthoTransaction, tau: 20f, tauCutoff: 0.2f);
+        float travel = Util.Travel(now: c.fieldOfView, target: targetFov, ref fovVelocity, tau: 20f, tauCutoff: 0.2f);
         while(travel > 0.1f) {
             c.fieldOfView = Util.SimpleediTargeting(
                 now: c.fieldOfView,
                 target: targetFov,
-                ref orthoTransaction,
+                ref fovVelocity,
                 sharpness: 0.5f,
                 maxSpeed: 20);
             // The orthographic size copies the FOV number so that both projection modes zoom
@@ -843,7 +843,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
             float tweenMult = 10f;
             c.transform.GetChild(0).localPosition = Vector3.Lerp(a, b, tweenMult * Time.deltaTime);
             yield return null;
-            travel = Util.Travel(now: c.fieldOfView, target: targetFov, ref orthoTransaction, tau: 20f, tauCutoff: 0.2f);
+            travel = Util.Travel(now: c.fieldOfView, target: targetFov, ref fovVelocity, tau: 20f, tauCutoff: 0.2f);
         }
     }
 

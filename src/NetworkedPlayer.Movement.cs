@@ -119,7 +119,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                     Quaternion.Lerp(
                         accel == Vector3.zero ? body.bodyPivot.rotation : Quaternion.LookRotation(move.normalized, Vector3.up),
                             body.bodyPivot.rotation,
-                            Time.time < lastAim + 0.5f ? 0.9f : (accel == Vector3.zero ? 0.7f : footstepDivisor)
+                            Time.time < lastAim + aimSmoothTime ? 0.9f : (accel == Vector3.zero ? 0.7f : 0.3f)
                         ) : Quaternion.identity;
 
             if(_mounting) {
@@ -288,7 +288,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                                 }
                             }
 
-                            nextAimAssist = Time.time + 0.1f;
+                            nextAimAssist = Time.time + aimAssistPeriod;
 
                             if(aimAssistTarget != prevAimAssistTarget) {
                                 aimSpeed = 0f;
@@ -369,12 +369,12 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             syncDisparity = Vector3.Distance(transform.position, syncedPosition);
                 
             // no lerp speed if very close
-            if(syncDisparity < shootAimWidth) {
+            if(syncDisparity < 0.2f) {
                 syncMovementSpeed = runSpeed;
             }
 
             // very far away, just teleport them over there
-            if(syncDisparity > aimAssistAngle) {
+            if(syncDisparity > 20f) {
                 syncMovementSpeed = runSpeed * 2f;
                 transform.position = syncedPosition;
             }
@@ -408,8 +408,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             return Vector3.zero;
         }
 
-        return moveOffset == Vector3.zero ? (attackOffset * 3f) : 
-                (attackOffset == Vector3.zero ? (moveOffset * 3f * 0.5f) : Vector3.Lerp(moveOffset * 3f * 0.5f, attackOffset * 3f, 0.85f));
+        return moveOffset == Vector3.zero ? (attackOffset * maxCameraOffset) : 
+                (attackOffset == Vector3.zero ? (moveOffset * maxCameraOffset * 0.5f) : Vector3.Lerp(moveOffset * maxCameraOffset * 0.5f, attackOffset * maxCameraOffset, 0.85f));
     }
 
     public Vector3 AttackOffset() {
@@ -417,9 +417,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
     }
 
     protected virtual void OnDestroy() {
-        MatchManager matchMgr = MatchManager.Instance();
-
-        matchMgr.RemoveNetworkedPlayer(this);
+        MatchManager.Instance().RemoveNetworkedPlayer(this);
 
         photonViewDictionary.Remove(photonView);
         DeregisterColliders();
@@ -552,13 +550,13 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
                             Vector3 dismountPosition, Quaternion dismountRotation,
                             float dinoHealth) {
         if(IsOnDino() && !_mounting && IsAlive() && !isDead && photonView != null) {
-            StartCoroutine(MountingRoutine(playerPosition, playerRotation, dismountPosition, dismountRotation, dinoHealth));
+            StartCoroutine(DismountRoutine(playerPosition, playerRotation, dismountPosition, dismountRotation, dinoHealth));
         }
     }
 
     void MountOverTime(WorldDinosaur dino) {
         if(!IsOnDino() && !_mounting && IsAlive() && !isDead && photonView != null) {
-            StartCoroutine(RidingRoutine(dino, transform.position, transform.rotation, dino.transform.position, dino.transform.rotation));
+            StartCoroutine(MountRoutine(dino, transform.position, transform.rotation, dino.transform.position, dino.transform.rotation));
             // As a dismount does, the owner tells the master that the world dino is now ridden.
             if(photonView.isMine) {
                 Arena.Current().photonView.RPC("MountDino", PhotonTargets.MasterClient, photonView.viewID, dino.photonView.viewID);
@@ -619,14 +617,14 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             return;
         }
 
-        int num = Physics.OverlapSphereNonAlloc(transform.position, 2f, ammoColliders, 1 << LayerMask.NameToLayer("Pickups"));
-        if(num > ammoColliders.Length) {
-            num = ammoColliders.Length;
+        int numAmmoColliders = Physics.OverlapSphereNonAlloc(transform.position, 2f, ammoColliders, 1 << LayerMask.NameToLayer("Pickups"));
+        if(numAmmoColliders > ammoColliders.Length) {
+            numAmmoColliders = ammoColliders.Length;
         }
 
         grabbedAmmoPickups.Clear();
 
-        for(int i = 0; i < num; i++) {
+        for(int i = 0; i < numAmmoColliders; i++) {
             AmmoPickup p;
             if(Arena.TryGetAmmoPickupFromCollider(ammoColliders[i], out p) && p != null) {
                 if(!grabbedAmmoPickups.Contains(p)) {
@@ -653,11 +651,11 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             return;
         }
 
-        WorldDinosaur closestDino = null;
-        WorldDinosaur prevDino = null;
+        WorldDinosaur oldBest = null;
+        WorldDinosaur newBest = null;
 
         if(proximalDinos.Count > 0) {
-            closestDino = proximalDinos[0];
+            oldBest = proximalDinos[0];
         }
 
         // since we never keep track of distance to target, re-sorting
@@ -673,12 +671,12 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         }));
 
         if(proximalDinos.Count > 0) {
-            prevDino = proximalDinos[0];
+            newBest = proximalDinos[0];
         }
 
         // update ui if the newly sorted dino is not the same as the previously first dino
-        if(!IsOnDino() && closestDino != prevDino && prevDino != null) {
-            UIManager.Instance().SetDinoPrompt(prevDino);
+        if(!IsOnDino() && oldBest != newBest && newBest != null) {
+            UIManager.Instance().SetDinoPrompt(newBest);
         }
     }
 
@@ -691,11 +689,11 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
             return;
         }
 
-        WorldDinosaur closestDino = null;
-        WorldDinosaur prevDino = null;
+        WorldDinosaur oldBest = null;
+        WorldDinosaur newBest = null;
 
         if(proximalDinos.Count > 0) {
-            closestDino = proximalDinos[0];
+            oldBest = proximalDinos[0];
         }
 
         // since we never keep track of distance to target, re-sorting
@@ -711,12 +709,12 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         }));
 
         if(proximalDinos.Count > 0) {
-            prevDino = proximalDinos[0];
+            newBest = proximalDinos[0];
         }
 
         // update ui if the newly sorted dino is not the same as the previously first dino
-        if(!IsOnDino() && closestDino != prevDino) {
-            UIManager.Instance().SetDinoPrompt(prevDino);
+        if(!IsOnDino() && oldBest != newBest) {
+            UIManager.Instance().SetDinoPrompt(newBest);
         }
     }
 
@@ -735,11 +733,11 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 
         List<ClothingPickup> pickups = proximalClothingPickups[clothingPickup.descriptor.type];
 
-        ClothingPickup comparedPickup = null;
-        ClothingPickup prevComparedPickup = null;
+        ClothingPickup oldBest = null;
+        ClothingPickup newBest = null;
 
         if(pickups.Count > 0) {
-            comparedPickup = pickups[0];
+            oldBest = pickups[0];
         }
 
         // since we never keep track of distance to target, re-sorting
@@ -755,13 +753,13 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
         }));
 
         if(pickups.Count > 0) {
-            prevComparedPickup = pickups[0];
+            newBest = pickups[0];
         }
 
         // update ui if the newly sorted pickup is not the same as the previously first pickup
-        if(comparedPickup != prevComparedPickup && prevComparedPickup != null) {
+        if(oldBest != newBest && newBest != null) {
             UIManager.Instance().SetClothingComparison(clothingPickup.descriptor.type, IsOnDino() ? 
-                                                            null : prevComparedPickup);
+                                                            null : newBest);
         }
     }
 }

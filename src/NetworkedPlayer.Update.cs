@@ -139,8 +139,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 					return 1;
 				} else if (p1.photonView == null && p2.photonView == null) {
 					//compare instance ID
-					int instId1 = p1.GetInstanceID();
-					return instId1.CompareTo(p2.GetInstanceID());
+					return p1.GetInstanceID().CompareTo(p2.GetInstanceID());
 				}
 
 				if (!(p1 is AIPlayer) && p2 is AIPlayer) {
@@ -284,12 +283,12 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 		AimUpOrDown();
 	}
 	
-	private float NextFootstepTime {
+	private float CurrentFootstepPeriod {
 		get {
 			if (isVisible) {
 				return footstepPeriod;
 			} else {
-				return 2.0f;
+				return footstepPeriod_offScreen;
 			}
 		}
 	}
@@ -319,7 +318,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 			oldZ = newZ;
 		}
 		
-		nextFootstepTime = Time.time + NextFootstepTime;
+		nextFootstepTime = Time.time + CurrentFootstepPeriod;
 	}
 
 	protected void LateUpdate() {
@@ -430,9 +429,9 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 
 		if (photonView.isMine && AiPhotonViewId() < 0) {
 			// The local human is checked every 0.5 s, others every 1 s.
-			zoneDamageCheckPeriod = 0.5f;
+			zoneDamageCheckPeriod = zoneDamageCheckPeriod_me;
 		} else {
-			zoneDamageCheckPeriod = 1.0f;
+			zoneDamageCheckPeriod = zoneDamageCheckPeriod_them;
 		}
 
 		if (Time.time >= nextPlayAreaProcess) {
@@ -480,7 +479,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 				if (photonView.isMine && AiPhotonViewId() < 0) {
 					//The more damage, the louder the sound on a scale from initialVolume to 1.0.
 					//0 damage = initial volume; 0.4 damage per second = 1.0 volume
-					zoneDamageVolumeTarget = Mathf.Lerp(shootAimWidth, 1f, Mathf.InverseLerp(0f, 0.4f, damage));
+					zoneDamageVolumeTarget = Mathf.Lerp(0.2f, 1f, Mathf.InverseLerp(0f, 0.4f, damage));
 				}
 			} else {
 				isOutOfZone = false;
@@ -492,8 +491,8 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 			// The effect RPC is sent only when the in/out state flips, not on every check.
 			if (isOutOfZone != wasOutOfZone && photonView.isMine) {
 				if (isOutOfZone) {
-					float inv = Mathf.InverseLerp(0f, shootAimWidth * zoneDamageCheckPeriod, damage);
-					// Severity comes from damage relative to shootAimWidth times the period: above
+					float inv = Mathf.InverseLerp(0f, 0.2f * zoneDamageCheckPeriod, damage);
+					// Severity comes from damage relative to 0.2 times the period: above
 					// 0.66 gives 2, above 0.33 gives 1, else 0.
 					int sev = inv > 0.66f ? 2 : inv > 0.33f ? 1 : 0;
 					photonView.RPC("PlayOutOfZoneEffect", PhotonTargets.All, sev);
@@ -609,7 +608,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 				moveVec = Vector3.zero;
 			}
 			
-			moveDirection = Vector3.Lerp(moveDirection, moveVec, shootAimWidth);
+			moveDirection = Vector3.Lerp(moveDirection, moveVec, 0.2f);
 
 			if (_mounting) {
 				AnimTransition(AnimationState.IDLE);
@@ -768,7 +767,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 		Vector3 start = transform.position;
 		// The end point comes from the aim direction; distance and speed only set the duration,
 		// e.g. 3 / 6 = 0.5 s.
-		Vector3 end = start + (shootAimWidth * meleeRange * shootAim);
+		Vector3 end = start + (0.2f * meleeRange * shootAim);
 		
 		float timeToLunge = distance / speed;
 		
@@ -959,7 +958,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour {
 		case Weapon.Effect.STUN:
 			// A stun holds the slowed speed for 1 second before UpdateRunSpeed starts recovering
 			// it.
-			stunEndTime = Time.time + 1f;
+			stunEndTime = Time.time + stunTime;
 			break;
 		}
 	}
