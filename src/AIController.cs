@@ -1098,7 +1098,7 @@ public class AIController : SimpleFSM
 
         // Flee runs while health is at or below fleeThreshold and the 6 to 10 second budget lasts;
         // leaving by either route sets nextFlee so fleeing cannot restart at once.
-        while (aiPlayer != null && (aiPlayer.health/(float)aiPlayer.maxHealth) <= fleeThreshold && Time.time < fleeTime) {
+        while (aiPlayer != null && (aiPlayer.health/aiPlayer.maxHealth) <= fleeThreshold && Time.time < fleeTime) {
             if (aiPlayer == null) break;
 
             Vector3 fleeVector = Vector3.zero;
