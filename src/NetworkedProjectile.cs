@@ -41,9 +41,7 @@ public class NetworkedProjectile : Photon.MonoBehaviour
     {
         // Spawned below the floor until FireRPC positions it.
         GameObject projectile = PhotonNetwork.Instantiate("Prefabs/NetworkedProjectile", new Vector3(0, -2.0f, 0), Quaternion.identity, 0);
-        NetworkedProjectile script = projectile.GetComponent<NetworkedProjectile>();
-
-        return script;
+        return projectile.GetComponent<NetworkedProjectile>();
     }
 
     public void Fire(Vector3 position, Quaternion rotation, double fireTime)
