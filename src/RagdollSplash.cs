@@ -21,7 +21,7 @@ public class RagdollSplash : MonoBehaviour
         {
             if (PlayAreaWall.ArCullTest(transform.position))
             {
-                GameObject splash = (GameObject)Instantiate(splashEffect, transform.position, Quaternion.identity);
+                GameObject splash = Instantiate(splashEffect, transform.position, Quaternion.identity);
                 Destroy(splash, 3f);
             }
 
