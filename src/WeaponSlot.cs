@@ -286,13 +286,10 @@ public class WeaponSlot : MonoBehaviour
         }
 
         ammoText.text = string.Format("{0}", ammo);
-        float floatedAmmo = ammo;
-        float floatedCapacity = capacity;
-        float floatedBonus = bonusCapacity;
 
         if (currentAmmo != null)
         {
-            currentAmmo.fillAmount = Mathf.InverseLerp(0.0f, floatedCapacity + floatedBonus, floatedAmmo);
+            currentAmmo.fillAmount = Mathf.InverseLerp(0.0f, capacity + bonusCapacity, ammo);
         }
     }
 
