@@ -19,13 +19,13 @@ public class AnimatedTexture : MonoBehaviour
 
 	void Update()
 	{
-        int j = (int)(Time.time * framesPerSecond);
+        int frame = (int)(Time.time * framesPerSecond);
         // With a 2x2 sheet the frames cycle 0..3. Frame 3 has u index 1 and v index 1.
-        j = j % (uvAnimationTileX * uvAnimationTileY);
+        frame = frame % (uvAnimationTileX * uvAnimationTileY);
         Vector2 size = new Vector2(1.0f / uvAnimationTileX, 1.0f / uvAnimationTileY);
         float scale = scaleObject.transform.localScale.x;
-        int uIndex = j % uvAnimationTileX;
-        int vIndex = j / uvAnimationTileX;
+        int uIndex = frame % uvAnimationTileX;
+        int vIndex = frame / uvAnimationTileX;
 
         // V is counted from the top, so frame 0 has an offset y of 1 - 0.5 = 0.5 on a 2-row sheet.
         Vector2 offset = new Vector2(uIndex * size.x + Time.time * scrollSpeed, 1.0f - size.y - vIndex * size.y);
