@@ -217,7 +217,7 @@ public class WeaponPickup : WorldPickup
                 }
 
                 // Move the gun parent to queue the actual pickup
-                Quaternion tmp = transform.rotation;
+                Quaternion storedRotation = transform.rotation;
                 transform.rotation = Quaternion.identity;
 
                 gunParent.localPosition = Vector3.zero;
@@ -252,7 +252,7 @@ public class WeaponPickup : WorldPickup
                 // Back to reality
                 Vector3 distanceToCenter = (transform.position - (bounds.center - Vector3.up * bounds.extents.y));
                 gunParent.position = gunParent.position + distanceToCenter;
-                transform.rotation = tmp;
+                transform.rotation = storedRotation;
                 name = string.Format("{0} ({1})", gunDescriptor.type.ToString(), gunDescriptor.baseId);
             }
             
