@@ -103,7 +103,7 @@ public class ClothingPickup : WorldPickup
 
             transform.rotation = storedRotation;
 
-            name = string.Format("{0}", descriptor.type.ToString());;
+            name = string.Format("{0}", descriptor.type.ToString());
 
             DisableShadows();
             MaximizeBoundsForAR();
