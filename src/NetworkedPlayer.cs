@@ -828,7 +828,7 @@ public partial class NetworkedPlayer : Photon.PunBehaviour
         float targetFov = baseFov * multiplier;
         float travel = Util.Travel(now: c.fieldOfView, target: targetFov, ref fovVelocity, tau: 20f, tauCutoff: 0.2f);
         while(travel > 0.1f) {
-            c.fieldOfView = Util.SimpleediTargeting(
+            c.fieldOfView = Util.EaseToward(
                 now: c.fieldOfView,
                 target: targetFov,
                 ref fovVelocity,

@@ -42,7 +42,7 @@ public static class Util
     /// The next value of one easing toward a target: its velocity v closes the gap in sharpness
     /// seconds, at most maxSpeed a second, and never overshoots.
     /// </summary>
-    public static float SimpleediTargeting(float now, float target, ref float v, float sharpness, float maxSpeed)
+    public static float EaseToward(float now, float target, ref float v, float sharpness, float maxSpeed)
     {
         v = Mathf.Clamp((target - now) / Mathf.Max(sharpness, 0.0001f), -maxSpeed, maxSpeed);
         return Mathf.MoveTowards(now, target, Mathf.Abs(v) * Time.deltaTime);
